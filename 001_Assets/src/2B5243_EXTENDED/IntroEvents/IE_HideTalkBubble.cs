@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class IE_HideTalkBubble : IntroEvent
+{
+    public override bool Update() {
+        IntroEvent.HideTalkBubble();
+        return true;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IE_TrackVan_Ending : IE_TrackVan
+{
+
+}

@@ -1,0 +1,7 @@
+public static class DEFrameworkBindings
+{
+    public static void Init()
+    {
+        GCDefaultGameState.Init();
+    }
+}

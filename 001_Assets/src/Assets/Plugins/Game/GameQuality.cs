@@ -1,0 +1,11 @@
+using Priralin;
+using UnityEngine;
+
+public static class DEClientBindings
+{
+    public static void Init()
+    {
+        GCRenderObjectManager.Init();
+        UISystem.RegisterConfig("UI/IntroUIDefs");
+    }
+}

@@ -1,0 +1,1 @@
+public abstract class DEItem_HeroWeapon_Biker : DEItem_HeroWeapon { }

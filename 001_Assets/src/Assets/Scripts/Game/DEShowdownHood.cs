@@ -1,0 +1,10 @@
+public class DEShowdownHood
+{
+	public DEShowdownHood ()
+	{
+	}
+	
+	public int id;
+	
+	public string titleTextId;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DEAttributionDataCollector : MonoBehaviour
+{
+    void Start ()
+    {
+        Destroy(this);
+    }
+}

@@ -1,0 +1,9 @@
+using DeltaDNA;
+
+public abstract class DEObject_Decoration : DEObject_Structure
+{
+
+    protected DEObject_Decoration() : base() {
+    }
+
+}

@@ -1,0 +1,3 @@
+public class DEItem_CannonAccelerator_16 : DEItem_CannonAccelerator_15 {
+    public override int level { get { return 16; } }
+}

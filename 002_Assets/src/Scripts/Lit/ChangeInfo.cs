@@ -1,0 +1,10 @@
+namespace LitJson
+{
+    internal enum Condition {
+        InArray,
+        InObject,
+        NotAProperty,
+        Property,
+        Value
+    }
+}

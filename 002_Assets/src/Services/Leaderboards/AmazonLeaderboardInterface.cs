@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum LeaderboardScope
+{
+    GlobalAllTime,
+    GlobalWeek,
+    GlobalDay,
+    FriendsAllTime
+};

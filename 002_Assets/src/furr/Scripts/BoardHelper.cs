@@ -1,0 +1,8 @@
+using UnityEngine;
+
+interface IBoard
+{
+    void SetText(string str);
+
+    string GetText();
+}
