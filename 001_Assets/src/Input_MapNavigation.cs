@@ -1,8 +1,6 @@
-using Steamworks;
 using Priralin;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using FluffyUnderware.DevTools.Extensions;
 
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using Priralin;
 using System.Collections.Generic;
 using System.Linq;
 using Random = UnityEngine.Random;
-using DS3;
 
 public static class Map
 {

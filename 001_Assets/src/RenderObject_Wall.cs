@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Priralin;
-using DS3;
 
 public class RenderObject_Wall : RenderObject_Structure
 {

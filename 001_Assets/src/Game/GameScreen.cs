@@ -1,4 +1,3 @@
-using DE.Date;
 using Priralin;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Priralin;
 
-using DictionaryExtension;
 
 using DrawCall = Priralin.IUIRenderCall;
 

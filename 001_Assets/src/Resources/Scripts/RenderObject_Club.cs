@@ -1,4 +1,3 @@
-using BasicTypesExtensions;
 
 public class RenderObject_Club : RenderObject_Structure
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using BasicTypesExtensions;
 using Priralin;
 
 public class RenderObject_DefensiveStructure : RenderObject_Structure

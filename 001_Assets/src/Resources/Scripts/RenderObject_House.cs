@@ -1,5 +1,4 @@
 using UnityEngine;
-using BasicTypesExtensions;
 
 public class RenderObject_House : RenderObject_Structure
 {

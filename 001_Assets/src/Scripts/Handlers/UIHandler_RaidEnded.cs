@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Priralin;
-using PriralinInternal;
 using UnityEngine;
 
 public class UIHandler_RaidEnded : UIControlHandler

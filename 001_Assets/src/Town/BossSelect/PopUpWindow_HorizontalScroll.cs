@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Priralin;
-using CrimeCoast;
 
 public class PopUpWindow_HorizontalScroll<T>
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Priralin;
 
-using CrimeCoast;
 
 public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Structure>
 {

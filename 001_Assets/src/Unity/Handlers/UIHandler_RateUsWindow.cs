@@ -2,7 +2,6 @@ using UnityEngine;
 using CrimeCoastWindowsPlugins;
 
 using Priralin;
-using PriralinInternal;
 
 public class UIHandler_RateUsWindow : UIControlHandler
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FMiniJSON;
 
 public class DEItem_Overtime_1 : DEItem_Overtime
 {	

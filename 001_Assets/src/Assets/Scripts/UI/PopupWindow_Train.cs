@@ -1,6 +1,4 @@
 using UnityEngine;
-using Fungus;
-using DarkTonic.MasterAudio;
 using System;
 using Priralin;
 

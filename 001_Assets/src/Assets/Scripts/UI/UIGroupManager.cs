@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Fungus;
 using Priralin;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Fungus;
 using Priralin;
 
 public class UIGroup_BattleTimer_Replay : UIGroup_BattleTimer

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Priralin;
 
 public class UIGroup_StructureOptionsPanel_CityPlanner : UIGroup_StructureOptionsPanel

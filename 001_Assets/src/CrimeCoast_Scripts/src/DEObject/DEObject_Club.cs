@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Priralin;
-using CrimeCoast;
 
 public class DEObject_Club : DEObject_Bunker
 {

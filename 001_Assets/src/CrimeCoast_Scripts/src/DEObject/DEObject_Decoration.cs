@@ -1,4 +1,3 @@
-using DeltaDNA;
 
 public abstract class DEObject_Decoration : DEObject_Structure
 {

@@ -4,9 +4,7 @@ using FacebookMiniJSON;
 using System;
 using System.Collections.Generic;
 using Priralin;
-using NextBigIntegerExtensions;
 using UnityEngine;
-using Pathfinding;
 
 public class GameScreen_Town : GameScreen
 {

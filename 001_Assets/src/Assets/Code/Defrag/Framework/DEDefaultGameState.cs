@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Priralin;
-using DE.Framework;
 
 using WorldDict = System.Collections.Generic.Dictionary<uint, UnityEngine.Vector2>;
 using AttackInfo = Priralin.Pair<uint, UnityEngine.Vector2>;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DE.Framework;
 
 public class DECurrencyStorage
 {

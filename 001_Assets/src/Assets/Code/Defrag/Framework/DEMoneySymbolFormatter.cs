@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Priralin;
-using DE.Framework;
 
 public static class DECurrencySymbols
 {

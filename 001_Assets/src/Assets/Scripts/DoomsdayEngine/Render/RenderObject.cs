@@ -1,7 +1,6 @@
 using Priralin;
 using UnityEngine;
 using System.Collections.Generic;
-using DoomsdayEngine; 
 
 public class RenderObject
 {

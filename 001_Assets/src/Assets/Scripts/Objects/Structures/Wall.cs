@@ -1,5 +1,4 @@
 using UnityEngine;
-using Extensions;
 using Priralin;
 
 public class DEObject_Wall : DEObject_Structure {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Priralin;
-using CrimeCoastData;
 
 public class UIHandler_DiagnosticsWindow : UIControlHandler
 {

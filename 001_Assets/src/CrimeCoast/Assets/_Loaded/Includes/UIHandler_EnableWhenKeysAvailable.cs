@@ -1,7 +1,6 @@
 using UnityEngine;
 using Priralin;
 using System;
-using CrimeCoastData;
 
 public class UIHandler_EnableWhenKeysAvailable : UIButtonClickHandler
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using DarkestEvil;
 using ProtoBuf;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using DarkestEvil;
 using System.IO;
 using ProtoBuf;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DarkestEvil;
 using UnityEngine;
 using Priralin;
 

@@ -1,4 +1,3 @@
-using CrimeCoastWindows;
 using Priralin;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using CrimeCoastWindows;
 using UnityEngine;
 
 public class UnitState_Jessie_PowerPunch : UnitState {

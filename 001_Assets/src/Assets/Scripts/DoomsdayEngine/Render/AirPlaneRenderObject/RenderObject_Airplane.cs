@@ -1,5 +1,4 @@
 using UnityEngine;
-using DoomsdayEngine;
 using Priralin;
 
 public abstract class RenderObject_Airplane

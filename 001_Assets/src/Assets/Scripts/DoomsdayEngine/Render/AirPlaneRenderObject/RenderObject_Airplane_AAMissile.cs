@@ -1,4 +1,3 @@
-using DoomsdayEngine;
 using UnityEngine;
 
 public class RenderObject_Airplane_AAMissile     :   RenderObject_Airplane

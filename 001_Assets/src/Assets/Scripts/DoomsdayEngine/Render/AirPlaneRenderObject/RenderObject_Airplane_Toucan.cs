@@ -1,5 +1,4 @@
 using UnityEngine;
-using DoomsdayEngine;
 
 public class RenderObject_Airplane_Toucan
     :   RenderObject_Airplane

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Extensions;
 using Priralin;
-using Wintellect.PowerCollections;
 
 public class DEObject_Vehicle_CopCar : DEObject_Vehicle {
   public override string objectTypeId { get { return "copcar"; } }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Extensions;
 using Priralin;
-using Wintellect.PowerCollections;
 
 
 public class DEObject_Vehicle_LowRider : DEObject_Vehicle {

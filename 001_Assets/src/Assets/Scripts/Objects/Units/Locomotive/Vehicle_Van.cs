@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Extensions;
 using Priralin;
-using Wintellect.PowerCollections;
 
 public class DEObject_Vehicle_Van : DEObject_Vehicle {
   public override string objectTypeId { get { return "forcesdeployer"; } }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using Priralin;
 
 public abstract class DEObject_Unit_Air_Airplane_Propeller : DEObject_Unit_Air_Airplane
