@@ -1,0 +1,118 @@
+using System.Security.Cryptography;
+using System.Text;
+
+/// <summary>
+/// RC4 cipher for the request/response payloads of a ClientSession. Every message is ciphered with a fresh
+/// key schedule, so a re-sent request has the same bytes. An encoded message is {D: ciphered ToBytes(data),
+/// C: hex MD5 of (plain bytes + big-endian request index), I: request index}.
+/// </summary>
+public class RC4
+{
+    private const string secretChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+
+    private byte[] key;
+
+    public RC4(string key)
+    {
+        this.key = Encoding.UTF8.GetBytes(key);
+    }
+
+    public static string CreateSecret(int length)
+    {
+        byte[] random = new byte[length];
+        using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+        {
+            rng.GetBytes(random);
+        }
+
+        StringBuilder secret = new StringBuilder(length);
+        for (int i = 0; i < length; i++)
+        {
+            secret.Append(secretChars[random[i] % secretChars.Length]);
+        }
+        return secret.ToString();
+    }
+
+    private byte[] Crypt(byte[] data)
+    {
+        byte[] s = new byte[256];
+        for (int i = 0; i < 256; i++)
+        {
+            s[i] = (byte)i;
+        }
+
+        for (int i = 0, j = 0; i < 256; i++)
+        {
+            j = (j + s[i] + key[i % key.Length]) & 255;
+            byte t = s[i]; s[i] = s[j]; s[j] = t;
+        }
+
+        byte[] result = new byte[data.Length];
+        for (int n = 0, i = 0, j = 0; n < data.Length; n++)
+        {
+            i = (i + 1) & 255;
+            j = (j + s[i]) & 255;
+            byte t = s[i]; s[i] = s[j]; s[j] = t;
+            result[n] = (byte)(data[n] ^ s[(s[i] + s[j]) & 255]);
+        }
+        return result;
+    }
+
+    private static string ComputeChecksum(byte[] plain, int requestIndex)
+    {
+        byte[] message = new byte[plain.Length + 4];
+        System.Buffer.BlockCopy(plain, 0, message, 0, plain.Length);
+        message[plain.Length] = (byte)(requestIndex >> 24);
+        message[plain.Length + 1] = (byte)(requestIndex >> 16);
+        message[plain.Length + 2] = (byte)(requestIndex >> 8);
+        message[plain.Length + 3] = (byte)requestIndex;
+
+        byte[] hash;
+        using (MD5 md5 = MD5.Create())
+        {
+            hash = md5.ComputeHash(message);
+        }
+
+        StringBuilder hex = new StringBuilder(hash.Length * 2);
+        for (int i = 0; i < hash.Length; i++)
+        {
+            hex.Append(hash[i].ToString("x2"));
+        }
+        return hex.ToString();
+    }
+
+    public DEObjectData EncodeWithChecksum(DEObjectData data, int objectDataVersion, int requestIndex)
+    {
+        byte[] plain = data.ToBytes(objectDataVersion);
+
+        DEObjectData encoded = new DEObjectData();
+        encoded.SetBytes("D", Crypt(plain));
+        encoded.SetString("C", ComputeChecksum(plain, requestIndex));
+        encoded.SetInt("I", requestIndex);
+        return encoded;
+    }
+
+    /// <summary>
+    /// Returns the decoded data, or null when the message is not one of ours or its checksum does not match.
+    /// </summary>
+    public DEObjectData DecodeWithChecksum(DEObjectData encoded, out string checksum, int objectDataVersion)
+    {
+        checksum = null;
+        byte[] ciphered = encoded != null ? encoded.GetBytes("D") : null;
+        if (ciphered == null)
+        {
+            DEDebug.LogError("RC4.DecodeWithChecksum - no data");
+            return null;
+        }
+
+        byte[] plain = Crypt(ciphered);
+        checksum = encoded.GetString("C");
+        if (checksum != ComputeChecksum(plain, encoded.GetInt("I")))
+        {
+            DEDebug.LogError("RC4.DecodeWithChecksum - checksum mismatch");
+            return null;
+        }
+
+        return DEObjectData.FromBytes(plain);
+    }
+}
