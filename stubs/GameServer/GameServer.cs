@@ -1,0 +1,338 @@
+// Stands in for the game's server (game.aspx): answers the client's protocol over HTTP on 127.0.0.1 with the
+// game's own DEObjectData, RSA, RC4 and DEGameState classes. Each player's town is kept in a file under the data
+// folder (town_<worldId>.txt: the player key, then the town as base64 DEObjectData).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Text;
+using Priralin;
+
+public class GameServer
+{
+    const int firstWorldId = 1000; // above the single-player level ids
+    const string bundlePath = "/spreadsheets.bundle";
+
+    class Session
+    {
+        public System.Security.Cryptography.RSAParameters privateKey;
+        public RC4 serverRC4;
+        public RC4 clientRC4;
+        public int lastRequestIndex = -1;
+        public byte[] lastResponse;
+    }
+
+    readonly int port;
+    readonly string dataFolder;
+    readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
+    readonly Dictionary<string, Func<DEObjectData, DEObjectData>> actions;
+    DEGameSettings settings;
+    byte[] spreadsheetBundle;
+    int clientGameVersion;
+
+    public GameServer(int port, string dataFolder)
+    {
+        this.port = port;
+        this.dataFolder = dataFolder;
+        actions = new Dictionary<string, Func<DEObjectData, DEObjectData>>
+        {
+            { "new_game", NewGame },
+            { "server_status", ServerStatus },
+            { "timecheck", TimeCheck },
+            { "retrieve_for_editing", RetrieveForEditing },
+            { "edit_action", EditAction },
+            { "request_messages", RequestMessages },
+            { "get_public_messages", GetPublicMessages },
+            { "user_offline", UserOffline },
+        };
+    }
+
+    public void Run()
+    {
+        Directory.CreateDirectory(dataFolder);
+
+        // The game systems that town processing uses, set up as Game.Start does.
+        ServerTime.InitServerDateTime(DateTime.UtcNow);
+        Middleware.InitSpreadsheetSystem();
+        Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
+        settings = DEGameSettings.FromData(new DEObjectData());
+        DE.InitSettings(settings);
+        DEFrameworkBindings.Init();
+        spreadsheetBundle = BuildSpreadsheetBundle();
+
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        Console.WriteLine("Game server stand-in on http://127.0.0.1:" + port + "/, towns in " + dataFolder);
+
+        while (true)
+        {
+            HttpListenerContext context = listener.GetContext();
+            int status = 200;
+            byte[] body;
+            try
+            {
+                ServerTime.Update();
+                body = Handle(context.Request, ref status);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                status = 500;
+                body = Encoding.UTF8.GetBytes(e.Message);
+            }
+            context.Response.StatusCode = status;
+            context.Response.ContentLength64 = body.Length;
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+    }
+
+    byte[] Handle(HttpListenerRequest request, ref int status)
+    {
+        if (request.Url.AbsolutePath == bundlePath)
+            return spreadsheetBundle;
+
+        if (request.QueryString["lb_cmd"] == "get")
+        {
+            int.TryParse(request.QueryString["gameVersion"], out clientGameVersion);
+            return Encoding.UTF8.GetBytes("127.0.0.1:" + port);
+        }
+
+        DEObjectData payload = ReadPayload(request);
+        if (payload == null)
+            return Refuse(ref status, 400, "unreadable request");
+
+        if (payload.ContainsKey(DESessionIds.newSessionIdentifier))
+            return NewSession(payload.GetData(DESessionIds.newSessionIdentifier)).ToBytes();
+
+        Session session;
+        if (!sessions.TryGetValue(payload.GetString(DESessionIds.sessionIdIdentifier), out session))
+            return Refuse(ref status, 403, "unknown session");
+
+        if (payload.ContainsKey("____CR-4"))
+        {
+            DEObjectData secret = RSA.DecryptFromTransferrableData(payload.GetData("____CR-4"), session.privateKey);
+            session.clientRC4 = new RC4(secret.GetString("rc4Secret"));
+            DEObjectData ok = new DEObjectData();
+            ok.SetString("status", "ok");
+            return ok.ToBytes();
+        }
+
+        // A re-sent request (the client timed out) gets the answer it missed.
+        int requestIndex = payload.GetInt("requestIndex");
+        if (requestIndex == session.lastRequestIndex)
+            return session.lastResponse;
+
+        string checksum;
+        DEObjectData inner = session.clientRC4 != null ? session.clientRC4.DecodeWithChecksum(payload.GetData("E"), out checksum, -1) : null;
+        if (inner == null)
+            return Refuse(ref status, 400, "request refused: not encoded with this session's secret");
+
+        string action = inner.GetString("action");
+        Func<DEObjectData, DEObjectData> answer;
+        DEObjectData response;
+        if (actions.TryGetValue(action, out answer))
+        {
+            response = answer(inner);
+            if (response == null)
+                return Refuse(ref status, 403, "wrong player key for world " + inner.GetInt("worldId"));
+        }
+        else
+        {
+            Console.WriteLine("Action not answered yet: " + action);
+            response = new DEObjectData();
+        }
+
+        session.lastRequestIndex = requestIndex;
+        session.lastResponse = session.serverRC4.EncodeWithChecksum(response, -1, requestIndex).ToBytes();
+        return session.lastResponse;
+    }
+
+    static byte[] Refuse(ref int status, int code, string reason)
+    {
+        Console.WriteLine("Refused: " + reason);
+        status = code;
+        return Encoding.UTF8.GetBytes(reason);
+    }
+
+    // The DEObjectData in the multipart field "d" that MWWW posts.
+    static DEObjectData ReadPayload(HttpListenerRequest request)
+    {
+        byte[] body;
+        using (MemoryStream stream = new MemoryStream())
+        {
+            request.InputStream.CopyTo(stream);
+            body = stream.ToArray();
+        }
+
+        string contentType = request.ContentType ?? "";
+        int boundaryAt = contentType.IndexOf("boundary=", StringComparison.Ordinal);
+        if (boundaryAt < 0)
+            return null;
+        string boundary = contentType.Substring(boundaryAt + 9).Trim('"');
+
+        string text = Encoding.Latin1.GetString(body);
+        int start = text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+        int end = text.LastIndexOf("\r\n--" + boundary + "--", StringComparison.Ordinal);
+        if (start < 4 || end <= start)
+            return null;
+
+        byte[] payload = new byte[end - start];
+        Array.Copy(body, start, payload, 0, payload.Length);
+        return DEObjectData.FromBytes(payload);
+    }
+
+    // Answers the client's public key with this session's secret and id and the server's public key.
+    DEObjectData NewSession(DEObjectData clientPublicKey)
+    {
+        DEObjectData serverPublicKey;
+        Session session = new Session();
+        RSA.GenerateKeyPair(1024, out serverPublicKey, out session.privateKey);
+
+        string rc4Secret = RC4.CreateSecret(204);
+        string sessionId = RC4.CreateSecret(32);
+        session.serverRC4 = new RC4(rc4Secret);
+        sessions[sessionId] = session;
+
+        DEObjectData info = new DEObjectData();
+        info.SetString("rc4Secret", rc4Secret);
+        info.SetString("sessionId", sessionId);
+        info.SetData("publicRSA", serverPublicKey);
+        return RSA.EncryptToTransferrableData(info, clientPublicKey, -1);
+    }
+
+    DEObjectData NewGame(DEObjectData request)
+    {
+        int worldId = firstWorldId;
+        while (File.Exists(TownPath(worldId)))
+            worldId++;
+        string playerKey = RC4.CreateSecret(32);
+        SaveTown(worldId, playerKey, NewTown(worldId));
+
+        DEObjectData response = new DEObjectData();
+        response.SetInt("worldId", worldId);
+        response.SetString("playerKey", playerKey);
+        response.SetBool("isPlayersFirstSession", true);
+        return response;
+    }
+
+    DEObjectData ServerStatus(DEObjectData request)
+    {
+        DEObjectData response = new DEObjectData();
+        response.SetBool("maintenance", false);
+        response.SetInt("gameVersion", clientGameVersion);
+        response.SetString("spreadsheet_android", "http://127.0.0.1:" + port + bundlePath);
+        response.SetString("spreadsheet_crc_android", Crc32(spreadsheetBundle).ToString(CultureInfo.InvariantCulture));
+        return response;
+    }
+
+    DEObjectData TimeCheck(DEObjectData request)
+    {
+        // The intro battle (load_intro) is not answered yet, so its A/B test is off.
+        DEObjectData off = new DEObjectData();
+        off.SetInt("value", 0);
+        DEObjectData introTest = new DEObjectData();
+        introTest.SetData("0", off);
+        DEObjectData abTests = new DEObjectData();
+        abTests.SetData("intro_enable", introTest);
+
+        DEObjectData response = new DEObjectData();
+        response.SetDate("serverDateTime", ServerTime.now);
+        response.SetData("gameSettings_new", settings.ToData());
+        response.SetData("abtestdata", abTests);
+        response.SetString("countryCode", RegionInfo.CurrentRegion.TwoLetterISORegionName);
+        return response;
+    }
+
+    DEObjectData RetrieveForEditing(DEObjectData request)
+    {
+        return LoadTown(request);
+    }
+
+    // Applies the batched commands to the stored town the way the client applied them.
+    DEObjectData EditAction(DEObjectData request)
+    {
+        DEObjectData townData = LoadTown(request);
+        if (townData == null)
+            return null;
+
+        DEGameState town = DEGameState.FromData(townData);
+        if (!town.ProcessMessages(request.GetData("data")))
+            Console.WriteLine("edit_action: not every command applied to world " + town.worldId);
+        SaveTown(town.worldId, request.GetString("playerKey"), town.ToData());
+
+        DEObjectData response = new DEObjectData();
+        response.SetData("currencySummary", town.CreateCurrencySummary());
+        return response;
+    }
+
+    DEObjectData RequestMessages(DEObjectData request)
+    {
+        DEObjectData response = new DEObjectData();
+        response.SetInt("lastSentId", request.GetInt("lastSentId"));
+        response.SetDate("toTime", ServerTime.now);
+        return response;
+    }
+
+    // Nobody's chat messages are kept yet, so there are none to give.
+    DEObjectData GetPublicMessages(DEObjectData request)
+    {
+        return new DEObjectData();
+    }
+
+    DEObjectData UserOffline(DEObjectData request)
+    {
+        Console.WriteLine("Player " + request.GetInt("worldId") + " went offline");
+        return new DEObjectData();
+    }
+
+    string TownPath(int worldId)
+    {
+        return Path.Combine(dataFolder, "town_" + worldId + ".txt");
+    }
+
+    static DEObjectData NewTown(int worldId)
+    {
+        DEGameState town = DEDefaultGameState.Create();
+        town.worldId = worldId;
+        return town.ToData();
+    }
+
+    // The requesting player's stored town (a new one if it has none), or null when the player key is not theirs.
+    DEObjectData LoadTown(DEObjectData request)
+    {
+        int worldId = request.GetInt("worldId");
+        string playerKey = request.GetString("playerKey");
+        string path = TownPath(worldId);
+        if (!File.Exists(path))
+            SaveTown(worldId, playerKey, NewTown(worldId));
+
+        string[] lines = File.ReadAllLines(path);
+        return lines[0] == playerKey ? DEObjectData.FromString(lines[1]) : null;
+    }
+
+    void SaveTown(int worldId, string playerKey, DEObjectData town)
+    {
+        File.WriteAllLines(TownPath(worldId), new[] { playerKey, town.ToString() });
+    }
+
+    byte[] BuildSpreadsheetBundle()
+    {
+        // TODO: in the Unity stand-in's AssetBundle format.
+        return new byte[0];
+    }
+
+    static uint Crc32(byte[] data)
+    {
+        uint crc = 0xFFFFFFFF;
+        foreach (byte b in data)
+        {
+            crc ^= b;
+            for (int k = 0; k < 8; k++)
+                crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+        }
+        return ~crc;
+    }
+}
