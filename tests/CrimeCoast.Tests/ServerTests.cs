@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Priralin;
+using UnityEngine;
+using Xunit;
+
+// Starts the game-server stand-in (stubs/GameServer) on the address the client's Config names, with its towns in a
+// fresh folder, and stops it after the tests.
+public class GameServerFixture : IDisposable
+{
+    readonly Process server;
+    readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastServerTests_" + Guid.NewGuid().ToString("N"));
+
+    public GameServerFixture()
+    {
+        ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+        info.Environment["CRIMECOAST_SERVER_DATA"] = dataFolder;
+        info.UseShellExecute = false;
+        info.RedirectStandardOutput = true;
+
+        ManualResetEventSlim listening = new ManualResetEventSlim();
+        server = new Process { StartInfo = info };
+        server.OutputDataReceived += (sender, e) =>
+        {
+            if (e.Data != null && e.Data.StartsWith("Game server stand-in on"))
+                listening.Set();
+        };
+        server.Start();
+        server.BeginOutputReadLine();
+        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the game server did not start");
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        server.WaitForExit();
+        Directory.Delete(dataFolder, true);
+    }
+}
+
+// The client's connection to the game server: the secure session, and requests answered from the stored towns.
+public class ServerTests : IClassFixture<GameServerFixture>
+{
+    readonly List<string> errors = new List<string>();
+
+    DEServerConnection Connect()
+    {
+        DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+        return connection;
+    }
+
+    void Pump(DEServerConnection connection, Func<bool> done)
+    {
+        DateTime giveUp = DateTime.Now.AddSeconds(60);
+        while (!done() && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        Assert.True(done());
+    }
+
+    DEObjectData Send(DEServerConnection connection, DEServerRequest request)
+    {
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        Pump(connection, () => response != null);
+        return response;
+    }
+
+    static DEServerRequest Request(string action)
+    {
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        return request;
+    }
+
+    [Fact]
+    public void Handshake_completes_and_timecheck_sets_the_server_time()
+    {
+        DEServerConnection connection = Connect();
+        new DEBootProcess(connection).RequestTimeFromServer();
+        Send(connection, Request("request_messages")); // answered after the timecheck
+
+        Assert.True(connection.SessionEstablished());
+        Assert.True(ServerTime.hasTime);
+        Assert.True(Math.Abs((ServerTime.now - DateTime.UtcNow).TotalMinutes) < 1);
+        Assert.NotNull(DE.settings);
+    }
+
+    [Fact]
+    public void A_command_sent_in_an_edit_action_batch_is_in_the_next_retrieved_town()
+    {
+        DEServerConnection connection = Connect();
+        DEObjectData newGame = Send(connection, Request("new_game"));
+        int worldId = newGame.GetInt("worldId");
+        PlayerPrefs.SetInt("HomeTownID", worldId);
+        PlayerPrefs.SetString("playerKey", newGame.GetString("playerKey"));
+
+        DEObjectData command = new DEObjectData();
+        command.SetString("id", "setPlayerName");
+        command.SetString("playerName", "Tester");
+        DEObjectData batch = new DEObjectData();
+        batch.SetData("0", command);
+        DEServerRequest edit = Request("edit_action");
+        edit.SetString("worldId", worldId.ToString());
+        edit.SetData("data", batch);
+        Send(connection, edit);
+
+        DEServerRequest retrieve = Request("retrieve_for_editing");
+        retrieve.SetInt("worldId", worldId);
+        DEGameState town = DEGameState.FromData(Send(connection, retrieve));
+
+        Assert.Equal(worldId, town.worldId);
+        Assert.Equal("Tester", town.playerName);
+    }
+
+    [Fact]
+    public void An_RC4_message_with_a_wrong_checksum_is_refused()
+    {
+        RC4 rc4 = new RC4(RC4.CreateSecret(204));
+        DEObjectData data = new DEObjectData();
+        data.SetString("action", "timecheck");
+        DEObjectData encoded = rc4.EncodeWithChecksum(data, -1, 5);
+        string checksum;
+
+        Assert.Equal("timecheck", rc4.DecodeWithChecksum(encoded, out checksum, -1).GetString("action"));
+        Assert.Null(new RC4(RC4.CreateSecret(204)).DecodeWithChecksum(encoded, out checksum, -1));
+
+        encoded.SetInt("I", 6);
+        Assert.Null(rc4.DecodeWithChecksum(encoded, out checksum, -1));
+
+        encoded.SetInt("I", 5);
+        encoded.SetString("C", new string('0', 32));
+        Assert.Null(rc4.DecodeWithChecksum(encoded, out checksum, -1));
+    }
+}
