@@ -53,6 +53,9 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
+            for (int i = 0; i < buttons.Length; i++) buttonsPrev[i] = buttons[i];
+            keysPrev.Clear();
+            keysPrev.UnionWith(keys);
             mouse = fedMouse;
             for (int i = 0; i < buttons.Length; i++) buttons[i] = fedButtons[i];
             keys.Clear();
@@ -78,13 +81,6 @@ namespace UnityEngine
             fedAxes.Clear();
             frameString = fedString;
             fedString = "";
-        }
-
-        internal static void EndFrame()
-        {
-            for (int i = 0; i < buttons.Length; i++) buttonsPrev[i] = buttons[i];
-            keysPrev.Clear();
-            keysPrev.UnionWith(keys);
         }
 
         // ---- read by the game ----

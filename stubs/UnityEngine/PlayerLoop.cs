@@ -60,7 +60,7 @@ namespace UnityEngine
                     foreach (Coroutine c in mb.m_coroutines.ToArray()) c.Step(Coroutine.Phase.Update);
                 foreach (MonoBehaviour mb in ActiveBehaviours()) if (Alive(mb)) SendMessageTo(mb, "LateUpdate", null);
 
-                foreach (Camera cam in Camera.allCameras) if (cam.isActiveAndEnabled && cam.targetTexture == null) cam.Render();
+                foreach (Camera cam in Camera.allCameras) if (cam.isActiveAndEnabled) cam.Render();
                 foreach (MonoBehaviour mb in ActiveBehaviours()) if (Alive(mb)) SendMessageTo(mb, "OnGUI", null);
 
                 foreach (MonoBehaviour mb in ActiveBehaviours())
@@ -69,7 +69,6 @@ namespace UnityEngine
                     mb.m_coroutines.RemoveAll(c => c.done);
                 }
                 RunDestroys(false);
-                Input.EndFrame();
             }
             finally { inFrame = false; }
 
@@ -157,7 +156,6 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
-            if (!inFrame && delay <= 0) RunDestroys(false);
         }
 
         static void RunDestroys(bool all)

@@ -215,14 +215,70 @@ namespace UnityEngine
                     SetPixel(destX + x, destY + y, fill);
         }
 
-        /// <summary>Reads the image size from PNG or JPEG data (pixels stay blank: nothing is drawn).</summary>
+        /// <summary>Loads PNG data (8-bit grey, grey+alpha, RGB or RGBA, not interlaced: pixels and size); for other
+        /// PNG kinds and JPEG only the size is read and the pixels stay blank (nothing is drawn anyway).</summary>
         public bool LoadImage(byte[] data)
         {
             int iw, ih;
             if (!ImageSize(data, out iw, out ih)) return false;
             w = iw; h = ih;
-            pixels = new Color[w * h];
+            pixels = DecodePng(data, w, h) ?? new Color[w * h];
             return true;
+        }
+        public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
+
+        static Color[] DecodePng(byte[] d, int width, int height)
+        {
+            if (d.Length < 33 || d[0] != 0x89 || d[1] != 'P') return null;
+            int depth = d[24], type = d[25], interlace = d[28];
+            int channels = type == 0 ? 1 : type == 2 ? 3 : type == 4 ? 2 : type == 6 ? 4 : 0;
+            if (depth != 8 || channels == 0 || interlace != 0) return null;
+            MemoryStream idat = new MemoryStream();
+            for (int at = 8; at + 8 <= d.Length;)
+            {
+                int len = (d[at] << 24) | (d[at + 1] << 16) | (d[at + 2] << 8) | d[at + 3];
+                string type4 = System.Text.Encoding.ASCII.GetString(d, at + 4, 4);
+                if (type4 == "IDAT") idat.Write(d, at + 8, len);
+                at += 12 + len;
+            }
+            idat.Position = 0;
+            int stride = width * channels;
+            byte[] raw = new byte[(stride + 1) * height];
+            using (ZLibStream zs = new ZLibStream(idat, CompressionMode.Decompress))
+            {
+                int read = 0, n;
+                while (read < raw.Length && (n = zs.Read(raw, read, raw.Length - read)) > 0) read += n;
+                if (read < raw.Length) return null;
+            }
+            byte[] prev = new byte[stride], cur = new byte[stride];
+            Color[] result = new Color[width * height];
+            for (int row = 0; row < height; row++)
+            {
+                int filter = raw[row * (stride + 1)];
+                Array.Copy(raw, row * (stride + 1) + 1, cur, 0, stride);
+                for (int i = 0; i < stride; i++)
+                {
+                    int a = i >= channels ? cur[i - channels] : 0, b = prev[i], c = i >= channels ? prev[i - channels] : 0;
+                    int add = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? Paeth(a, b, c) : 0;
+                    cur[i] = (byte)(cur[i] + add);
+                }
+                int y = height - 1 - row;   // PNG rows go top-down; Unity's row 0 is the bottom
+                for (int x = 0; x < width; x++)
+                {
+                    int o = x * channels;
+                    float r, g, bl, al = 1f;
+                    if (channels <= 2) { r = g = bl = cur[o] / 255f; if (channels == 2) al = cur[o + 1] / 255f; }
+                    else { r = cur[o] / 255f; g = cur[o + 1] / 255f; bl = cur[o + 2] / 255f; if (channels == 4) al = cur[o + 3] / 255f; }
+                    result[y * width + x] = new Color(r, g, bl, al);
+                }
+                byte[] t = prev; prev = cur; cur = t;
+            }
+            return result;
+        }
+        static int Paeth(int a, int b, int c)
+        {
+            int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
         }
 
         static bool ImageSize(byte[] d, out int width, out int height)

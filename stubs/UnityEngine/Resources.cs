@@ -9,8 +9,11 @@
 //   .png .jpg .jpeg .tga .psd .gif .bmp                         -> Texture2D (PNG size read from its header)
 //   .wav .ogg .mp3 .aif .aiff                                   -> AudioClip (blank: nothing plays)
 //   .mat                                                        -> Material (first line: shader name, optional)
-//   .prefab                                                     -> GameObject prefab; each line names a component
-//                                                                  type to add (e.g. "Camera", "ThumbnailCamera"); '#' starts a comment
+//   .prefab                                                     -> GameObject prefab, one line each ('#' starts a comment):
+//        a component type to add, e.g. "Camera" or "ThumbnailCamera" (UnityEngine or game type, by name);
+//        or "Type.property = value" to set a property/field of that component, e.g. "Camera.orthographic = true",
+//        "Camera.targetTexture = 256 256 24" (a RenderTexture: width height depth), "Transform.localScale = 1 1 1";
+//        values: bool, number, enum name, string, "x y [z]" vectors, "r g b [a]" colours.
 //   .placeholder (usually empty) or any other extension         -> a blank object: the type named on its first
 //       line if any (GameObject, AudioClip, Texture2D, Material, TextAsset, ...), else by folder: Audio/ -> AudioClip,
 //       Atlases/ or Textures/ -> Texture2D, Materials/ or _GC/ -> Material, anything else -> GameObject prefab.
@@ -193,11 +196,37 @@ namespace UnityEngine
             {
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
+                if (line.Contains("=")) { SetPrefabValue(go, line); continue; }
                 Type t = FindType(line);
                 if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogError("Resources: unknown component type '" + line + "' in prefab " + name); continue; }
                 go.AddComponent(t);
             }
             return go;
+        }
+
+        static void SetPrefabValue(GameObject go, string line)
+        {
+            int eq = line.IndexOf('='), dot = line.LastIndexOf('.', eq);
+            string typeName = line.Substring(0, Math.Max(dot, 0)).Trim(), member = line.Substring(dot + 1, eq - dot - 1).Trim(), text = line.Substring(eq + 1).Trim();
+            Type t = dot > 0 ? FindType(typeName) : null;
+            Component c = t != null ? go.GetComponent(t) : null;
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            var prop = c != null ? c.GetType().GetProperty(member, flags) : null;
+            var field = c != null && prop == null ? c.GetType().GetField(member, flags) : null;
+            Type vt = prop != null ? prop.PropertyType : field != null ? field.FieldType : null;
+            if (vt == null) { Debug.LogError("Resources: cannot set '" + line + "' in prefab " + go.name); return; }
+            float[] n = text.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => { float f; return float.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f) ? f : 0f; }).ToArray();
+            object v;
+            if (vt == typeof(bool)) v = bool.Parse(text);
+            else if (vt == typeof(string)) v = text;
+            else if (vt.IsEnum) v = Enum.Parse(vt, text);
+            else if (vt == typeof(Vector2)) v = new Vector2(n[0], n[1]);
+            else if (vt == typeof(Vector3)) v = new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0);
+            else if (vt == typeof(Color)) v = new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1);
+            else if (vt == typeof(RenderTexture)) v = new RenderTexture((int)n[0], (int)n[1], n.Length > 2 ? (int)n[2] : 0);
+            else v = Convert.ChangeType(text, vt, System.Globalization.CultureInfo.InvariantCulture);
+            if (prop != null) prop.SetValue(c, v); else field.SetValue(c, v);
         }
 
         internal static Type FindType(string name)
