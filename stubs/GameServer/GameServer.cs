@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using Priralin;
@@ -318,10 +319,18 @@ public class GameServer
         File.WriteAllLines(TownPath(worldId), new[] { playerKey, town.ToString() });
     }
 
-    byte[] BuildSpreadsheetBundle()
+    // Resources/Spreadsheets as an asset bundle in the Unity stand-in's format: a zip of Spreadsheets/<name>.txt.
+    static byte[] BuildSpreadsheetBundle()
     {
-        // TODO: in the Unity stand-in's AssetBundle format.
-        return new byte[0];
+        using (MemoryStream stream = new MemoryStream())
+        {
+            using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "Spreadsheets")))
+                    zip.CreateEntryFromFile(file, "Spreadsheets/" + Path.GetFileName(file));
+            }
+            return stream.ToArray();
+        }
     }
 
     static uint Crc32(byte[] data)

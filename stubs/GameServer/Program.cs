@@ -11,6 +11,7 @@ public static class Program
         string dataFolder = args.Length > 1 ? args[1] : Environment.GetEnvironmentVariable("CRIMECOAST_SERVER_DATA");
         if (string.IsNullOrEmpty(dataFolder))
             dataFolder = Path.Combine(AppContext.BaseDirectory, "ServerData");
+        Environment.SetEnvironmentVariable("UNITY_DATA_DIR", dataFolder); // the game code's PlayerPrefs, apart from a client's
 
         new GameServer(port, dataFolder).Run();
     }
