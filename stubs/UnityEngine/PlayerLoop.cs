@@ -14,6 +14,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -125,19 +126,24 @@ namespace UnityEngine
             if (mb.enabled && !mb.m_destroyed) SendMessageTo(mb, "OnEnable", null);
         }
 
-        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
-        /// <summary>Calls the named message method (any access, 0 or 1 parameter) if the component has one.</summary>
+        /// <summary>Calls the named message method of a MonoBehaviour (any access; with no parameter, or with one
+        /// when an argument is given) if it has one.</summary>
         internal static object SendMessageTo(Component c, string name, object arg)
         {
+            if (!(c is MonoBehaviour)) return null;
             Type type = c.GetType();
-            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+            string key = type.AssemblyQualifiedName + "|" + name + "|" + (arg != null);
             MethodInfo m;
             if (!methods.TryGetValue(key, out m))
             {
                 for (Type t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethodDefinition) { m = mi; break; }
+                {
+                    MethodInfo[] candidates = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(mi => mi.Name == name && !mi.IsGenericMethodDefinition && mi.GetParameters().Length <= 1).ToArray();
+                    m = candidates.FirstOrDefault(mi => mi.GetParameters().Length == (arg != null ? 1 : 0)) ?? candidates.FirstOrDefault();
+                }
                 methods[key] = m;
             }
             if (m == null) return null;
