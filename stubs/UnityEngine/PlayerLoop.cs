@@ -226,7 +226,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string dataDir;
         internal static bool quitAsked;
 
         /// <summary>
@@ -250,19 +249,15 @@ namespace UnityEngine
         public static string unityVersion { get { return "5.6.0f3"; } }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        /// <summary>The data folder: env var UNITY_DATA_DIR, else ./data under the current directory.</summary>
+        /// <summary>The data folder: env var UNITY_DATA_DIR, else ./data under the current directory (read on each use).</summary>
         public static string persistentDataPath
         {
             get
             {
-                if (dataDir == null)
-                {
-                    string d = Environment.GetEnvironmentVariable("UNITY_DATA_DIR");
-                    if (string.IsNullOrEmpty(d)) d = Path.Combine(Directory.GetCurrentDirectory(), "data");
-                    Directory.CreateDirectory(d);
-                    dataDir = Path.GetFullPath(d);
-                }
-                return dataDir;
+                string d = Environment.GetEnvironmentVariable("UNITY_DATA_DIR");
+                if (string.IsNullOrEmpty(d)) d = Path.Combine(Directory.GetCurrentDirectory(), "data");
+                Directory.CreateDirectory(d);
+                return Path.GetFullPath(d);
             }
         }
         public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "Cache"); Directory.CreateDirectory(p); return p; } }
@@ -335,17 +330,18 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        static string deviceId;
-        /// <summary>A random id made once and kept in the data folder (device_id.txt).</summary>
+        static string deviceId, deviceIdFile;
+        /// <summary>A random id made once per data folder and kept there (device_id.txt).</summary>
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (deviceId == null)
+                string file = Path.Combine(Application.persistentDataPath, "device_id.txt");
+                if (deviceId == null || deviceIdFile != file)
                 {
-                    string file = Path.Combine(Application.persistentDataPath, "device_id.txt");
-                    if (File.Exists(file)) deviceId = File.ReadAllText(file).Trim();
-                    if (string.IsNullOrEmpty(deviceId))
+                    deviceIdFile = file;
+                    deviceId = File.Exists(file) ? File.ReadAllText(file).Trim() : "";
+                    if (deviceId.Length == 0)
                     {
                         deviceId = Guid.NewGuid().ToString("N");
                         File.WriteAllText(file, deviceId);

@@ -70,20 +70,21 @@ namespace UnityEngine
             File.Move(tmp, file, true);
         }
 
-        static void Set(string key, object value) { Values[key] = value; Write(); }
+        static readonly object sync = new object();
+        static void Set(string key, object value) { lock (sync) { Values[key] = value; Write(); } }
 
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static int GetInt(string key, int defaultValue) { object v; return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
+        public static int GetInt(string key, int defaultValue) { object v; lock (sync) Values.TryGetValue(key, out v); return v is int ? (int)v : defaultValue; }
         public static int GetInt(string key) { return GetInt(key, 0); }
-        public static float GetFloat(string key, float defaultValue) { object v; return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
+        public static float GetFloat(string key, float defaultValue) { object v; lock (sync) Values.TryGetValue(key, out v); return v is float ? (float)v : defaultValue; }
         public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static string GetString(string key, string defaultValue) { object v; return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
+        public static string GetString(string key, string defaultValue) { object v; lock (sync) Values.TryGetValue(key, out v); return v is string ? (string)v : defaultValue; }
         public static string GetString(string key) { return GetString(key, ""); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Write(); }
-        public static void DeleteAll() { Values.Clear(); Write(); }
-        public static void Save() { if (Values != null) Write(); }
+        public static bool HasKey(string key) { lock (sync) return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { lock (sync) if (Values.Remove(key)) Write(); }
+        public static void DeleteAll() { lock (sync) { Values.Clear(); Write(); } }
+        public static void Save() { lock (sync) if (Values != null) Write(); }
     }
 }
