@@ -987,7 +987,7 @@ public class GameScreen_Town_Home : GameScreen_Town_Editor
 			{
 				GameScreen_Boot.GoTo();
 			};
-			List<UIHandler_PopUpCloser> list = Game.uiSafeArea.FindHandlers<UIHandler_PopUpCloser>(recursive: true);
+			List<UIHandler_PopUpCloser> list = Game.uiSafeArea.FindHandlers<UIHandler_PopUpCloser>(recursively: true);
 			for (int num = 0; list != null && num < list.Count; num++)
 			{
 				list[num].StartClosingAnimation(true);

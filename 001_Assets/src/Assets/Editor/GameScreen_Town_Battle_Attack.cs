@@ -597,9 +597,9 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
             handler.RenewTimer();
         }
 
-        if (Map.mapRoot.FindControl<UIControl_DrawCall>(id, recursiveForInfosByName: false) == null)
+        if (Map.mapRoot.FindControl<UIControl_DrawCall>(id, recursive: false) == null)
         {
-            Map.mapRoot.Add(deployableArea, selectKeywords: true);
+            Map.mapRoot.Add(deployableArea, realign: true);
         }
 
         UserMessages.ReportId("cant_deploy_here");

@@ -41,7 +41,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
         Game.uiSafeArea.Add(container);
 
-        UIHandler_CityPlannerLayoutSelector.UpdateCardColors(container.FindControl<UIControl_Container>("card_0", deep: true));
+        UIHandler_CityPlannerLayoutSelector.UpdateCardColors(container.FindControl<UIControl_Container>("card_0", recursive: true));
 
         Analytics.LogScreen("cityPlannerSelector");
 
@@ -58,8 +58,8 @@ public class GameScreen_CityPlannerSelector : GameScreen
     private void Setup(UIControl_Container container)
     {
         // Top row
-        container.FindControl<UIControl_Container>("sps_close_button", deep: true)
-            .FindControl<UIControl_Button>(deep: true)
+        container.FindControl<UIControl_Container>("sps_close_button", recursive: true)
+            .FindControl<UIControl_Button>(recursive: true)
             .AddHandler(onClick: _ =>
             {
                 GoHome();
@@ -72,7 +72,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
     {
         // Update button enabled states
         // Edit button
-        container.FindControl<UIControl_Container>("button_edit", deep: true)
+        container.FindControl<UIControl_Container>("button_edit", recursive: true)
             .AddHandler(evaluate: owner =>
             {
                 SetButtonEnabled(
@@ -83,8 +83,8 @@ public class GameScreen_CityPlannerSelector : GameScreen
                               );
                 return true;
             });
-        container.FindControl<UIControl_Container>("button_edit", deep: true)
-            .FindControl<UIControl_Button>(deep: true)
+        container.FindControl<UIControl_Container>("button_edit", recursive: true)
+            .FindControl<UIControl_Button>(recursive: true)
             .AddHandler(onClick: owner =>
             {
                 if (!UIGroupState.layoutEditorSelectorCopyMode)
@@ -93,7 +93,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
                 }
             });
         // Copy button
-        container.FindControl<UIControl_Container>("button_copy", deep: true)
+        container.FindControl<UIControl_Container>("button_copy", recursive: true)
             .AddHandler(evaluate: owner =>
             {
                 SetButtonEnabled(
@@ -104,14 +104,14 @@ public class GameScreen_CityPlannerSelector : GameScreen
                               );
                 return true;
             });
-        container.FindControl<UIControl_Container>("button_copy", deep: true)
-            .FindControl<UIControl_Button>(deep: true)
+        container.FindControl<UIControl_Container>("button_copy", recursive: true)
+            .FindControl<UIControl_Button>(recursive: true)
             .AddHandler(onClick: owner =>
             {
                 SetCopyMode(!UIGroupState.layoutEditorSelectorCopyMode);
             });
         // Use button
-        container.FindControl<UIControl_Container>("button_use", deep: true)
+        container.FindControl<UIControl_Container>("button_use", recursive: true)
             .AddHandler(evaluate: owner =>
             {
                 SetButtonEnabled(
@@ -124,8 +124,8 @@ public class GameScreen_CityPlannerSelector : GameScreen
                               );
                 return true;
             });
-        container.FindControl<UIControl_Container>("button_use", deep: true)
-            .FindControl<UIControl_Button>(deep: true)
+        container.FindControl<UIControl_Container>("button_use", recursive: true)
+            .FindControl<UIControl_Button>(recursive: true)
             .AddHandler(onClick: owner =>
             {
                 if (!UIGroupState.layoutEditorSelectorCopyMode)
@@ -142,23 +142,23 @@ public class GameScreen_CityPlannerSelector : GameScreen
         {
             int destinationIndex = i;
 
-            UIControl_Container layoutSelectorCard = container.FindControl<UIControl_Container>("card_" + i, deep: true);
-            layoutSelectorCard.FindControl<UIControl_Label>("text_title", deep: true).text
+            UIControl_Container layoutSelectorCard = container.FindControl<UIControl_Container>("card_" + i, recursive: true);
+            layoutSelectorCard.FindControl<UIControl_Label>("text_title", recursive: true).text
                 = UIText.Get("city_number", (i + 1).ToString());
 
-            layoutSelectorCard.FindControl<UIControl_DrawCall>("thumbnailDrawCall", deep: true)
+            layoutSelectorCard.FindControl<UIControl_DrawCall>("thumbnailDrawCall", recursive: true)
                 .AddHandler(evaluate: owner =>
                 {
                     if (thumbnails[destinationIndex] != null && ((UIControl_DrawCall)owner).uniqueMaterial.mainTexture != thumbnails[destinationIndex])
                     {
                         ((UIControl_DrawCall)owner).uniqueMaterial.mainTexture = thumbnails[destinationIndex];
                     }
-                    ((UIControl_Container)owner).FindControl<UIControl_Sprite>(deep: true).visible = thumbnails[destinationIndex] != null;
+                    ((UIControl_Container)owner).FindControl<UIControl_Sprite>(recursive: true).visible = thumbnails[destinationIndex] != null;
 
                     return true;
                 });
 
-            layoutSelectorCard.FindControl<UIControl_Button>(deep: true)
+            layoutSelectorCard.FindControl<UIControl_Button>(recursive: true)
                 .AddHandler(onClick: o =>
                 {
                     if (!UIGroupState.layoutEditorSelectorCopyMode)
@@ -182,7 +182,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
                             // Cleanup
                             SetCopyMode(false);
                             UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex = destinationIndex;
-                            UIHandler_CityPlannerLayoutSelector.UpdateCardColors(container.FindControl<UIControl_Container>("card_0", deep: true));
+                            UIHandler_CityPlannerLayoutSelector.UpdateCardColors(container.FindControl<UIControl_Container>("card_0", recursive: true));
                             canLayoutBeUsed[UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex] = IsLayoutReadyToBeUsed(UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex);
                         };
 
@@ -208,13 +208,13 @@ public class GameScreen_CityPlannerSelector : GameScreen
     private void SetCopyMode(bool copyMode)
     {
         UIGroupState.layoutEditorSelectorCopyMode = copyMode;
-        container.FindControl<UIControl_Container>("button_use", deep: true).visible = !copyMode;
-        container.FindControl<UIControl_Container>("button_use", deep: true).FindControl<UIControl_Button>(deep: true).enabled = !copyMode;
-        container.FindControl<UIControl_Container>("button_edit", deep: true).visible = !copyMode;
-        container.FindControl<UIControl_Container>("button_edit", deep: true).FindControl<UIControl_Button>(deep: true).enabled = !copyMode;
+        container.FindControl<UIControl_Container>("button_use", recursive: true).visible = !copyMode;
+        container.FindControl<UIControl_Container>("button_use", recursive: true).FindControl<UIControl_Button>(recursive: true).enabled = !copyMode;
+        container.FindControl<UIControl_Container>("button_edit", recursive: true).visible = !copyMode;
+        container.FindControl<UIControl_Container>("button_edit", recursive: true).FindControl<UIControl_Button>(recursive: true).enabled = !copyMode;
         // Update copy button
-        container.FindControl<UIControl_Container>("button_copy", deep: true).SetTextInChildLabels(copyMode ? UIText.Get("cancel") : UIText.Get("copy"));
-        container.FindControl<UIControl_Container>("button_copy", deep: true).FindControl<UIControl_Sprite>("button_background", deep: true).MakeInfoUnique().SetColor(copyMode ? Color.red : UIColor.green);
+        container.FindControl<UIControl_Container>("button_copy", recursive: true).SetTextInChildLabels(copyMode ? UIText.Get("cancel") : UIText.Get("copy"));
+        container.FindControl<UIControl_Container>("button_copy", recursive: true).FindControl<UIControl_Sprite>("button_background", recursive: true).MakeInfoUnique().SetColor(copyMode ? Color.red : UIColor.green);
         // Update copy arrows
         if (copyMode)
         {
@@ -230,10 +230,10 @@ public class GameScreen_CityPlannerSelector : GameScreen
     {
         for (int i = 0; i < 3; i++)
         {
-            var cityCardContainer = container.FindControl<UIControl_Container>("card_" + i, deep: true);
+            var cityCardContainer = container.FindControl<UIControl_Container>("card_" + i, recursive: true);
             if (i == UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex) // Copying to itself is a lame action
             {
-                cityCardContainer.FindControl<UIControl_Button>(deep: true).enabled = false;
+                cityCardContainer.FindControl<UIControl_Button>(recursive: true).enabled = false;
             }
             else
             {
@@ -246,25 +246,25 @@ public class GameScreen_CityPlannerSelector : GameScreen
     {
         for (int i = 0; i < 3; i++)
         {
-            var cityCardContainer = container.FindControl<UIControl_Container>("card_" + i, deep: true);
-            cityCardContainer.FindControl<UIControl_Button>(deep: true).enabled = true;
+            var cityCardContainer = container.FindControl<UIControl_Container>("card_" + i, recursive: true);
+            cityCardContainer.FindControl<UIControl_Button>(recursive: true).enabled = true;
             IntroEvent.StopIndicatingButton("card_" + i, "tutorialArrow_Down", 0, false);
         }
     }
 
     private void SetButtonEnabled(UIControl owner, bool enabledTarget)
     {
-        var button = (owner as UIControl_Container).FindControl<UIControl_Button>(deep: true);
+        var button = (owner as UIControl_Container).FindControl<UIControl_Button>(recursive: true);
         if (enabledTarget && !button.enabled)
         {
             button.enabled = true;
-            (owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", deep: true).MakeInfoUnique().SetColor(Color.green);
+            (owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", recursive: true).MakeInfoUnique().SetColor(Color.green);
             container.Realign();
         }
         else if (!enabledTarget && button.enabled)
         {
             button.enabled = false;
-            (owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", deep: true).MakeInfoUnique().SetColor(Color.gray);
+            (owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", recursive: true).MakeInfoUnique().SetColor(Color.gray);
             container.Realign();
         }
     }

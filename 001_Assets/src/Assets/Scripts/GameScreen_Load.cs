@@ -18,9 +18,9 @@ public class GameScreen_Load : GameScreen
         loadedData = null;
         GameScreen_Load.nextScreenId = nextScreenId;
         GameScreen_Load.serverRequest = serverRequest;
-        if (Game.uiSafeArea.FindControl<UIControl_Container>("splashScreen", deep: true) == null)
+        if (Game.uiSafeArea.FindControl<UIControl_Container>("splashScreen", recursive: true) == null)
         {
-            if (Game.uiSafeArea.FindControl<UIControl_Container>("transitionScreen", deep: true) == null)
+            if (Game.uiSafeArea.FindControl<UIControl_Container>("transitionScreen", recursive: true) == null)
             {
                 UIControl_DrawCall transitionScreenContainer = Game.uiSafeArea.Add(
                         UISystem.CreateControl<UIControl_DrawCall>(
@@ -35,7 +35,7 @@ public class GameScreen_Load : GameScreen
 
                 if (transitionScreenContainer != null && Game.isMimemexVersion)
                 {
-                    transitionScreenContainer.FindControl<UIControl_Sprite>("logo", deep: true).MakeInfoUnique()
+                    transitionScreenContainer.FindControl<UIControl_Sprite>("logo", recursive: true).MakeInfoUnique()
                         .spriteId = "game_logo_mimemex";
                 }
             }

@@ -254,7 +254,7 @@ public class UI_ChatPanel
 			scrollPaneStatePrev.allAppliedTranslation = translationAmt;
 
 			var notify = UISystem.CreateControl("chat_message_notify");
-			this.panel.Add(notify, immediateWithLayout:true);
+			this.panel.Add(notify, realign:true);
 		}
 
 		this.lastMessageHashCode = _chatClient.lastMessage.GetHashCode();

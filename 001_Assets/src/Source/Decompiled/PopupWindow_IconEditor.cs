@@ -10,7 +10,7 @@ public class PopupWindow_IconEditor
         
         UIControl_Container window = PopupWindows.CreatePopUpWindowWithContents(windowTitle, 100, 85, contents, null, canControlSound: false, 30, -1048f, 0, showUIX: true, useUIXSound: false, null, false);
         (((UIControl)window).FindHandler<UIHandler_PopUpCloser>()).onCloseDelegate = onWindowClosed;
-        (((UIControl)contents.FindControl<UIControl_Container>("image_container", mostDerived: true)).MakeInfoUnique()).size = "100%w," + heightPercentage + "%w";
+        (((UIControl)contents.FindControl<UIControl_Container>("image_container", recursive: true)).MakeInfoUnique()).size = "100%w," + heightPercentage + "%w";
         UIHandler_IconEditor_ItemSelector _h = ((UIControl)contents).FindHandler<UIHandler_IconEditor_ItemSelector>();
         if (_h != null)
         {
@@ -29,7 +29,7 @@ public class PopupWindow_IconEditor
         }
 
         UIHandler_EditorItem.UpdateControls(contents, iconEditorRoot);
-        ((contents.FindControl<UIControl_Container>("use_button", mostDerived: true).FindControl<UIControl_Button>())).AddHandler(null, c =>
+        ((contents.FindControl<UIControl_Container>("use_button", recursive: true).FindControl<UIControl_Button>())).AddHandler(null, c =>
         {
             DEIconDescriptor _iconDescriptor = iconEditorRoot.GetIconDescriptor();
             List<DECurrencyAmount> _totalCost = iconEditorRoot.GetTotalCostToUnlock(isElementUnlocked);

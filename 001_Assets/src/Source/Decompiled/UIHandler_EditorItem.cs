@@ -21,17 +21,17 @@ internal class UIHandler_EditorItem : UIControlHandler
 
     private void Init()
     {
-        if ((owner as UIControl_Container).FindControl<UIControl_Container>("btn_prev_sprite", mostDerived: true) != null)
+        if ((owner as UIControl_Container).FindControl<UIControl_Container>("btn_prev_sprite", recursive: true) != null)
         {
-            (((UIControl)(owner as UIControl_Container).FindControl<UIControl_Container>("btn_prev_sprite", mostDerived: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_PrevSpriteButton);
-            (((UIControl)(owner as UIControl_Container).FindControl<UIControl_Container>("btn_next_sprite", mostDerived: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_NextSpriteButton);
+            (((UIControl)(owner as UIControl_Container).FindControl<UIControl_Container>("btn_prev_sprite", recursive: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_PrevSpriteButton);
+            (((UIControl)(owner as UIControl_Container).FindControl<UIControl_Container>("btn_next_sprite", recursive: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_NextSpriteButton);
         }
 
-        UIControl_Container _colourAContainer = (owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", mostDerived: true);
+        UIControl_Container _colourAContainer = (owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", recursive: true);
         if (_colourAContainer != null)
         {
-            (((UIControl)_colourAContainer.FindControl<UIControl_Container>("btn_prev_colour", mostDerived: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_PrevColourButton);
-            (((UIControl)_colourAContainer.FindControl<UIControl_Container>("btn_next_colour", mostDerived: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_NextColourButton);
+            (((UIControl)_colourAContainer.FindControl<UIControl_Container>("btn_prev_colour", recursive: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_PrevColourButton);
+            (((UIControl)_colourAContainer.FindControl<UIControl_Container>("btn_next_colour", recursive: true).FindControl<UIControl_Button>())).AddHandler(null, Handle_NextColourButton);
         }
         RefreshControls();
     }
@@ -40,15 +40,15 @@ internal class UIHandler_EditorItem : UIControlHandler
     {
         if (selectedOption != null)
         {
-            if ((owner as UIControl_Container).FindControl<UIControl_Label>("selected_label", mostDerived: true) != null)
+            if ((owner as UIControl_Container).FindControl<UIControl_Label>("selected_label", recursive: true) != null)
             {
                 string _optionName = selectedOption.suffix;
-                (owner as UIControl_Container).FindControl<UIControl_Label>("selected_label", mostDerived: true).text = _optionName;
+                (owner as UIControl_Container).FindControl<UIControl_Label>("selected_label", recursive: true).text = _optionName;
             }
 
-            if ((owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", mostDerived: true) != null)
+            if ((owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", recursive: true) != null)
             {
-                UIControl_Sprite _coloursTarget = (owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", mostDerived: true).FindControl<UIControl_Sprite>("color_fill", mostDerived: true);
+                UIControl_Sprite _coloursTarget = (owner as UIControl_Container).FindControl<UIControl_Container>("colour_a", recursive: true).FindControl<UIControl_Sprite>("color_fill", recursive: true);
                 if (_coloursTarget != null)
                 {
                     (_coloursTarget.MakeInfoUnique()).SetColor(selectedOption.GetColor());
@@ -120,7 +120,7 @@ internal class UIHandler_EditorItem : UIControlHandler
         for (; i < _editingOptions.Count; ++i)
         {
             //Find existing panel - check it is the appropriate type.
-            UIControl_Container p = contents.FindControl<UIControl_Container>("edit_item_" + i, mostDerived: true);
+            UIControl_Container p = contents.FindControl<UIControl_Container>("edit_item_" + i, recursive: true);
 
             string newType = "editIcon_Item_Colour";
             if(_editingOptions[i].hasSiblings == false)
@@ -146,7 +146,7 @@ internal class UIHandler_EditorItem : UIControlHandler
                 //Recreate.
                 p = UISystem.CreateControl<UIControl_Container>(newType);
                 p.MakeInfoUnique().id = "edit_item_" + i;
-                contents.FindControl<UIControl_Grid>("innerGrid", mostDerived: true).Add<UIControl_Container>(p, realign: true);
+                contents.FindControl<UIControl_Grid>("innerGrid", recursive: true).Add<UIControl_Container>(p, realign: true);
                 _hasChanges = true;
             }
             UIHandler_EditorItem _h = p.FindHandler<UIHandler_EditorItem>();
@@ -158,7 +158,7 @@ internal class UIHandler_EditorItem : UIControlHandler
                 _h.RefreshControls();
             }
 
-            UIControl_Container _lock = p.FindControl<UIControl_Container>("lock", mostDerived: true);
+            UIControl_Container _lock = p.FindControl<UIControl_Container>("lock", recursive: true);
             UIHandler_IconEditor_ItemSelector _selector = contents.FindHandler<UIHandler_IconEditor_ItemSelector>();
             if (p != null && _selector != null && _lock != null)
             {
@@ -166,9 +166,9 @@ internal class UIHandler_EditorItem : UIControlHandler
                 _hasChanges = true;
             }
         }
-        while (contents.FindControl<UIControl_Container>("edit_item_" + i, mostDerived: true) != null)
+        while (contents.FindControl<UIControl_Container>("edit_item_" + i, recursive: true) != null)
         {
-            contents.FindControl<UIControl_Container>("edit_item_" + i, mostDerived: true).RemoveFromTree();
+            contents.FindControl<UIControl_Container>("edit_item_" + i, recursive: true).RemoveFromTree();
             _hasChanges = true;
         }
 

@@ -17,8 +17,8 @@ internal class UIHandler_IconEditor_ItemSelector : UIControlHandler
             this.contents = contents;
             this.root = root;
             RefreshControls();
-            (contents.FindControl<UIControl_Container>("btn_prev_element", mostDerived: true).FindControl<UIControl_Button>()).AddHandler(null, HandlePreviousOptionButton);
-            (contents.FindControl<UIControl_Container>("btn_next_element", mostDerived: true).FindControl<UIControl_Button>()).AddHandler(null, HandleNextOptionButton);
+            (contents.FindControl<UIControl_Container>("btn_prev_element", recursive: true).FindControl<UIControl_Button>()).AddHandler(null, HandlePreviousOptionButton);
+            (contents.FindControl<UIControl_Container>("btn_next_element", recursive: true).FindControl<UIControl_Button>()).AddHandler(null, HandleNextOptionButton);
         }
     }
 
@@ -61,7 +61,7 @@ internal class UIHandler_IconEditor_ItemSelector : UIControlHandler
 
     void RefreshControls()
     {
-        contents.FindControl<UIControl_Label>("option_text", mostDerived: true).text = UIText.Get(GetSelectedOption().parent.suffix);
+        contents.FindControl<UIControl_Label>("option_text", recursive: true).text = UIText.Get(GetSelectedOption().parent.suffix);
         RefreshCostControls();
     }
 
@@ -69,15 +69,15 @@ internal class UIHandler_IconEditor_ItemSelector : UIControlHandler
     {
         List<DECurrencyAmount> _totalCost = root.GetTotalCostToUnlock(isElementUnlocked);
 
-        UIControl_Container _costItems = contents.FindControl<UIControl_Container>("cost_items", mostDerived: true);
+        UIControl_Container _costItems = contents.FindControl<UIControl_Container>("cost_items", recursive: true);
         _costItems.RemoveAll();
 
         int i = 0;
         for (int count = 0; count < _totalCost.Count; ++count)
         {
             UIControl_Container _costItem = UISystem.CreateControl<UIControl_Container>("costGrid_Item");
-            (_costItem.FindControl<UIControl_Label>("costGrid_amount", mostDerived: true)).text = _totalCost[count].amount.ToString();
-            (_costItem.FindControl<UIControl_Sprite>("costGrid_type", mostDerived: true).MakeInfoUnique()).spriteId = _totalCost[count].iconName;
+            (_costItem.FindControl<UIControl_Label>("costGrid_amount", recursive: true)).text = _totalCost[count].amount.ToString();
+            (_costItem.FindControl<UIControl_Sprite>("costGrid_type", recursive: true).MakeInfoUnique()).spriteId = _totalCost[count].iconName;
             (_costItem.MakeInfoUnique()).offset = "0, -" + 3.25f * i + " %ss";
             _costItems.Add<UIControl_Container>(_costItem, realign: true);
             ++i;

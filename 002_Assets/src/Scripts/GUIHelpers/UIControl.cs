@@ -12,5 +12,15 @@ namespace Priralin
 		Continue = 0,
 		Abort = 1,
 		SkipBranch = 2,
+		Stop = Abort,
+		stopSearchSuccess = Abort,
+		Break = SkipBranch,
+		Prune = SkipBranch,
+		NoDescend = SkipBranch,
+		Visit = Continue,
+		Collect = Continue,
+		CONTINUE = Continue,
+		Descend = Continue,
+		visitSubTree_depthFirstOrder = Continue,
 	}
 }

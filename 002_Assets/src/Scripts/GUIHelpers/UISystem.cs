@@ -16,6 +16,32 @@ namespace Priralin
 
 		public static bool pixelPerfect = false;
 
+		static Rect _safeArea = new Rect(0, 0, Screen.width, Screen.height);
+
+		/// <summary>
+		/// The part of the screen the UI may use (the whole screen here).
+		/// </summary>
+		public static Rect safeArea
+		{
+			get { return _safeArea; }
+		}
+
+		public static bool hasSafeArea
+		{
+			get { return _safeArea.x != 0 || _safeArea.y != 0 || _safeArea.width != Screen.width || _safeArea.height != Screen.height; }
+		}
+
+		/// <summary>
+		/// Called once a frame after the UI tree was updated: follows changes of the screen size.
+		/// </summary>
+		public static void Update()
+		{
+			if (_safeArea.width != Screen.width || _safeArea.height != Screen.height)
+			{
+				_safeArea = new Rect(0, 0, Screen.width, Screen.height);
+			}
+		}
+
 		public static Rect MakePixelPerfect(Rect r)
 		{
 			if(pixelPerfect)

@@ -38,7 +38,7 @@ public class GameScreen_Town : GameScreen
             DEDebug.Log("World stats: " + world.gameStats.ToString());
         }
 
-        if (UISystem.qualitySetting == UISystemQualitySettings.HIGH)
+        if (UISystem.qualitySetting == UISystemQualitySettings.High)
         {
             UIControl vignette = UISystem.CreateControl<UIControl_DrawCall>("vignette_effect");
             if (vignette != null)

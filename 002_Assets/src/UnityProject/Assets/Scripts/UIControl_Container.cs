@@ -340,7 +340,7 @@ namespace Priralin
 			
 			BaseInit(info);
 			
-			ProcessAltSetups();
+			ProcessAltSetup();
 		}
 		
 		/// <summary>

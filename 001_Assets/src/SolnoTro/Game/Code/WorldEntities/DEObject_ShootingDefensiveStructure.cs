@@ -92,7 +92,7 @@ public abstract class DEObject_ShootingDefensiveStructure : DEObject_RangeDefens
 		float @float = spreadsheet.GetFloat("muzzleFlashScale", 1f);
 		uIControl_DrawCall.GetGameObject().transform.localScale = Vector3.one * @float;
 		uIControl_DrawCall.Update();
-		uIControl_DrawCall.parent.Remove(uIControl_DrawCall, free: false);
+		uIControl_DrawCall.parent.Remove(uIControl_DrawCall, callOnRemove: false);
 		uIControl_DrawCall.GetGameObject().AddComponent<SelfDestructFrames>().frames = 2;
 	}
 

@@ -1,0 +1,4 @@
+namespace Priralin
+{
+	public delegate VisitResult UIControlVisitorDel(UIControl control, int depth);
+}
