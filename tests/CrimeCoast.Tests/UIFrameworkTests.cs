@@ -1,0 +1,108 @@
+using System;
+using Priralin;
+using UnityEngine;
+using Xunit;
+
+// The Priralin UI framework: controls from XML templates, handlers named in the XML, buttons polling Input, UIText.
+public class UIFrameworkTests
+{
+    const string Xml =
+        "<ui><controls>" +
+        "<button id=\"uitest_checkbox\" size=\"100,50\" align=\"top left\" offset=\"10,20\" handlers=\"UIHandler_Checkbox\">" +
+        "<sprite id=\"checkbox_enabled\" visible=\"false\"/><sprite id=\"checkbox_disabled\"/>" +
+        "<label id=\"caption\" text=\"Off\"/>" +
+        "</button>" +
+        "<uitest_checkbox id=\"uitest_checkbox_moved\" offset=\"10,200\"><label id=\"caption\" text=\"Moved\"/></uitest_checkbox>" +
+        "<container id=\"uitest_modal\" interactionPriority=\"10\" align=\"top left\" size=\"100%,100%\"/>" +
+        "</controls></ui>";
+
+    static UIFrameworkTests()
+    {
+        Assert.True(UISystem.RegisterConfigFromXMLText(Xml));
+    }
+
+    [Fact]
+    public void ControlFromTemplateFindsChildrenAndXmlNamedHandler()
+    {
+        var box = UISystem.CreateControl<UIControl_Button>("uitest_checkbox_moved");
+        Assert.NotNull(box);
+        Assert.NotNull(box.FindControl<UIControl_Sprite>("checkbox_enabled"));
+        // the derived template overrides the base's child with the same id
+        Assert.Single(box.FindControls<UIControl_Label>());
+        Assert.Equal("Moved", box.FindControl<UIControl_Label>("caption").text);
+        var handler = box.FindHandler<UIHandler_Checkbox>();
+        Assert.NotNull(handler);
+        Assert.Same(box, handler.owner);
+
+        // a per-instance edit leaves the shared template alone
+        box.MakeInfoUnique().offset = "0,0";
+        Assert.Same(box.info, box.MakeInfoUnique());
+        Assert.Equal("10,200", UISystem.FindControlInfo("uitest_checkbox_moved").offset);
+
+        var root = new UI();
+        root.Add(box);
+        Assert.Equal(new Rect(0, 0, 100, 50), box.ComputeScreenRect());
+        handler.isChecked = true;
+        root.Update();
+        Assert.True(box.FindControl<UIControl_Sprite>("checkbox_enabled").visible);
+        Assert.False(box.FindControl<UIControl_Sprite>("checkbox_disabled").visible);
+    }
+
+    static void Tap(UI root, Vector2 screenPos)
+    {
+        Input.SetTouches(new Touch { position = new Vector2(screenPos.x, Screen.height - screenPos.y), phase = TouchPhase.Began });
+        root.Update();
+        Input.SetTouches(new Touch { position = new Vector2(screenPos.x, Screen.height - screenPos.y), phase = TouchPhase.Ended });
+        root.Update();
+        Input.SetTouches();
+        root.Update();
+    }
+
+    [Fact]
+    public void TapClicksButtonUnlessAModalPopupIsAboveIt()
+    {
+        var root = new UI();
+        var box = root.Add(UISystem.CreateControl<UIControl_Button>("uitest_checkbox"));
+        var handler = box.FindHandler<UIHandler_Checkbox>();
+        Rect r = box.ComputeScreenRect();
+        Assert.Equal(new Rect(10, 20, 100, 50), r);
+
+        var modal = root.Add(UISystem.CreateControl<UIControl_Container>("uitest_modal"));
+        root.Update();
+        Assert.Equal(10, root.currentInteractionPriority);
+        Tap(root, r.center);
+        Assert.False(handler.isChecked);
+
+        modal.RemoveFromTree();
+        Tap(root, new Vector2(r.xMax + 5, r.center.y));
+        Assert.False(handler.isChecked);
+        Tap(root, r.center);
+        Assert.True(handler.isChecked);
+    }
+
+    [Fact]
+    public void TextComesFromTheSpreadsheetInTheCurrentLanguageWithArguments()
+    {
+        var loader = Spreadsheet.loadStringFromResource;
+        Spreadsheet.loadStringFromResource = name =>
+            "id\ten\tde\n" +
+            "uitest_hello\tHello {0}, you have {1} cash\tHallo {0}, du hast {1} Geld\n" +
+            "uitest_only_en\tEnglish only\t\n";
+        var sheet = Spreadsheet.FromResourceName("Text_GameText");
+        Spreadsheet.loadStringFromResource = loader;
+
+        string language = "de";
+        UIText.Init(sheet, () => language);
+        Assert.Equal("Hallo Bob, du hast 1,500 Geld", UIText.Get("uitest_hello", "Bob", UIText.FormatNumber(1500)));
+        Assert.Equal("English only", UIText.Get("uitest_only_en"));
+        Assert.Equal("Hello Bob, you have 3 cash", UIText.GetInLanguage("uitest_hello", "en").Replace("{0}", "Bob").Replace("{1}", "3"));
+        Assert.False(UIText.HasText("uitest_missing"));
+        Assert.Equal("uitest_missing", UIText.Get("uitest_missing"));
+
+        var label = new UIControl_Label();
+        label.SetInfo(new UIControlInfo());
+        language = "en";
+        label.text = UIText.Get("uitest_hello", "Ann", 7);
+        Assert.Equal("Hello Ann, you have 7 cash", label.text);
+    }
+}
