@@ -12,7 +12,7 @@ public class UIFrameworkTests
         "<sprite id=\"checkbox_enabled\" visible=\"false\"/><sprite id=\"checkbox_disabled\"/>" +
         "<label id=\"caption\" text=\"Off\"/>" +
         "</button>" +
-        "<uitest_checkbox id=\"uitest_checkbox_moved\" offset=\"10,200\"><label id=\"caption\" text=\"Moved\"/></uitest_checkbox>" +
+        "<uitest_checkbox id=\"uitest_checkbox_moved\" offset=\"10,200\"><caption id=\"caption\" text=\"Moved\"/></uitest_checkbox>" +
         "<container id=\"uitest_modal\" interactionPriority=\"10\" align=\"top left\" size=\"100%,100%\"/>" +
         "</controls></ui>";
 
@@ -48,13 +48,16 @@ public class UIFrameworkTests
         Assert.False(box.FindControl<UIControl_Sprite>("checkbox_disabled").visible);
     }
 
-    static void Tap(UI root, Vector2 screenPos)
+    // a finger down on the point (screen pixels, y down as the UI counts) for one frame, then lifted
+    static void Tap(UI root, Vector2 p)
     {
-        Input.SetTouches(new Touch { position = new Vector2(screenPos.x, Screen.height - screenPos.y), phase = TouchPhase.Began });
+        Input.SetTouch(0, p.x, Screen.height - p.y);
+        PlayerLoop.Frame(1f / 60f);
         root.Update();
-        Input.SetTouches(new Touch { position = new Vector2(screenPos.x, Screen.height - screenPos.y), phase = TouchPhase.Ended });
+        Input.ReleaseTouch(0);
+        PlayerLoop.Frame(1f / 60f);
         root.Update();
-        Input.SetTouches();
+        PlayerLoop.Frame(1f / 60f);
         root.Update();
     }
 
