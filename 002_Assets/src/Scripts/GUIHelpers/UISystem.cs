@@ -32,10 +32,11 @@ namespace Priralin
 		}
 
 		/// <summary>
-		/// Called once a frame after the UI tree was updated: follows changes of the screen size.
+		/// Called once a frame after the UI tree was updated: follows changes of the screen size and orientation.
 		/// </summary>
 		public static void Update()
 		{
+			UIControlInfo.deviceOrientation = Screen.width >= Screen.height ? "landscape" : "portrait";
 			if (_safeArea.width != Screen.width || _safeArea.height != Screen.height)
 			{
 				_safeArea = new Rect(0, 0, Screen.width, Screen.height);

@@ -11,7 +11,8 @@ namespace Priralin
 	/// </summary>
 	public class UIControlInfo
 	{
-		public static string deviceOrientation = null;
+		/// <summary>The active alt_setup name: "landscape" or "portrait" (kept by UISystem.Update)</summary>
+		public static string deviceOrientation = Screen.width >= Screen.height ? "landscape" : "portrait";
 		public static Func<string, float> zOffsetFunc = null;
 
 		Dictionary<string, object> values = new Dictionary<string, object>();
@@ -204,7 +205,6 @@ namespace Priralin
 			{
 				names.Add(deviceOrientation);
 			}
-			names.Add(UISystem.qualitySetting == UISystemQualitySettings.Low ? "low_quality" : "high_quality");
 		}
 
 		public Color GetColor()
