@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Priralin;
 using UnityEngine;
 using Xunit;
@@ -13,11 +14,17 @@ public class UIFrameworkTests
         "<label id=\"caption\" text=\"Off\"/>" +
         "</button>" +
         "<uitest_checkbox id=\"uitest_checkbox_moved\" offset=\"10,200\"><caption id=\"caption\" text=\"Moved\"/></uitest_checkbox>" +
+        "<drawcall id=\"uitest_dc\" atlasId=\"uitest_atlas\" align=\"top left\" offset=\"100,50\" size=\"200,100\">" +
+        "<sprite id=\"icon\" spriteId=\"dot\" align=\"top left\" offset=\"10,10\"/><label id=\"name\" text=\"ab\" fontSize=\"20\"/>" +
+        "</drawcall>" +
         "<container id=\"uitest_modal\" interactionPriority=\"10\" align=\"top left\" size=\"100%,100%\"/>" +
         "</controls></ui>";
 
     static UIFrameworkTests()
     {
+        Assert.True(UISystem.RegisterAtlas(UITextureAtlas.CreateFromJson(
+            "{\"texturePath\":\"Assets/Resources/Atlases/uitestTexture.png\",\"sprites\":[" +
+            "{\"id\":\"dot\",\"minx\":0,\"miny\":0,\"maxx\":0.5,\"maxy\":0.5,\"originalWidth\":8,\"originalHeight\":8}]}"), "uitest_atlas"));
         Assert.True(UISystem.RegisterConfigFromXMLText(Xml));
     }
 
@@ -81,6 +88,30 @@ public class UIFrameworkTests
         Assert.False(handler.isChecked);
         Tap(root, r.center);
         Assert.True(handler.isChecked);
+    }
+
+    [Fact]
+    public void DrawCallGathersItsVisibleDrawablesIntoItsMesh()
+    {
+        var root = new UI();
+        var dc = root.Add(UISystem.CreateControl<UIControl_DrawCall>("uitest_dc"));
+        root.Update();
+        Mesh mesh = dc.GetGameObject().GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(new Vector3(100, 50, 0), dc.GetGameObject().transform.localPosition);
+        // the sprite's quad in the draw call's space, then one quad per letter of the label
+        Assert.Equal(new Vector3(10, 10, 0), mesh.vertices[0]);
+        Assert.Equal(new Vector3(18, 18, 0), mesh.vertices[3]);
+        Assert.Equal(new Vector2(0f, 0.5f), mesh.uv[0]);
+        Assert.Equal(new Vector2(0.5f, 0f), mesh.uv[3]);
+        Assert.True(mesh.vertices.Length >= 12 && mesh.triangles.Length >= 18);
+        Assert.Contains(mesh.vertices.Skip(4), v => v != mesh.vertices[3]);
+
+        dc.FindControl<UIControl_Label>("name").visible = false;
+        root.Update();
+        mesh = dc.GetGameObject().GetComponent<MeshFilter>().sharedMesh;
+        // only the sprite's quad is left (the buffers are padded with copies of the last element)
+        Assert.All(mesh.vertices.Skip(4), v => Assert.Equal(mesh.vertices[3], v));
+        dc.RemoveFromTree();
     }
 
     [Fact]

@@ -264,8 +264,6 @@ namespace Priralin
 			ForceUpdateGameObjectPosition();
 		}
 
-		List<string> attachedClips = new List<string>();
-
 		public Animation AttachAnimation(string clipResourcePath)
 		{
 			AnimationClip clip = Resources.Load(clipResourcePath) as AnimationClip;
@@ -275,31 +273,19 @@ namespace Priralin
 			{
 				anim = go.AddComponent<Animation>();
 			}
-			if (clip != null)
-			{
-				anim.AddClip(clip, clipResourcePath);
-				attachedClips.Add(clipResourcePath);
-				anim.Play(clipResourcePath);
-			}
+			anim.AddClip(clip, clipResourcePath);
+			anim.Play(clipResourcePath);
 			return anim;
 		}
 
 		public void DetachAllAnimations()
 		{
-			if (gameObject == null)
-			{
-				return;
-			}
-			Animation anim = gameObject.GetComponent<Animation>();
+			Animation anim = gameObject != null ? gameObject.GetComponent<Animation>() : null;
 			if (anim != null)
 			{
 				anim.Stop();
-				foreach (string clip in attachedClips)
-				{
-					anim.RemoveClip(clip);
-				}
+				Object.Destroy(anim);
 			}
-			attachedClips.Clear();
 		}
 	}
 }
