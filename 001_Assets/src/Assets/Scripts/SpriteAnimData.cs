@@ -1,3 +1,4 @@
+using Priralin;
 using UnityEngine;
 using System.Collections.Generic;
 

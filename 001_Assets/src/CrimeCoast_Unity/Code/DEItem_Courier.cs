@@ -1,3 +1,4 @@
+using Priralin;
 public class DEItem_Courier: DEItem
 {
 	public DEItem_Courier ()

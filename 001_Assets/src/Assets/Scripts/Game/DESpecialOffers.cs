@@ -1,3 +1,4 @@
+using Priralin;
 using System;
 using System.Collections.Generic;
 

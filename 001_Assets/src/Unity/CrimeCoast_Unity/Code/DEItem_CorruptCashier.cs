@@ -1,3 +1,4 @@
+using Priralin;
 public abstract class DEItem_CorruptCashier : DEItem
 {
 	protected DEItem_CorruptCashier()

@@ -1,3 +1,4 @@
+using Priralin;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using Priralin;
 public static class PopupWindow_GroupView
 {
     private static Priralin.UIControl_Container activeGroupViewWindow;

@@ -360,7 +360,7 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
 
 
 
-            UIControl_Container onceUponATime = Game.uiSafeArea.CreateAndAddControl("once_upon_a_time");
+            UIControl_Container onceUponATime = Game.uiSafeArea.CreateAndAddControl<UIControl_Container>("once_upon_a_time");
 
             onceUponATime.AddHandler(
 
