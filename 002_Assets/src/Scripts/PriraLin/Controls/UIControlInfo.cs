@@ -48,8 +48,25 @@ namespace Priralin
 
 		public string id { get { return Get<string>(null); } set { Set(value); } }
 		public string metadata { get { return Get<string>(null); } set { Set(value); } }
-		/// <summary>Names of UIControlHandler classes created on the control, separated by commas or spaces</summary>
-		public string handlers { get { return Get<string>(null); } set { Set(value); } }
+		/// <summary>
+		/// Names of UIControlHandler classes created on the control, separated by commas or spaces;
+		/// a template's handlers come first, then the ones the deriving info adds.
+		/// </summary>
+		public string handlers
+		{
+			get
+			{
+				object own;
+				values.TryGetValue("handlers", out own);
+				string inherited = baseInfo != null ? baseInfo.handlers : null;
+				if (inherited == null || own == null)
+				{
+					return inherited ?? (string)own;
+				}
+				return inherited + "," + own;
+			}
+			set { Set(value); }
+		}
 		public string text { get { return Get<string>(null); } set { Set(value); } }
 		public string textId { get { return Get<string>(null); } set { Set(value); } }
 		public string align { get { return Get<string>(null); } set { Set(value); } }
