@@ -33,7 +33,26 @@ namespace Priralin
 			get { return info != null ? info.id : null; }
 		}
 
-		public Vector2 position { get; set; }
+		Vector2 _position;
+
+		/// <summary>
+		/// Translation added to the laid out place (scroll panes move their children with it; a draw call's moves its GameObject)
+		/// </summary>
+		public Vector2 position
+		{
+			get { return _position; }
+			set
+			{
+				if (_position != value)
+				{
+					_position = value;
+					if (!(this is UIControl_DrawCall))
+					{
+						DrawCallChanged();
+					}
+				}
+			}
+		}
 
 		public Rect dimensions
 		{
@@ -60,7 +79,7 @@ namespace Priralin
 		{
 			get
 			{
-				Vector2 p = new Vector2(_dimensions.x, _dimensions.y) + position;
+				Vector2 p = new Vector2(_dimensions.x, _dimensions.y) + _position;
 				if (parent != null)
 				{
 					p += parent.globalPosition;
