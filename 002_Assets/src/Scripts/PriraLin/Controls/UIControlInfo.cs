@@ -46,7 +46,19 @@ namespace Priralin
 			values[name] = value;
 		}
 
-		public string id { get { return Get<string>(null); } set { Set(value); } }
+		/// <summary>
+		/// A null id (alt setup copies set it so) is the base's id; other values set to null stay cleared.
+		/// </summary>
+		public string id
+		{
+			get
+			{
+				object own;
+				values.TryGetValue("id", out own);
+				return (string)own ?? (baseInfo != null ? baseInfo.id : null);
+			}
+			set { Set(value); }
+		}
 		public string metadata { get { return Get<string>(null); } set { Set(value); } }
 		/// <summary>
 		/// Names of UIControlHandler classes created on the control, separated by commas or spaces;
