@@ -14,7 +14,7 @@ namespace AdditionalPlugins
     {
         private static string versionUrl;
         private static string downloadUrl;
-        private static MWWW www;
+        private static WWW www;
         private static DateTime nextCheck = DateTime.MaxValue;
         private static bool offered;
 
@@ -31,7 +31,7 @@ namespace AdditionalPlugins
             {
                 if (!offered && DateTime.Now >= nextCheck)
                 {
-                    www = new MWWW(versionUrl);
+                    www = new WWW(versionUrl);
                     nextCheck = DateTime.Now.AddHours(1);
                 }
                 return;
