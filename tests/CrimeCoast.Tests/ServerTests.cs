@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Priralin;
 using UnityEngine;
@@ -141,5 +142,25 @@ public class ServerTests : IClassFixture<GameServerFixture>
         encoded.SetInt("I", 5);
         encoded.SetString("C", new string('0', 32));
         Assert.Null(rc4.DecodeWithChecksum(encoded, out checksum, -1));
+
+        // The server refuses a request of an established session whose checksum does not match.
+        DEServerConnection connection = Connect();
+        Send(connection, Request("request_messages"));
+        ClientSession session = connection.GetClientSession();
+        DEObjectData tampered = ((RC4)Field(session, "localRC4")).EncodeWithChecksum(data, -1, 100);
+        tampered.SetString("C", new string('0', 32));
+        DEObjectData request = new DEObjectData();
+        request.SetString(DESessionIds.sessionIdIdentifier, (string)Field(session, "sessionId"));
+        request.SetData("E", tampered);
+        request.SetInt("requestIndex", 100);
+        MWWW www = new MWWW(ClientSession.GetServerAddress() + "/game.aspx?r=0", request.ToBytes());
+        while (!www.isDone)
+            Thread.Sleep(5);
+        Assert.Contains("400", www.error);
+    }
+
+    static object Field(ClientSession session, string name)
+    {
+        return typeof(ClientSession).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
     }
 }
