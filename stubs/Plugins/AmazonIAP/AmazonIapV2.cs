@@ -1,8 +1,9 @@
 // Stands in for the Amazon In-App Purchasing v2 Unity plugin (com.amazon.device.iap.cpt): the types
 // InAppPurchaseManager_Amazon uses. The plugin's delegates and IDelegator are declared by the game itself
 // (002_Assets/src/Scripts/CPT/IDelegator.cs), so the listeners here take plain Actions, which the game's method
-// groups convert to. No Amazon account or store is reached: every request is answered, as the plugin does, a
-// frame later, and every answer is unpaid: no user, no products, purchases FAILED, no receipts.
+// groups convert to. No Amazon account or store is reached. Every request is answered a frame later, through a
+// scene object, as the plugin's answers come through the player loop; every answer is unpaid: no user, no
+// products, purchases FAILED, no receipts.
 using System;
 using System.Collections.Generic;
 
@@ -135,7 +136,7 @@ namespace com.amazon.device.iap.cpt
         {
             RequestOutput output = new RequestOutput { RequestId = Guid.NewGuid().ToString() };
             pendingAnswers.Enqueue(() => answer(output.RequestId));
-//TMP            AnswerPump.Start();
+            AnswerPump.Ensure();
             return output;
         }
 
@@ -168,5 +169,25 @@ namespace com.amazon.device.iap.cpt
         public void AddGetProductDataResponseListener(Action<GetProductDataResponse> responseDelegate) { productDataListeners += responseDelegate; }
         public void AddPurchaseResponseListener(Action<PurchaseResponse> responseDelegate) { purchaseListeners += responseDelegate; }
         public void AddGetPurchaseUpdatesResponseListener(Action<GetPurchaseUpdatesResponse> responseDelegate) { purchaseUpdatesListeners += responseDelegate; }
+    }
+
+    // the scene object through which answers come back, once a frame
+    class AnswerPump : UnityEngine.MonoBehaviour
+    {
+        static AnswerPump pump;
+
+        public static void Ensure()
+        {
+            if (pump != null)
+                return;
+            UnityEngine.GameObject go = new UnityEngine.GameObject("AmazonIapV2Impl");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            pump = go.AddComponent<AnswerPump>();
+        }
+
+        void Update()
+        {
+            AmazonIapV2Impl.DeliverPendingAnswers();
+        }
     }
 }
