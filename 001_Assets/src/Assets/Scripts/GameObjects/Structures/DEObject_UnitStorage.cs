@@ -253,7 +253,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		    var unit = housedUnits.GetAt(i) != null ? housedUnits.GetAt(i).obj : null;
 			if (unit != null && unit.stateMachine != null)
 			{
-				unit.SetState(UnitState_Dancing.instanceId);
+				UnitState_Dancing.StartDancing(unit);
 			}
 		}
 

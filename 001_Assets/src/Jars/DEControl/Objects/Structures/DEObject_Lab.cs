@@ -120,6 +120,7 @@ public class DEObject_Lab : DEObject_Extractor
 				{
 					poisonAura = new DEObject_Aura_Poison(null, float.MaxValue, (int)contamination.damagePerSecond);
 					poisonAura.SetPosition(position3D);
+					poisonAura.radius = spreadsheet.GetFloat("poinsonRadius", 1);
 					world.AddObject(poisonAura);
 				}
 			}
