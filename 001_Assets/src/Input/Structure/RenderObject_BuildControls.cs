@@ -1,0 +1,75 @@
+using UnityEngine;
+using Priralin;
+
+/// <summary>
+/// The build (confirm) and cancel buttons under a structure being placed on the map.
+/// They follow the structure while it is dragged and go away once it is built or cancelled.
+/// </summary>
+public class RenderObject_BuildControls : RenderObject
+{
+	private UIControl buildButton;
+	private UIControl cancelButton;
+
+	public RenderObject_BuildControls(DEObject_Structure obj) : base(obj)
+	{
+		buildButton = UIGroup_BuildPanel.CreateBuildButton(obj);
+		cancelButton = UIGroup_BuildPanel.CreateCancelButton(obj);
+		Map.mapRoot.Add(buildButton);
+		Map.mapRoot.Add(cancelButton);
+		Reposition();
+	}
+
+	public override void Update()
+	{
+		base.Update();
+
+		if (!Input_StructureMovement.buildSelectedStructure ||
+		    !Input_StructureMovement.GetMovingStructures().Contains(deObject as DEObject_Structure))
+		{
+			RenderObject owner = parent;
+			Shutdown();
+			if (owner != null)
+			{
+				owner.RemoveChild(this);
+			}
+			return;
+		}
+
+		Reposition();
+	}
+
+	public override void Reposition()
+	{
+		base.Reposition();
+
+		Vector2 uiPos = Map.MapToUI(deObject.position2D);
+		uiPos.y += (deObject.outerBounds.size.y * 90.0f / 2.0f) + 50.0f;
+		PlaceButton(buildButton, uiPos + new Vector2(-60.0f, 0.0f));
+		PlaceButton(cancelButton, uiPos + new Vector2(60.0f, 0.0f));
+	}
+
+	private static void PlaceButton(UIControl button, Vector2 uiPos)
+	{
+		if (button != null)
+		{
+			button.MakeInfoUnique();
+			button.info.offset = uiPos.x + "," + uiPos.y;
+			button.Realign();
+		}
+	}
+
+	public override void Shutdown()
+	{
+		base.Shutdown();
+		if (buildButton != null)
+		{
+			buildButton.RemoveFromTree();
+			buildButton = null;
+		}
+		if (cancelButton != null)
+		{
+			cancelButton.RemoveFromTree();
+			cancelButton = null;
+		}
+	}
+}
