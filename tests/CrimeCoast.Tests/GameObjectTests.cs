@@ -1,0 +1,169 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// Structures, units and items of the town: the factory builds each registered type from game-state data,
+// saving keeps it, and each new item kind used through DEGameState's own messages does what its command says.
+public class GameObjectTests
+{
+    static DEObjectData ObjectData(string objectTypeId, int id, Vector2 pos, int level)
+    {
+        var data = new DEObjectData();
+        data.SetString("objectTypeId", objectTypeId);
+        data.SetInt("id", id);
+        data.SetVector2("pos", pos);
+        data.SetInt("level", level);
+        data.SetFloat("hitPoints", 1000f);
+        return data;
+    }
+
+    static DEGameState Town(params DEObjectData[] objects)
+    {
+        var data = DEDefaultGameState.Create().ToData();
+        for (int i = 0; i < objects.Length; i++)
+            data.SetData("object" + i, objects[i]);
+        return DEGameState.FromData(data);
+    }
+
+    [Theory]
+    [InlineData("bank", typeof(DEObject_Bank))]
+    [InlineData("storageSilver", typeof(DEObject_Bank))]
+    [InlineData("storageMetalOre", typeof(DEObject_Bank))]
+    [InlineData("cannon", typeof(DEObject_Cannon))]
+    [InlineData("bunker", typeof(DEObject_Bunker))]
+    [InlineData("celestialStatue", typeof(DEObject_CelestialStatue))]
+    public void FactoryBuildsStructureFromGameStateAndSavingKeepsIt(string objectTypeId, Type type)
+    {
+        var town = Town(ObjectData(objectTypeId, 7, new Vector2(20.5f, 20.5f), 2));
+        var built = town.RetrieveObject(7);
+        Assert.IsType(type, built);
+
+        var reloaded = DEGameState.FromData(town.ToData()).RetrieveObject(7);
+        Assert.IsType(type, reloaded);
+        Assert.Equal(2, reloaded.level);
+        Assert.Equal(built.position2D, reloaded.position2D);
+        Assert.Equal(built.objectTypeId, reloaded.objectTypeId);
+    }
+
+    [Fact]
+    public void BankKeepsItsCashThroughSaving()
+    {
+        var town = Town(ObjectData("bank", 3, new Vector2(10.5f, 10.5f), 1));
+        var bank = town.RetrieveFirst<DEObject_Bank>();
+        int stored = bank.Deposit(DECurrencyType.Cash, 50);
+        Assert.True(stored > 0);
+        Assert.Equal(0, bank.GetMaxStorage(DECurrencyType.BadBlue));
+
+        var reloaded = DEGameState.FromData(town.ToData()).RetrieveFirst<DEObject_Bank>();
+        Assert.Equal(bank.GetUnitsStored(DECurrencyType.Cash), reloaded.GetUnitsStored(DECurrencyType.Cash));
+    }
+
+    [Theory]
+    [InlineData("demexp", typeof(DEObject_Unit_DemExp))]
+    [InlineData("wrecker", typeof(DEObject_Unit_Wrecker))]
+    [InlineData("thief", typeof(DEObject_Unit_Thief))]
+    [InlineData("aura_power", typeof(DEObject_Aura_Power))]
+    [InlineData("aura_health", typeof(DEObject_Aura_Health))]
+    [InlineData("aura_poison", typeof(DEObject_Aura_Poison))]
+    [InlineData("aura_destruction", typeof(DEObject_Aura_Destruction))]
+    public void FactoryBuildsUnitsAndAuras(string objectTypeId, Type type)
+    {
+        var obj = DEObjectFactory.Create(objectTypeId);
+        Assert.IsType(type, obj);
+        Assert.Equal(objectTypeId, obj.objectTypeId);
+        Assert.False(obj.isSavedWithGameState);
+    }
+
+    static DEObjectData UseItem(DEItem item)
+    {
+        var message = new DEObjectData();
+        message.SetString("id", "use_item");
+        message.SetLong("inventoryId", item.inventoryId);
+        message.SetString("itemTypeId", item.itemTypeId);
+        return message;
+    }
+
+    [Fact]
+    public void CloakAllItemCloaksEveryCloakableStructure()
+    {
+        var town = Town(ObjectData("mortar", 1, new Vector2(10.5f, 10.5f), 1), ObjectData("mortar", 2, new Vector2(30.5f, 30.5f), 1));
+        var item = new DEItem_CloakAll();
+        town.inventory.AddItem(item);
+
+        Assert.True(town.ProcessMessage(UseItem(item)));
+
+        Assert.True((town.RetrieveObject(1) as DEObject_Structure).isCloaked);
+        Assert.True((town.RetrieveObject(2) as DEObject_Structure).isCloaked);
+        Assert.Equal(0, town.inventory.Count());
+    }
+
+    [Fact]
+    public void ThrowPartyEverywhereStartsAPartyInEveryHouse()
+    {
+        var town = Town(ObjectData("house", 1, new Vector2(10.5f, 10.5f), 1), ObjectData("house", 2, new Vector2(30.5f, 30.5f), 1));
+        var item = new DEItem_ThrowPartyEverywhere();
+        town.inventory.AddItem(item);
+
+        Assert.True(town.ProcessMessage(UseItem(item)));
+
+        Assert.True((town.RetrieveObject(1) as DEObject_UnitStorage).isThereAPartyGoingOn);
+        Assert.True((town.RetrieveObject(2) as DEObject_UnitStorage).isThereAPartyGoingOn);
+        Assert.Equal(0, town.inventory.Count());
+    }
+
+    [Fact]
+    public void KeyTimerRunsOutThenTheKeyIsClaimedAndTimersRestartOnceUsed()
+    {
+        var town = Town();
+        Game.SetLastKnownHomeTown(town);
+        GameScreen.SendMessageFunc previous = GameScreen_Town_Home.sendMessageFunc;
+        GameScreen_Town_Home.sendMessageFunc = (message, flush) => town.ProcessMessage(message);
+        try
+        {
+            // No key and no timer: the timers start
+            DEItem_Key.UpdateKeyClaim();
+            Assert.True(town.nextIronKey > DE.serverNow);
+            Assert.True(DEItem_Key.NextAvailableKeyTime(town) > TimeSpan.Zero);
+
+            // The iron timer ran out: the key is claimed into the inventory and the timer stops
+            town.nextIronKey = DE.serverNow.AddMinutes(-1);
+            DEItem_Key.UpdateKeyClaim();
+            Assert.Equal(1, town.inventory.CountItemsOfType<DEItem_Key_Iron>());
+            Assert.True(town.nextIronKey < new DateTime(2000, 1, 1));
+
+            // While the key is held its timer does not start again
+            DEItem_Key.UpdateKeyClaim();
+            Assert.True(town.nextIronKey < new DateTime(2000, 1, 1));
+            Assert.Equal(1, town.inventory.CountItemsOfType<DEItem_Key>());
+
+            // The key survives saving
+            var reloaded = DEGameState.FromData(town.ToData());
+            Assert.Equal(1, reloaded.inventory.CountItemsOfType<DEItem_Key_Iron>());
+        }
+        finally
+        {
+            GameScreen_Town_Home.sendMessageFunc = previous;
+            Game.SetLastKnownHomeTown(null);
+        }
+    }
+
+    [Fact]
+    public void InventoryForgesFromItsRequisitesOnly()
+    {
+        var inventory = new DEInventory();
+        var target = DEItem.FromItemTypeId("key_gold");
+        var requisites = target.ItemsToFormThis();
+        Assert.False(inventory.CanForgeItem(target));
+
+        for (int i = 0; i < requisites.Count; i++)
+            inventory.AddItem(DEItem.FromItemTypeId(requisites[i].itemTypeId));
+        Assert.True(inventory.CanForgeItem(target));
+
+        string error;
+        var forged = inventory.ForgeItem(target, out error);
+        Assert.Null(error);
+        Assert.Equal(1, inventory.Count());
+        Assert.Same(forged, inventory.GetByIndex(0));
+        Assert.Equal("key_gold", forged.itemTypeId);
+    }
+}
