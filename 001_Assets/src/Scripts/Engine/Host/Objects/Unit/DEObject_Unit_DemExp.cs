@@ -58,8 +58,8 @@ public class DEObject_Unit_DemExp : DEObject_Unit_RangeAttack_Shoot
         this.stateMachine.RegisterState(new UnitState_Attack_Distance(this), UnitStateId.AttackDistance);
         this.stateMachine.RegisterState(new UnitState_RetreatAttack(this), UnitStateId.RetreatAttack);
         this.stateMachine.RegisterState(new UnitState_Idle(this, FindTarget_FavorUnitThenStructure), UnitStateId.Idle);
-        this.stateMachine.RegisterState(new UnitState_DemExp_TakeCover(this), UnitStateId.Standby);
+        this.stateMachine.RegisterState(new UnitState_DemExp_TakeCover(this), StateId.TakeCover);
 
-        this.SetState(UnitStateId.Standby);
+        this.SetState(StateId.TakeCover);
     }
 }
