@@ -313,7 +313,7 @@ public class AStarSolver
         return waypoints;
     }
 
-    public static List<Waypoint> FindWaypoints(DEObject_Structure[] grid, Vector2 start, Vector2 goal, bool allowWalls = false, bool allowPartialPaths = false, bool addGoalIfFullPathFound = true, bool allowDiagonal = true)
+    public static List<Waypoint> FindWaypoints(DEObject_Structure[] grid, Vector2 start, Vector2 goal, bool allowWalls, bool allowPartialPaths, bool addGoalIfFullPathFound, bool allowDiagonal)
     {
         int from_index = Map.PositionToTileIndex(start);
         int to_index = Map.PositionToTileIndex(goal);

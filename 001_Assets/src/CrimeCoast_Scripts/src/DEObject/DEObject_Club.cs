@@ -360,7 +360,7 @@ public class DEObject_Club : DEObject_Bunker
     // Tell deployed unit to go somewhere to stand
     private bool DeployedIdlePositionFunc(DEObject_Unit o, out Vector3 pos) {
         Vector3 candidate = (Vector3)(o.position2D + new Vector2(world.random.next*2, world.random.next*2));
-        List<Waypoint> waypoints = AStarSolver.FindWaypoints(world.navigationGrid, o.position2D, candidate);
+        List<Waypoint> waypoints = AStarSolver.FindWaypoints(world.navigationGrid, o.position2D, candidate, false, true, true, true);
         if (waypoints != null && waypoints.Count > 0)
             pos = candidate;
         else
