@@ -14,6 +14,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -60,7 +61,7 @@ namespace UnityEngine
                     foreach (Coroutine c in mb.m_coroutines.ToArray()) c.Step(Coroutine.Phase.Update);
                 foreach (MonoBehaviour mb in ActiveBehaviours()) if (Alive(mb)) SendMessageTo(mb, "LateUpdate", null);
 
-                foreach (Camera cam in Camera.allCameras) if (cam.isActiveAndEnabled && cam.targetTexture == null) cam.Render();
+                foreach (Camera cam in Camera.allCameras) if (cam.isActiveAndEnabled) cam.Render();
                 foreach (MonoBehaviour mb in ActiveBehaviours()) if (Alive(mb)) SendMessageTo(mb, "OnGUI", null);
 
                 foreach (MonoBehaviour mb in ActiveBehaviours())
@@ -69,7 +70,6 @@ namespace UnityEngine
                     mb.m_coroutines.RemoveAll(c => c.done);
                 }
                 RunDestroys(false);
-                Input.EndFrame();
             }
             finally { inFrame = false; }
 
@@ -126,19 +126,24 @@ namespace UnityEngine
             if (mb.enabled && !mb.m_destroyed) SendMessageTo(mb, "OnEnable", null);
         }
 
-        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
-        /// <summary>Calls the named message method (any access, 0 or 1 parameter) if the component has one.</summary>
+        /// <summary>Calls the named message method of a MonoBehaviour (any access; with no parameter, or with one
+        /// when an argument is given) if it has one.</summary>
         internal static object SendMessageTo(Component c, string name, object arg)
         {
+            if (!(c is MonoBehaviour)) return null;
             Type type = c.GetType();
-            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+            string key = type.AssemblyQualifiedName + "|" + name + "|" + (arg != null);
             MethodInfo m;
             if (!methods.TryGetValue(key, out m))
             {
                 for (Type t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethodDefinition) { m = mi; break; }
+                {
+                    MethodInfo[] candidates = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(mi => mi.Name == name && !mi.IsGenericMethodDefinition && mi.GetParameters().Length <= 1).ToArray();
+                    m = candidates.FirstOrDefault(mi => mi.GetParameters().Length == (arg != null ? 1 : 0)) ?? candidates.FirstOrDefault();
+                }
                 methods[key] = m;
             }
             if (m == null) return null;
@@ -157,7 +162,6 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
-            if (!inFrame && delay <= 0) RunDestroys(false);
         }
 
         static void RunDestroys(bool all)
@@ -222,7 +226,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string dataDir;
         internal static bool quitAsked;
 
         /// <summary>
@@ -246,19 +249,15 @@ namespace UnityEngine
         public static string unityVersion { get { return "5.6.0f3"; } }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        /// <summary>The data folder: env var UNITY_DATA_DIR, else ./data under the current directory.</summary>
+        /// <summary>The data folder: env var UNITY_DATA_DIR, else ./data under the current directory (read on each use).</summary>
         public static string persistentDataPath
         {
             get
             {
-                if (dataDir == null)
-                {
-                    string d = Environment.GetEnvironmentVariable("UNITY_DATA_DIR");
-                    if (string.IsNullOrEmpty(d)) d = Path.Combine(Directory.GetCurrentDirectory(), "data");
-                    Directory.CreateDirectory(d);
-                    dataDir = Path.GetFullPath(d);
-                }
-                return dataDir;
+                string d = Environment.GetEnvironmentVariable("UNITY_DATA_DIR");
+                if (string.IsNullOrEmpty(d)) d = Path.Combine(Directory.GetCurrentDirectory(), "data");
+                Directory.CreateDirectory(d);
+                return Path.GetFullPath(d);
             }
         }
         public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "Cache"); Directory.CreateDirectory(p); return p; } }
@@ -331,17 +330,18 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        static string deviceId;
-        /// <summary>A random id made once and kept in the data folder (device_id.txt).</summary>
+        static string deviceId, deviceIdFile;
+        /// <summary>A random id made once per data folder and kept there (device_id.txt).</summary>
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (deviceId == null)
+                string file = Path.Combine(Application.persistentDataPath, "device_id.txt");
+                if (deviceId == null || deviceIdFile != file)
                 {
-                    string file = Path.Combine(Application.persistentDataPath, "device_id.txt");
-                    if (File.Exists(file)) deviceId = File.ReadAllText(file).Trim();
-                    if (string.IsNullOrEmpty(deviceId))
+                    deviceIdFile = file;
+                    deviceId = File.Exists(file) ? File.ReadAllText(file).Trim() : "";
+                    if (deviceId.Length == 0)
                     {
                         deviceId = Guid.NewGuid().ToString("N");
                         File.WriteAllText(file, deviceId);
