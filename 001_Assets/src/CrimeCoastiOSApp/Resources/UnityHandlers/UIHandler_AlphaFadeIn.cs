@@ -18,23 +18,8 @@ public class UIHandler_AlphaFadeIn : UIControlHandler
 	{
 		if (drawCalls == null)
 		{
-			drawCalls = new List<UIControl_DrawCall>();
-			if (owner is UIControl_DrawCall)
-			{
-				drawCalls.Add(owner as UIControl_DrawCall);
-			}
 			var container = owner as UIControl_Container;
-			if (container != null)
-			{
-				List<UIControl_DrawCall> children = container.FindControls<UIControl_DrawCall>();
-				for (int i = 0; children != null && i < children.Count; i++)
-				{
-					if (!drawCalls.Contains(children[i]))
-					{
-						drawCalls.Add(children[i]);
-					}
-				}
-			}
+			drawCalls = container != null ? container.FindControls<UIControl_DrawCall>() : new List<UIControl_DrawCall>();
 			timer = -delay;
 		}
 
