@@ -3,13 +3,6 @@ using Priralin;
 
 /// <summary>Like the game's page; the first time pays the like/follow reward (command facebook_liked).</summary>
 public class UIHandler_SettingsButton_FacebookLike : UIHandler_SettingsButton {
-    public override bool Update() {
-        base.Update();
-        bool done = Game.lastKnownHomeTown != null && Game.lastKnownHomeTown.attachedData.GetBool("facebook_liked", false);
-        SetButtonColor(done ? Color.gray : UIColor.green);
-        return true;
-    }
-
     public override void OnClick_Impl() {
         Application.OpenURL("https://www.facebook.example/crimecoast");
         if (Game.lastKnownHomeTown != null && !Game.lastKnownHomeTown.attachedData.GetBool("facebook_liked", false)) {

@@ -3,13 +3,6 @@ using Priralin;
 
 /// <summary>Like the studio's page; the first time pays the like/follow reward (command pixel_squad_liked).</summary>
 public class UIHandler_SettingsButton_FacebookLike_BelvaBex : UIHandler_SettingsButton {
-    public override bool Update() {
-        base.Update();
-        bool done = Game.lastKnownHomeTown != null && Game.lastKnownHomeTown.attachedData.GetBool("pixel_squad_liked", false);
-        SetButtonColor(done ? Color.gray : UIColor.green);
-        return true;
-    }
-
     public override void OnClick_Impl() {
         Application.OpenURL("https://www.facebook.example/belvabex");
         if (Game.lastKnownHomeTown != null && !Game.lastKnownHomeTown.attachedData.GetBool("pixel_squad_liked", false)) {

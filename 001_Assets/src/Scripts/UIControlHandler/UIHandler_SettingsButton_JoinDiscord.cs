@@ -3,13 +3,6 @@ using Priralin;
 
 /// <summary>Join the game's Discord; the first time pays the like/follow reward (command discord_joined).</summary>
 public class UIHandler_SettingsButton_JoinDiscord : UIHandler_SettingsButton {
-    public override bool Update() {
-        base.Update();
-        bool done = Game.lastKnownHomeTown != null && Game.lastKnownHomeTown.attachedData.GetBool("discord_joined", false);
-        SetButtonColor(done ? Color.gray : UIColor.green);
-        return true;
-    }
-
     public override void OnClick_Impl() {
         Application.OpenURL("https://discord.example/crimecoast");
         if (Game.lastKnownHomeTown != null && !Game.lastKnownHomeTown.attachedData.GetBool("discord_joined", false)) {
