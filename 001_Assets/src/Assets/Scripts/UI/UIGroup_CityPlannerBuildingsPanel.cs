@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Priralin;
+
+/// <summary>The city planner's bar of buildings still to place: tap or drag one out to place it on the layout.</summary>
+public class UIGroup_CityPlannerBuildingsPanel : UIGroup_ObjectSelectionBar
+{
+	protected override Dictionary<string, DEObjectQuantity> GetAvailableObjectsList()
+	{
+		return UIGroup.GetCurrentScreen<GameScreen_Town_CityPlanner>().availableBuildings;
+	}
+
+	protected override void ClickHandler(DEObjectQuantity unitQuantity, UIControl_Container button)
+	{
+		StartPlacing(unitQuantity, button);
+	}
+
+	protected override void DragOutHandler(DEObjectQuantity unitQuantity, UIControl_Container button)
+	{
+		StartPlacing(unitQuantity, button);
+	}
+
+	private void StartPlacing(DEObjectQuantity unitQuantity, UIControl_Container button)
+	{
+		GameScreen_Town_CityPlanner screen = UIGroup.GetCurrentScreen<GameScreen_Town_CityPlanner>();
+		if (screen == null || unitQuantity == null || unitQuantity.current <= 0)
+		{
+			return;
+		}
+		screen.selectedObjectType = unitQuantity;
+		screen.StartDraggingOutBuilding(unitQuantity, button, Input.mousePosition);
+	}
+}
