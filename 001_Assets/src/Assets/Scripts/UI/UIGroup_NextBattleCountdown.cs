@@ -8,6 +8,7 @@ public class UIGroup_NextBattleCountdown : UIGroup
 
 	UIControl_Container container;
 	float timeLeft;
+	bool nextBattleRequested = false;
 
 	public override void Shutdown()
 	{
@@ -25,7 +26,7 @@ public class UIGroup_NextBattleCountdown : UIGroup
 
 	public override bool ShouldBeVisible()
 	{
-		return UIHandler_SettingsButton_TVModeOnOff.replayModeOn && UIGroupState.hasBattleEnded;
+		return UIHandler_SettingsButton_TVModeOnOff.replayModeOn && UIGroupState.hasBattleEnded && !nextBattleRequested;
 	}
 
 	public override void Hide()
@@ -61,6 +62,7 @@ public class UIGroup_NextBattleCountdown : UIGroup
 		if (timeLeft <= 0f)
 		{
 			Shutdown();
+			nextBattleRequested = true;
 			// The latest battle of any town.
 			GameScreen_Town_Battle_Replay.GoTo(-1, false);
 		}
