@@ -42,25 +42,26 @@ public class ScreenTests
     public void TypedKeysGoIntoTheFocusedFieldWithinItsLength()
     {
         var root = new UI();
-        var entry = root.Add(UISystem.CreateControl<UIControl_Container>("screentest_text_entry"));
-        var input = entry.FindHandler<UIHandler_TextInput>();
-        var label = entry.FindControl<UIControl_Container>("textToSend").FindControl<UIControl_Label>();
-        input.maxPlainLength = 8;
+        var first = root.Add(UISystem.CreateControl<UIControl_Container>("screentest_text_entry"));
+        var second = root.Add(UISystem.CreateControl<UIControl_Container>("screentest_text_entry"));
+        var firstLabel = first.FindControl<UIControl_Container>("textToSend").FindControl<UIControl_Label>();
+        var secondLabel = second.FindControl<UIControl_Container>("textToSend").FindControl<UIControl_Label>();
 
-        // not focused yet: the keys go elsewhere
-        Input.AddInputString("x");
-        Frame(root);
-        Assert.Equal("", label.text);
-
-        input.BringUpKeyboard();
+        // the newest field has the focus
         Input.AddInputString("Don Vito\b\bX");
         Frame(root);
-        Assert.Equal("Don ViX", label.text);
+        Assert.Equal("", firstLabel.text);
+        Assert.Equal("Don ViX", secondLabel.text);
 
-        Input.AddInputString("Corleone");
+        var input = first.FindHandler<UIHandler_TextInput>();
+        input.maxPlainLength = 8;
+        input.BringUpKeyboard();
+        Input.AddInputString("Corleone family");
         Frame(root);
-        Assert.Equal("Don ViXC", label.text);
-        entry.RemoveFromTree();
+        Assert.Equal("Corleone", firstLabel.text);
+        Assert.Equal("Don ViX", secondLabel.text);
+        first.RemoveFromTree();
+        second.RemoveFromTree();
     }
 
     [Fact]
