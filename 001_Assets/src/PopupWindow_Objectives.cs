@@ -144,7 +144,7 @@ public static class PopupWindow_Objectives {
 			string prefab = "Effects/UI/ObjectiveClaimed_G";
 			if(objective != null)
 			{
-				if(objective.reward.currencyType == DECurrencyType.C)
+				if(objective.reward.currencyType == DECurrencyType.Cash)
 					prefab = "Effects/UI/ObjectiveClaimed_C";
 				if(objective.reward.currencyType == DECurrencyType.BadBlue)
 					prefab = "Effects/UI/ObjectiveClaimed_B";

@@ -165,6 +165,11 @@ public struct SpreadsheetHelper
 		return defaultValue;
 	}
 
+	public int GetInt(string row)
+	{
+		return this.GetInt(row, 0, true);
+	}
+
 	public int GetInt(string row, int defaultValue)
 	{
 		return this.GetInt(row, defaultValue, true);
@@ -196,6 +201,11 @@ public struct SpreadsheetHelper
 		return defaultValue;
 	}
 
+	public string GetString(string row)
+	{
+		return this.GetString(row, null, false);
+	}
+
 	public string GetString(string row, string defaultValue)
 	{
 		return this.GetString(row, defaultValue, true);
@@ -224,6 +234,11 @@ public struct SpreadsheetHelper
 			return this._rawSpreadsheet.GetBool(row, column, defaultValue);
 		}
 		return defaultValue;
+	}
+
+	public TimeSpan GetTimeSpan(string row)
+	{
+		return this.GetTimeSpan(row, TimeSpan.Zero, true);
 	}
 
 	public TimeSpan GetTimeSpan(string row, TimeSpan defaultValue)
@@ -258,7 +273,7 @@ public struct SpreadsheetHelper
 		if (this.FindBestAvailableColumn(row, out column, warnIfDefaults))
 		{
 			string text = this._rawSpreadsheet.GetString(row, column, null);
-			if (text != null && DEMath.TryParse(text, ref result))
+			if (text != null && DEMath.TryParse(text, out result))
 			{
 				return result;
 			}

@@ -146,6 +146,24 @@ public class Game : MonoBehaviour
         }
     }
 
+    private static bool isMimemexVersion_initted = false;
+    private static bool _isMimemexVersion = false;
+
+    public static bool isMimemexVersion
+    {
+        get
+        {
+            if (isMimemexVersion_initted) {
+                return _isMimemexVersion;
+            }
+
+            _isMimemexVersion = Resources.Load("Config/MimemexVersion") != null;
+
+            isMimemexVersion_initted = true;
+            return isMimemexVersion;
+        }
+    }
+
     public static bool isMiddleEasternVersion
     {
         get

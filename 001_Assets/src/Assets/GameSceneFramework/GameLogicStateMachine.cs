@@ -5,6 +5,8 @@ using UnityEngine;
 
 public class DEGameState
 {
+	public const float cycleTime = DEConstants.cDeltaTime60Fps;
+	public const float timePerFrame = cycleTime;
 	public delegate bool DeploymentFunc (Vector2 position);
 
 	public delegate bool FindClosestObjectCriteria<T> (T o) where T : DEObject;

@@ -2,6 +2,7 @@ using UnityEngine;
 using Priralin;
 
 public class UnitState_AAMissile_DirectPursueTarget : UnitState_Airplane {
+	public const int instanceId = StateId.Attack;
 	public UnitState_AAMissile_DirectPursueTarget(DEObject_Unit_Air owner) : base(owner) {
 	}
 	

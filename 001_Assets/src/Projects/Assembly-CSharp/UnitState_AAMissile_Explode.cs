@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class UnitState_AAMissile_Explode : UnitState_Airplane {
+	public const int instanceId = StateId.Idle;
 	public UnitState_AAMissile_Explode(DEObject_Unit owner) : base(owner) {
 	}
 	

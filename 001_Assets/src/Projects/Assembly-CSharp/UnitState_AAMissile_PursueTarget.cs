@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class UnitState_AAMissile_PursueTarget : UnitState_Airplane_PursuePosition {
+	public const int instanceId = StateId.Pursue;
 	public UnitState_AAMissile_PursueTarget(DEObject_Unit_Air owner) : base(owner) {
 		targetAngleTolerance = 20.0f;
 		minDistanceToTurn = 0.0f;

@@ -4,6 +4,7 @@ using UnityEngine;
 
 public class UnitState_NightClubDeploy : UnitState_Pursue
 {
+	public const int state = StateId.ClubDeploy - UnitState.GENERIC_USE_1;
 	public UnitState_NightClubDeploy(DEObject_Unit owner) : base(owner)
 	{
 	}

@@ -1,5 +1,6 @@
 internal class UnitState_Vehicle_Idle : UnitState
 {
+	public const int kStateID = StateId.Idle;
 	public UnitState_Vehicle_Idle(DEObject_Unit owner) : base(owner)
 	{
 	}

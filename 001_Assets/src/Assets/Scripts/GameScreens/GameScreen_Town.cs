@@ -87,7 +87,7 @@ class RCCState_SelectTarget : RCCState
 		if (attackers.Count > 0)
 		{
 			var target = attackers[DE.random.Next(0, attackers.Count)];
-			for (int tries = 0; tries < 5 && target != null && target is DEObject_Vehicle && target.stateMachine.currentStateId == RO.Units.VehicleStateId.Withdraw; ++tries)
+			for (int tries = 0; tries < 5 && target != null && target is DEObject_Vehicle && target.stateMachine.currentStateId == UnitStates.RetreatWait; ++tries)
 			{
 				target = attackers[DE.random.Next(0, attackers.Count)];
 			}

@@ -42,7 +42,7 @@ public class RenderObject_DebugCurrencyAmount : RenderObject_Text
 				drawCall.FindControl<UIControl_Label>(true).info.offset = "0,-30";
 			}
 
-			if(currencyType == DECurrencyType.GreenStuff)
+			if(currencyType == DECurrencyType.Gold)
 			{
 				drawCall.FindControl<UIControl_Label>(true).MakeInfoUnique();
 				drawCall.FindControl<UIControl_Label>(true).info.SetColor(Color.yellow);

@@ -29,11 +29,51 @@ public class StateId {
     public const int Patrol = 25;
     public const int TryToDock = 26;
     public const int Berserk = 27;
+    public const int Bitten = 28;
+    public const int Poisoned = 29;
+    public const int Dancing = 30;
+
+    // The same slots under the names the unit classes use.
+    public const int Idle_Move = IdleMove;
+    public const int Pursue_Distance = Pursue;
+    public const int AttackFormation_Distance = Attack;
+    public const int Attack_Distance = EffectiveAttack;
+    public const int RetreatAttack = Retreat_Attack;
+    public const int RetreatPursue = Retreat_Pursue;
+    public const int Biker_Rage = SpecialAbility;
+    public const int Biker_Berserk = Berserk;
+    public const int Chopper_Idle = Idle;
+    public const int Chopper_Pursue_Target = Pursue;
+    public const int Chopper_Die = Dead;
+    public const int Chopper_Patrol = Patrol;
+    public const int Chopper_Pursue_Helipad = TryToDock;
+    public const int ClusterBomber_Pursue = Pursue;
+    public const int Planning_Step = Idle;
+    public const int IdleAtHome = Idle_Home;
+    public const int Toucan_Pursue = Pursue;
     
-    public const int MAX = 28;
+    public const int MAX = 31;
 }
 
 public class UnitState {
+	// Ids by the names the tutorial and the structures use.
+	public enum AIState {
+		GoHouse = StateId.IdleMove,
+		InJail_Pooped = StateId.Jailed,
+		InJail_SpecialWing = StateId.JailedMove,
+		Van_LookForStructures = StateId.Pursue_Position,
+		Vehicle_Enter = StateId.Pursue,
+		Van_Leave = StateId.Retreat_Pursue,
+	}
+
+	public static class ENUM {
+		public const int IdleMove = StateId.IdleMove;
+		public const int TakeHit = StateId.Knockback;
+	}
+
+	// First of the ids that structures give the states they lend a unit (club deployment, ...).
+	public const int GENERIC_USE_1 = StateId.ClubDeploy;
+
 	protected DEObject_Unit owner;
 	
 	public UnitState(DEObject_Unit owner) {

@@ -425,6 +425,47 @@ public abstract class DEObject_ResearchFacility : DEObject_PopulatableStructure
 	}
 
 	///////////////////////////////////////////////////////////////////////////////
+	// Characters whose own spreadsheet says overrideResearchFacilitySpreadsheet are researched by the
+	// build/upgrade cost and time of their next level in that spreadsheet, up to its maxLevel.
+	// returns false if the character is researched through this facility's spreadsheet instead.
+	private bool GetResearchDataFromCharacterSpreadsheet(string objectTypeId, out int nextLevel, out DECurrencyType currencyType, out int currencyCost, out TimeSpan researchTime)
+	{
+		nextLevel = -1;
+		currencyType = DECurrencyType.INVALID;
+		currencyCost = 0;
+		researchTime = TimeSpan.Zero;
+
+		DEObject obj = DEObjectFactory.Create(objectTypeId);
+		if (obj == null)
+		{
+			return false;
+		}
+		obj.level = 1;
+		if (!obj.spreadsheet.GetBool("overrideResearchFacilitySpreadsheet", false, false))
+		{
+			return false;
+		}
+
+		int level = GetCurrentTechLevelForObjectType(objectTypeId) + 1;
+		if (level > obj.spreadsheet.maxLevel)
+		{
+			return false;
+		}
+		obj.level = level;
+		DECurrencyAmount cost = obj.spreadsheet.costToBuildOrUpgrade;
+		if (cost == null || !cost.IsValid())
+		{
+			return false;
+		}
+
+		nextLevel = level;
+		currencyType = cost.currencyType;
+		currencyCost = cost.amount;
+		researchTime = obj.spreadsheet.timeToBuildOrUpgrade;
+		return true;
+	}
+
+	///////////////////////////////////////////////////////////////////////////////
 	// Returns the data needed in case the user wants to research brutes, the next level.
 	// Will look in the prison spreadsheet to figure out the cost etc for the next level.
 	// returns false if upgrade data could not be located.

@@ -167,6 +167,26 @@ public partial class DEObject_Removable : DEObject_Structure
 	/// </summary>
 	/// <param name="world">World.</param>
 	/// <returns></returns>
+    /// <summary>
+    /// A random free tile inside the buildable part of the map (no structure on it), or false if none was found.
+    /// </summary>
+    private static bool FindLocationForRemovable(DEGameState world, out Vector2 pos)
+    {
+        int firstTile = 1;
+        int tiles = Map.tilesPerRow - 2;
+        for (int tries = 0; tries < 100; tries++)
+        {
+            pos = new Vector2(firstTile + DE.random.Next(tiles) + 0.5f, firstTile + DE.random.Next(tiles) + 0.5f);
+            List<DEObject_Structure> there = world.GetObjectsInArea<DEObject_Structure>(new FShape_Rect(pos, new Vector2(1f, 1f)), true);
+            if (there == null || there.Count == 0)
+            {
+                return true;
+            }
+        }
+        pos = Vector2.zero;
+        return false;
+    }
+
     public static bool CreateRandomRemovable(DEGameState world)
     {
         Vector2 pos;

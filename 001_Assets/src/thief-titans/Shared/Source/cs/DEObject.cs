@@ -6,6 +6,28 @@ using ProtoBuf;
 
 public abstract class DEObject : DEObjectBase
 {
+
+    // Unit state ids by the names the units register their states under (same slots as StateId).
+    public const int stateRegister_idle = StateId.Idle;
+    public const int stateRegister_idleWithDelay = StateId.Idle_WithDelay;
+    public const int stateRegister_idleShelteredStorage = StateId.Idle_Sheltered;
+    public const int stateRegister_idleMove = StateId.IdleMove;
+    public const int stateRegister_pursueDistance = StateId.Pursue;
+    public const int stateRegister_pursuePosition = StateId.Pursue_Position;
+    public const int stateRegister_attackDistanceFormation = StateId.Attack;
+    public const int stateRegister_attackDistance = StateId.EffectiveAttack;
+    public const int stateRegister_deploy = StateId.Deploy;
+    public const int stateRegister_die = StateId.Dead;
+    public const int stateRegister_defeated = StateId.Defeated;
+    public const int stateRegister_victorious = StateId.Victorious;
+    public const int stateRegister_retreat = StateId.Retreat;
+    public const int stateRegister_retreatAttack = StateId.Retreat_Attack;
+    public const int stateRegister_retreatPursue = StateId.Retreat_Pursue;
+    public const int stateRegister_knockback = StateId.Knockback;
+    public const int stateRegister_jailed = StateId.Jailed;
+    public const int stateRegister_jailedMove = StateId.JailedMove;
+    public const int stateRegister_sylvester_volley = StateId.SpecialAbility;
+
     public int id = 0;
     protected int _level;
     public FShape shape;

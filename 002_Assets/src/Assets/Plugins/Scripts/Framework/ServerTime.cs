@@ -141,6 +141,40 @@ namespace Priralin
 			}
 		}
 
+		/// <summary>
+		/// Reads a time written by DateTimeToString (year-month-day-hour-minute-second-millisecond).
+		/// </summary>
+		public static bool ParseDateTimeFromString(string text, out DateTime dt)
+		{
+			dt = DateTime.MinValue;
+			if (text == null)
+			{
+				return false;
+			}
+			string[] parts = text.Trim().Split('-');
+			if (parts.Length != 7)
+			{
+				return false;
+			}
+			int[] v = new int[7];
+			for (int i = 0; i < 7; i++)
+			{
+				if (!int.TryParse(parts[i], out v[i]))
+				{
+					return false;
+				}
+			}
+			try
+			{
+				dt = new DateTime(v[0], v[1], v[2], v[3], v[4], v[5], v[6]);
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				return false;
+			}
+			return true;
+		}
+
 		public static string DateTimeToString(DateTime dt)
 		{
 			return dt.Year +

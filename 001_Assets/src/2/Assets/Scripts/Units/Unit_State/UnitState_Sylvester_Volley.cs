@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class UnitState_Sylvester_Volley : UnitState_Attack_Distance {
+	public const int kStateID = StateId.SpecialAbility;
 	private int shootCount;
 	
 	public UnitState_Sylvester_Volley( DEObject_Unit owner ) : base( owner ) {

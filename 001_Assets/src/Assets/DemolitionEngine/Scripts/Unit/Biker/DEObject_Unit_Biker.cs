@@ -13,7 +13,7 @@ public class DEObject_Unit_Biker : DEObject_Unit_RangeAttack_Shoot
 		stateMachine.RegisterState(new UnitState_IdleMove(this), (int)StateId.Idle_Move);
 		stateMachine.RegisterState(new UnitState_Biker_Idle(this, FindTarget_Biker), (int)StateId.Idle);
 		stateMachine.RegisterState(new UnitState_IdleWithDelay(this), (int)StateId.Idle_WithDelay);
-		stateMachine.RegisterState(new UnitState_Die(this), (int)StateId.Die);
+		stateMachine.RegisterState(new UnitState_Die(this), (int)StateId.Dead);
 		stateMachine.RegisterState(new UnitState_Defeated(this), (int)StateId.Defeated);
 		stateMachine.RegisterState(new UnitState_Victorious(this), (int)StateId.Victorious);
 		stateMachine.RegisterState(new UnitState_Retreat(this), (int) StateId.Retreat);

@@ -2,6 +2,7 @@ using Priralin;
 using UnityEngine;
 
 public class UnitState_Idle : UnitState {
+    public const int kStateID = StateId.Idle;
     public delegate DEObject FindTargetFunc();
 
     private int idleTimer;

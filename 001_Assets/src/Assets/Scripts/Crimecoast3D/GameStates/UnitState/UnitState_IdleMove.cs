@@ -3,6 +3,7 @@ using Priralin;
 using UnityEngine;
 
 public class UnitState_IdleMove : UnitState {
+    public const int instanceId = StateId.IdleMove;
     private List<Waypoint> wayPoints;
     private float movementPerCycle;
     public SelectIdlePositionFunc selectIdlePositionFunc;

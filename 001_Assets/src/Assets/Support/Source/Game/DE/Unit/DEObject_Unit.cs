@@ -5,6 +5,16 @@ using UnityEngine;
 
 public abstract class DEObject_Unit : DEObject {
 
+	// State ids by the names the structures use (same slots as StateId).
+	public static class State {
+		public const int Idle = StateId.Idle;
+		public const int ReturnToHouse = StateId.IdleMove;
+		public const int Prison = StateId.Jailed;
+		public const int PrisonHarmless = StateId.JailedMove;
+	}
+	public const int stateIdFindAndKillTargetsInRange = StateId.Idle;
+
+
 	// ------------------------------------------------------------
 	// Power aura
 	// ------------------------------------------------------------

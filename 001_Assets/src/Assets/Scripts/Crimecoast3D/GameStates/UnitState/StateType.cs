@@ -1,0 +1,17 @@
+/// <summary>
+/// Unit state ids by the names the shared character states switch to (same slots as StateId).
+/// </summary>
+public enum StateType
+{
+	StandIdle = StateId.Idle,
+	IdleSheltered = StateId.Idle_Sheltered,
+	ReturnToWork = StateId.Idle_Sheltered,
+	StandDistanceAttackFormation = StateId.Attack,
+	StandDistanceAttack = StateId.EffectiveAttack,
+	MoveToAttack = StateId.Pursue,
+	MoveIntoIdle = StateId.IdleMove,
+	Dead = StateId.Dead,
+	Retreat = StateId.Retreat,
+	Jailed = StateId.Jailed,
+	JailedMove = StateId.JailedMove,
+}
