@@ -322,6 +322,34 @@ public static class Map
 		}
 	}
 	
+	/// <summary>
+	/// The point on the map's border nearest to position (just inside the map), and a point beyond that border
+	/// outside the map (where units leave or arrive).
+	/// </summary>
+	public static void FindClosestEdge (Vector2 position, out Vector2 edge, out Vector2 outside)
+	{
+		const float inset = 0.5f;
+		const float beyond = 5f;
+		float max = tilesPerRow;
+		float x = Mathf.Clamp (position.x, inset, max - inset);
+		float y = Mathf.Clamp (position.y, inset, max - inset);
+		float toLeft = x, toRight = max - x, toBottom = y, toTop = max - y;
+		float nearest = Mathf.Min (Mathf.Min (toLeft, toRight), Mathf.Min (toBottom, toTop));
+		if (nearest == toLeft) {
+			edge = new Vector2 (inset, y);
+			outside = new Vector2 (-beyond, y);
+		} else if (nearest == toRight) {
+			edge = new Vector2 (max - inset, y);
+			outside = new Vector2 (max + beyond, y);
+		} else if (nearest == toBottom) {
+			edge = new Vector2 (x, inset);
+			outside = new Vector2 (x, -beyond);
+		} else {
+			edge = new Vector2 (x, max - inset);
+			outside = new Vector2 (x, max + beyond);
+		}
+	}
+
 	public static bool IsWithinBounds (DEObject obj)
 	{
 		return bounds.Contains (obj.outerBounds);

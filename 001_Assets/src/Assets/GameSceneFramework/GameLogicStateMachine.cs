@@ -777,7 +777,7 @@ public class DEGameState
 		return FindClosestNonConnectionObjectMatchingCriteria<T> (p, o => true);
 	}
 
-	public T[] GetObjects<T> (T[] output) where T : DEObject
+	public T[] GetObjects<T> (T[] output = null) where T : DEObject
 	{
 		return GetObjects<T> (output, -1);
 	}
@@ -2393,7 +2393,7 @@ public class DEGameState
 		return extracted;
 	}
 
-	public List<HousedUnit> ListAvailableUnits (bool includeForcesDeployer)
+	public List<HousedUnit> ListAvailableUnits (bool includeForcesDeployer = true)
 	{
 		List<HousedUnit> units = new List<HousedUnit> ();
 		for (int i = 0; i < ObjectCount (); i++) {

@@ -413,6 +413,14 @@ public partial class SpriteAnimPlayer {
     return RotateByFacing(currentAnimFacing, ref offset);
   }
 
+  public bool RotateByFacing(Facing facing, ref Vector3 offset) {
+    Vector2 xy = new Vector2(offset.x, offset.y);
+    if(!RotateByFacing(facing, ref xy)) { return false; }
+    offset.x = xy.x;
+    offset.y = xy.y;
+    return true;
+  }
+
   public bool RotateByFacing(Facing facing, ref Vector2 offset) {
     float angle;
     if(FacingToAngle(facing, out angle)) {

@@ -185,6 +185,25 @@ internal class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem> {
         return null;
     }
 
+    // Trains the unit at the front of the queue at once (when a barracks has room for it); timeLeft is the
+    // training time that was skipped.
+    public bool FinishTrainingCurrentItemNow(DEGameState world, Vector2 unitProducerPosition, out TimeSpan timeLeft) {
+        timeLeft = TimeSpan.Zero;
+        if (this.Size() == 0 || !WorldHasSpaceForNextUnit(world)) {
+            return false;
+        }
+
+        timeLeft = TimeLeftNextItem(world);
+        if (timeLeft < TimeSpan.Zero) {
+            timeLeft = TimeSpan.Zero;
+        }
+
+        int sizeBefore = this.Size();
+        SpeedUpProduction(timeLeft);
+        Update(world, unitProducerPosition);
+        return this.Size() < sizeBefore;
+    }
+
     public void SpeedUpProduction(TimeSpan amount) {
         if (this.Size() > 0) {
             var it = GetAt(0);

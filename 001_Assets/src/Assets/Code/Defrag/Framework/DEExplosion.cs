@@ -10,7 +10,7 @@ public class DEExplosion
     public const int FLAG_DAMAGE_DEFENDING_AIR_UNITS = 1 << 5;
     public const int FLAG_DAMAGE_TRAPS = 1 << 6;
 
-    public static void Create(DEGameState world, Vector3 explosionPosition, float damage, float explosionRadius, string prefabEffect, string audioEffect, bool damageAttackingUnits, int flags, DEObject attacker, bool decayWithDistance, bool knockback, bool allowTargetExplosionEffect, float additionalDamageAgainstCharacters = 0f)
+    public static void Create(DEGameState world, Vector3 explosionPosition, float damage, float explosionRadius, string prefabEffect, string audioEffect, bool damageAttackingUnits, int flags, DEObject attacker, bool decayWithDistance = false, bool knockback = true, bool allowTargetExplosionEffect = true, float additionalDamageAgainstCharacters = 0f)
     {
         for (int i = 0; i < world.ObjectCount(); ++i)
         {

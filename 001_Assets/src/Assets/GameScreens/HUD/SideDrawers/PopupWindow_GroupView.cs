@@ -325,7 +325,7 @@ public static class PopupWindow_GroupView
             DEIconDescriptor iconDescriptor = (player.iconDescriptor != null) ? player.iconDescriptor : DEIconEditorNode.DefaultPlayerIcon();
             memberRow.FindControl<Priralin.UIControl_Container>("iconContainer", true).RemoveAll();
             Priralin.UIControl_Container icon = iconDescriptor.CreateIconDrawCallEx(true, true, "1%ss");
-            if (Game.lastKnownHomeTown.onlineIndicator && player.onlineStatus != PlayerSummary.OnlineStatus.Unknown)
+            if (Game.lastKnownHomeTown.onlineIndicator && player.onlineStatus != PlayerSummary.OnlineStatus.Hidden)
             {
                 Priralin.UIControl_NineSlice iconBorder = icon.FindControl<Priralin.UIControl_NineSlice>("icon_border", true);
                 if (iconBorder != null)

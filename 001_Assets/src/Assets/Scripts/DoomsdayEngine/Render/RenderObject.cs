@@ -362,7 +362,7 @@ public class RenderObject
 	/*
 	 * Normalized to map size (-50 to 50 appx, if the map is 100x100)
 	 */
-	public static float ComputeZOffset( Vector2 position, float farZOffset, float nearZOffset )
+	public static float ComputeZOffset( Vector2 position, float farZOffset = 173.018f, float nearZOffset = -973.02f )
 	{
 		float totalRange = farZOffset - nearZOffset;
 
@@ -379,7 +379,7 @@ public class RenderObject
 	 * by 3 makes tile1x1 objects look right.  Scenery is maintaining it's artwork manually,
 	 * probably by making height == width.
 	 */
-	public static float ComputeZOffset( Vector3 position, float farZOffset, float nearZOffset )
+	public static float ComputeZOffset( Vector3 position, float farZOffset = 173.018f, float nearZOffset = -973.02f )
 	{
 		float totalRange = farZOffset - nearZOffset;
 

@@ -95,7 +95,7 @@ public partial class DEObject_Removable : DEObject_Structure
 				// Check if there are enough resources to perform upgrade
 				if (world.DeductCurrencyForBuildOrUpgrade(this))
 				{
-					StartUpgrading();
+					StartUpgrading(-1);
 					FinishUpgrade();
 
 					return true;
@@ -170,7 +170,7 @@ public partial class DEObject_Removable : DEObject_Structure
     /// <summary>
     /// A random free tile inside the buildable part of the map (no structure on it), or false if none was found.
     /// </summary>
-    private static bool FindLocationForRemovable(DEGameState world, out Vector2 pos)
+    public static bool FindLocationForRemovable(DEGameState world, out Vector2 pos)
     {
         int firstTile = 1;
         int tiles = Map.tilesPerRow - 2;

@@ -76,7 +76,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
         partyEndTime = partyEndTime.Subtract(ts);
     }
 
-	public override Priralin.DEObjectData Save()
+	public override DEObjectData Save()
 	{
 		DEObjectData data = base.Save();
 		if (data != null && housedUnits != null)
@@ -104,7 +104,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		return housedUnits.Restore(data.GetData("housedUnits"));
 	}
 
-	public override bool ProcessMessage(Priralin.DEObjectData message)
+	public override bool ProcessMessage(DEObjectData message)
 	{
 		if (message.GetString("id") == "remove")
 		{

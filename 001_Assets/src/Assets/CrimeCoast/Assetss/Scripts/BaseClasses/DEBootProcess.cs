@@ -66,7 +66,7 @@ public class DEBootProcess
 		
 		if (gameStateId == -1 || playerKey == null || playerKey.Length == 0)
 		{
-			if ( DERoamingProfileData.TryLoad(ref gameStateId, ref playerKey) && gameStateId > 0 && playerKey != null )
+			if ( DERoamingProfileData.TryLoad(out gameStateId, out playerKey) && gameStateId > 0 && playerKey != null )
 			{
 				PlayerPrefs.SetString("playerKey",playerKey);
 				PlayerPrefs.SetInt("HomeTownID",gameStateId);

@@ -149,7 +149,7 @@ public class DEBattle {
             return true;
         }
 
-        if (gameState.CalcPercentageOfDestroyedStructures(justMain: false) >= 1f) {
+        if (gameState.CalcPercentageOfDestroyedStructures(forceIgnoreMansion: false) >= 1f) {
             return true;
         }
 
