@@ -15,7 +15,7 @@ public static class PathfindingTest
             }
             else if (p2 == -Vector2.one) {
                 p2 = p;
-                path = AStarSolver.FindWaypoints(world.navigationGrid, p1, p2);
+                path = AStarSolver.FindWaypoints(world.navigationGrid, p1, p2, false, true, true, true);
             }
             else {
                 p2 = p1 = -Vector2.one;

@@ -118,7 +118,7 @@ public class GameScreen_Town_Home : GameScreen_Town_Editor
 			{
 				DEDebug.Log("Showing advert");
 			}
-			base.Map.zoom = 0f;
+			Map.zoom = 0f;
 			UserMessages.enabled = false;
 			AudioManager.enabled = false;
 			base.world.Update();
@@ -1145,11 +1145,11 @@ public class GameScreen_Town_Home : GameScreen_Town_Editor
 				DEDebug.LogWarning("Adjusting currency! Old " + dECurrencyType + "=" + int2 + " new=" + @int);
 				if (num > 0)
 				{
-					Game.lastKnownHomeTown.DeductCurrency(DECurrencyAmount.Create(dECurrencyType, num, simulated: false), (string)null, (string)null);
+					Game.lastKnownHomeTown.DeductCurrency(DECurrencyAmount.Create(dECurrencyType, num, false), (string)null, (string)null);
 				}
 				else
 				{
-					Game.lastKnownHomeTown.DepositCurrency(DECurrencyAmount.Create(dECurrencyType, -num, simulated: false), null, null);
+					Game.lastKnownHomeTown.DepositCurrency(DECurrencyAmount.Create(dECurrencyType, -num, false), null, null);
 				}
 			}
 		}

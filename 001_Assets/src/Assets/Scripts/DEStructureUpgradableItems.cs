@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 public class DEStructureUpgradableItems
 {
+    // Indexes of the upgradable items by what they upgrade (the guard tower's gun is its item 0).
+    public enum PackIndex { GuardGun = 0 }
+
     private DEObject_Structure owner;
     private List<int> itemLevels = null;
 

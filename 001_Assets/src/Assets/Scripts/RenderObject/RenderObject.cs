@@ -134,7 +134,7 @@ public static class RenderObjectManager
 		}
 	}
 	
-	public static UIControl_Prefab CreatePrefabEffect(string prefabPath, Vector3 mapPosition, float duration, bool useLegacy3DPos = true)
+	public static UIControl_Prefab CreatePrefabEffect(string prefabPath, Vector3 mapPosition, float duration = 0f, bool useLegacy3DPos = true)
 	{
 		if (enabled)
 		{

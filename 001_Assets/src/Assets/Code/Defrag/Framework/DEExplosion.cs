@@ -9,6 +9,13 @@ public class DEExplosion
     public const int FLAG_DAMAGE_ATTACKING_AIR_UNITS = 1 << 4;
     public const int FLAG_DAMAGE_DEFENDING_AIR_UNITS = 1 << 5;
     public const int FLAG_DAMAGE_TRAPS = 1 << 6;
+    // The flags by the names the missiles use (an attacker's missile: units = the defenders, friendlies = its own side).
+    public enum Flags
+    {
+        DamageUnits = FLAG_DAMAGE_DEFENDING_UNITS,
+        DamageFriendlies = FLAG_DAMAGE_ATTACKING_UNITS,
+        DamageStructures = FLAG_DAMAGE_DEFENDING_BUILDINGS,
+    }
 
     public static void Create(DEGameState world, Vector3 explosionPosition, float damage, float explosionRadius, string prefabEffect, string audioEffect, bool damageAttackingUnits, int flags, DEObject attacker, bool decayWithDistance = false, bool knockback = true, bool allowTargetExplosionEffect = true, float additionalDamageAgainstCharacters = 0f)
     {

@@ -280,7 +280,7 @@ public abstract class DEObject : DEObjectBase
     }
 
     public virtual void TakeHit(float points, float spreadsheetPoints, Vector2 hitDirection, 
-                                DEObject attacker, bool createTakeHitEffect, bool isAreaDamage, bool forceTakeHitEffect)
+                                DEObject attacker, bool createTakeHitEffect, bool isAreaDamage = false, bool forceTakeHitEffect = false)
     {
         points = DEAttackBonusSystem.ApplyMultiplier(points, attacker, this);
         // Update our own version of hitpoints

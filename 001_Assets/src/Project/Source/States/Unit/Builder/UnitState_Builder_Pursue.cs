@@ -43,7 +43,7 @@ public class UnitState_Builder_Pursue : UnitState
 			return;
 		}
 
-		wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, owner.targetObject.position2D, neighborTest:true, neighborTestTarget:true, peekThrough:true);
+		wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, owner.targetObject.position2D, true, true, true);
 		Vector2 d = (wayPoints[0].GetPosition() - owner.position2D);
 		owner.animPlayer.SetAnim("move", d);
 	}

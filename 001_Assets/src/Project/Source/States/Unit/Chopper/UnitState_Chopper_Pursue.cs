@@ -92,7 +92,7 @@ public class UnitState_Chopper_Pursue : UnitState_Chopper_Flying
 			{
 				float clampedDelta = deltaAngle;
 				// 1 frame: initial yaw rotation to face target
-				if(owner.updateCount > 2)
+				if(chopper.updateCount > 2)
 				{
 					clampedDelta = deltaAngle/DEMath.Abs(deltaAngle);
 					clampedDelta *= 2.0f;
