@@ -178,7 +178,7 @@ internal class UIHandler_EditorItem : UIControlHandler
         }
 
         //Refresh Icon
-        UIControl_Container _newIcon = root.GetIconDescriptor().CreateIconDrawCallEx(addUseButton: false, useShadow: false, sizeStr: "1%ss");
+        UIControl_Container _newIcon = root.GetIconDescriptor().CreateIconDrawCallEx(false, false, "1%ss");
         _newIcon.MakeInfoUnique().id = "icon_editor_icon";
         UIControl_Container _oldIcon = contents.FindControl<UIControl_Container>("icon_container", true).FindControl<UIControl_Container>("icon_editor_icon", true);
 
