@@ -8,7 +8,7 @@ public class PopupWindow_IconEditor
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("editIconContents");
         
-        UIControl_Container window = PopupWindows.CreatePopUpWindowWithContents(windowTitle, 100, 85, contents, null, canControlSound: false, 30, -1048f, 0, showUIX: true, useUIXSound: false, null, false);
+        UIControl_Container window = PopupWindows.CreatePopUpWindowWithContents(windowTitle, 100, 85, contents, null, false, 30, -1048f, 0, true, false, null, false);
         (((UIControl)window).FindHandler<UIHandler_PopUpCloser>()).onCloseDelegate = onWindowClosed;
         (((UIControl)contents.FindControl<UIControl_Container>("image_container", recursive: true)).MakeInfoUnique()).size = "100%w," + heightPercentage + "%w";
         UIHandler_IconEditor_ItemSelector _h = ((UIControl)contents).FindHandler<UIHandler_IconEditor_ItemSelector>();
