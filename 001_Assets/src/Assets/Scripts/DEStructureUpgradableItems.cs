@@ -141,7 +141,7 @@ public class DEStructureUpgradableItems
         return rawSpreadsheet.GetString("upgradableItem_" + itemIndex + "_p" + propertyIndex + "_titleId", "LVL1");
     }
 
-    public int GetPropertyIntValue(int itemIndex, int propertyIndex, bool forNextLevel)
+    public int GetPropertyIntValue(int itemIndex, int propertyIndex, bool forNextLevel = false)
     {
         return rawSpreadsheet.GetInt("upgradableItem_" + itemIndex + "_p" + propertyIndex + "_intValue", "LVL" + (GetCurrentLevel(itemIndex) + (forNextLevel ? 1 : 0)));
     }

@@ -25,7 +25,7 @@ public abstract class DEObject_Unit_Character : DEObject_Unit
         get { return !isJailed; }
     }
 
-    public override void TakeHit(float points, float spreadsheetPoints, Vector2 hitDirection, DEObject attacker, bool createTakeHitEffect, bool isAreaDamage, bool forceTakeHitEffect)
+    public override void TakeHit(float points, float spreadsheetPoints, Vector2 hitDirection, DEObject attacker, bool createTakeHitEffect, bool isAreaDamage = false, bool forceTakeHitEffect = false)
     {
         // characters don't take damage
     }
