@@ -286,7 +286,7 @@ public static class PopupWindow_Inventory {
         return c;
     }
 
-    public static UIControl_Container CreateInventoryButton(DEItem item, bool useClippingShader, string topRightText = null, string bottomLeftText = null) { 
+    public static UIControl_Container CreateInventoryButton(DEItem item, bool useClippingShader = false, string topRightText = null, string bottomLeftText = null) { 
         var control = UISystem.CreateControl<UIControl_Container>("item_button"); 
 
         var itemBackgound = control.FindControl<UIControl_Sprite>("item_background", true);

@@ -217,7 +217,7 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
             {
                 StartDirectBattle(attackingWorld, targetId, targetPlayerName, useBullyCard: false, challengeId: challengeId);
             }
-		}, icon: "okay_exclamation");
+		}, confirmTextId: "okay_exclamation");
 	}
 
     public static void GoTo_TeachLesson(DEGameState attackingWorld, string revengeKey)

@@ -131,9 +131,9 @@ public class GameScreen_CityPlannerSelector : GameScreen
                 if (!UIGroupState.layoutEditorSelectorCopyMode)
                 {
                     PopupWindows.DisplayConfirmPopUpWithTwoOptions(
-                        title: UIText.Get("confirm"),
-                        message: UIText.Get("confirm_use_layout"),
-                        onConfirm: () => GameScreen_Town_Home.GoTo_UsingCityPlannerLayoutIndex(UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex)
+                        titleText: UIText.Get("confirm"),
+                        bodyText: UIText.Get("confirm_use_layout"),
+                        onYesButtonClicked: () => GameScreen_Town_Home.GoTo_UsingCityPlannerLayoutIndex(UIHandler_CityPlannerLayoutSelector.currentlySelectedIndex)
                     );
                 }
             });
@@ -190,10 +190,10 @@ public class GameScreen_CityPlannerSelector : GameScreen
                         {
                             DisableCopyArrows();
                             PopupWindows.DisplayConfirmPopUpWithTwoOptions(
-                                title: UIText.Get("confirm"),
-                                message: UIText.Get("confirm_copy_over"),
-                                onConfirm: () => copyAction(),
-                                onCancel: () => EnableCopyArrows()
+                                titleText: UIText.Get("confirm"),
+                                bodyText: UIText.Get("confirm_copy_over"),
+                                onYesButtonClicked: () => copyAction(),
+                                onCancelDelegate: () => EnableCopyArrows()
                             );
                         }
                         else

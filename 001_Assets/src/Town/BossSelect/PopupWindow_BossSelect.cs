@@ -165,7 +165,7 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 
 	// -----------
 
-	public static UIControl_Container DisplayBossInfoPopUp(DEHenchman boss, bool showHireNewButton, bool forceDisplayUnlockedText)
+	public static UIControl_Container DisplayBossInfoPopUp(DEHenchman boss, bool showHireNewButton = false, bool forceDisplayUnlockedText = false)
 	{
 		UIControl_Container bottomContents = UISystem.CreateControl<UIControl_Container>("info_bottom_text");
 		bottomContents.SetTextInChildLabels(UIText.Get(boss.descriptionTextId));

@@ -315,7 +315,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 			           });
 		            Game.serverConnection.Enqueue(request);
 		            Input_StructureMovement.CancelStructureActions();
-		            Input_StructureMovement.SelectStructure((DEObjectBase)null, false);
+		            Input_StructureMovement.SelectStructure((DEObject_Structure)null, false);
 		        }
 		        else
 		        {
@@ -445,7 +445,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 			           {
 			               if(responseData.GetString("status") == "OK")
 			               {
-			                   structure.world.ProcessMessage_CloakAll((DEObject)null, false);
+			                   structure.world.ProcessMessage_CloakAll((DEObjectData)null, false);
 			                   UserMessages.Report(UIText.Get("cloak_you_did_single", structure.world.playerName));
 			               }
 			               else

@@ -121,8 +121,8 @@ public static class PopupWindow_ItemInfo
 								//purchase success! Keep track of how many items have been purchased this session
 								DEItem.purchasedItemsThisSession++;
 							}
-                        }, buyIapCol:"Buy gold for item",
-                        buyIapCallback:delegate() {
+                        }, analyticsOfferId:"Buy gold for item",
+                        customOpenShopAction:delegate() {
                             //When no gold is possessed, the buy dialog will route player back to shop
                             PopupWindow_Shop.Display(true);
                         }

@@ -5,7 +5,7 @@ using Priralin;
 
 public static class PopupWindow_UseItem
 {
-    public static void Display(List<DEItem> availableItems, System.Action<DEItem> itemSelected ,bool displayConfirmPopUp, string customTitle = null) {
+    public static void Display(List<DEItem> availableItems, System.Action<DEItem> itemSelected ,bool displayConfirmPopUp = false, string customTitle = null) {
         UIControl_Container contents = BuildAvailableItemsContents(availableItems, itemSelected);
 
         UIControl_Container window =

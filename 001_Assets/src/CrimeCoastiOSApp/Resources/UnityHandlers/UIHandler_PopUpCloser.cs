@@ -23,7 +23,7 @@ public class UIHandler_PopUpCloser : UIControlHandler
 	{
 	}
 	
-	public void StartClosingAnimation(bool canceled )
+	public void StartClosingAnimation(bool canceled = false)
 	{
 		if (isClosing)
 		{

@@ -154,6 +154,16 @@ public abstract class UIGroup
         return holder;
     }
 
+    public static UIControl_Container CreateIconButton(string lowerText, string upperText, string icon, string currencyIcon, UIControlHandler handlerToAdd)
+    {
+        return CreateIconButton(lowerText, upperText, icon, currencyIcon, handlerToAdd, Color.white, false);
+    }
+
+    public static UIControl_Container CreateIconButton(string lowerText, string upperText, string icon, string currencyIcon, UIControlHandler handlerToAdd, Color tintColor, string customAtlasId = null)
+    {
+        return CreateIconButton(lowerText, upperText, icon, currencyIcon, handlerToAdd, tintColor, false, customAtlasId);
+    }
+
     public static UIControl_Container CreateIconButton(string lowerText, string upperText, string icon, string currencyIcon, UIControlHandler handlerToAdd, Color tintColor, bool useClippingMaterial, string customAtlasId = null)
     {
         return CreateIconButton(lowerText, upperText, icon, currencyIcon, handlerToAdd, tintColor, useClippingMaterial, customAtlasId, Color.white, null);
@@ -286,7 +296,7 @@ public abstract class UIGroup
         button.FindControl<UIControl_Sprite>("button_background", true).info.SetColor(color);
     }
 
-    public static void DisableButton(UIControl_Container button, bool skipInfoButton)
+    public static void DisableButton(UIControl_Container button, bool skipInfoButton = false)
     {
         string idToSkip = null;
         if(skipInfoButton)

@@ -44,7 +44,7 @@ public static class PopupWindows
 	                                                                int widthPercentageSS,
 	                                                                int heightPercentageSS,
 	                                                                UIControl contents,
-	                                                                Action onCancelDelegate,
+	                                                                Action onCancelDelegate = null,
 	                                                                bool allowOtherWindows = false,
 	                                                                int interactionPriority = 30,
 	                                                                float zOffset = -1048,
@@ -179,7 +179,7 @@ public static class PopupWindows
 	public static UIControl_Container DisplayConfirmPopUp(
 		string titleText, 
 	    string bodyText, 
-		Action onYesButtonClicked, 
+		Action onYesButtonClicked = null, 
 		int widthPercentageSS = 60, 
 		int heightPercentageSS = 60, 
 		string confirmTextId = "okay_exclamation",
@@ -719,7 +719,7 @@ public static class PopupWindows
 	 * Displays entirely communal info window for an object, that has contents on the left and right containing info and optionally upgrade info. Also bottomContents field available.
 	 * Bottom contents typically used for extra text not communal to every object.
 	 */
-	public static UIControl_Container DisplayInfoPopUp(DEObject obj, bool allowSlots)
+	public static UIControl_Container DisplayInfoPopUp(DEObject obj, bool allowSlots = false)
 	{
 		UIControl_Container bottomContents = UI.CreateControl<UIControl_Container>("info_bottom_text");
         bottomContents.SetTextIdInChildLabels(obj.spreadsheet.descriptionTextId);
@@ -863,7 +863,7 @@ public static class PopupWindows
         return popUp;
     }
 
-	public static UIControl_Container DisplayStructureUpgradePopUp(DEObject_Structure structure, int upgradeItemIndex)
+	public static UIControl_Container DisplayStructureUpgradePopUp(DEObject_Structure structure, int upgradeItemIndex = -1)
     {
 		DEObject_Mansion mansion = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Mansion>();
 		if (mansion == null)
@@ -926,7 +926,7 @@ public static class PopupWindows
 		{
 			if (!getValue() && !closer.isClosing)
 			{
-				closer.StartClosingAnimation(addToResultList: true);
+				closer.StartClosingAnimation(canceled: true);
 			}
 			return true;
 		}));
@@ -954,7 +954,7 @@ public static class PopupWindows
 		return PopupWindows.CreatePopUpWindowWithContents(title, 100, 100, contents, null, interactionPriority: 10, zOffset: -1040, largeAndTopAligned: topAligned);
 	}
 
-    public static UIControl_Container CreateDEObjectIconDrawCall(DEObject_Structure obj, bool setMinWidth)
+    public static UIControl_Container CreateDEObjectIconDrawCall(DEObject_Structure obj, bool setMinWidth = false)
     {
         bool useIcon = obj.spreadsheet.icon != null && obj.spreadsheet.icon.Length > 0;
         if (useIcon)
