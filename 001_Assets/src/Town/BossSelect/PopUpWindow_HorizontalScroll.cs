@@ -37,7 +37,7 @@ public class PopUpWindow_HorizontalScroll<T>
 		};
     }
 
-    protected static UIControl_Container CreateHorizoltalListContainer(bool startLeftAligned)
+    protected static UIControl_Container CreateHorizoltalListContainer(bool startLeftAligned = true)
     {
 		UIControl_Container gridContainer = UISystem.CreateControl<UIControl_Container>("horizontal_scrolling_list");
 		gridContainer.MakeInfoUnique().width = "100%sw";

@@ -56,10 +56,10 @@ public static class RenderObjectManager
 		if (o is DEObject_Mortar) result = new RenderObject_Mortar(o as DEObject_Mortar);
 		if (o is DEObject_Projectile_CannonShot) result = new RenderObject_Projectile_CannonShot(o as DEObject_Projectile);
 		else if (o is DEObject_Projectile_Shot) result = RenderObject_Projectile_Shot.GetFromPool(o as DEObject_Projectile_Shot);
-		if (o is DEObject_Projectile_Grenade) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/units1Atlas", "grenade", "roll", "Atlases/units1Material", isFlipable: true, framesPerSecond: 40, shadowScale: 0.5f, centered: true);
-		if (o is DEObject_Projectile_ClusterBomb) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/buildings2Atlas", "clusterbomb", "roll", "Atlases/buildings2Material", isFlipable: true, framesPerSecond: 40, shadowScale: 0.5f, centered: false);
+		if (o is DEObject_Projectile_Grenade) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/units1Atlas", "grenade", "roll", "Atlases/units1Material", showSpotShadow: true, shadowSizePixels: 0.5f * 35f);
+		if (o is DEObject_Projectile_ClusterBomb) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/buildings2Atlas", "clusterbomb", "roll", "Atlases/buildings2Material", showSpotShadow: true, shadowSizePixels: 0.5f * 35f);
 		if (o is DEObject_Projectile_ToucanShot && !DEQualitySettings.uiLowQuality) result = new RenderObject_Projectile_ToucanShot(o);
-		if (o is DEObject_C4Bomb) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/buildings2Atlas", "c4bomb", "flash", "Atlases/buildings2Material", isFlipable: false, framesPerSecond: 20, shadowScale: 0.0f, centered: true);
+		if (o is DEObject_C4Bomb) result = new RenderObject_SpriteAnim_SimpleAnim(o, "Atlases/buildings2Atlas", "c4bomb", "flash", "Atlases/buildings2Material", showSpotShadow: false, shadowSizePixels: 0f);
 		if (o is DEObject_Projectile_Mortar) result = new RenderObject_Projectile_Mortar(o);
 		if (o is DEObject_Bank) result = new RenderObject_Bank(o as DEObject_Bank);
 		if (o is DEObject_Warehouse) result = new RenderObject_StorageLifeForce(o as DEObject_Warehouse);

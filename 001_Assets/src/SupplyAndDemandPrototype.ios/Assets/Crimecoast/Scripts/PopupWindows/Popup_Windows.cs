@@ -545,7 +545,7 @@ public static class PopupWindows
 				{
 					CloseAllPopUpWindows();
 					UIGroupState.shopWindowGoToRunes = true;
-					PopupWindow_Shop.Display( normalMode: false );
+					PopupWindow_Shop.Display( currencyOnly: true );
 				}
 			});
 		return popup;
