@@ -22,6 +22,7 @@ public static class DEMath
 	public static float Min(float a, float b) { return a < b ? a : b; }
 	public static int Max(int a, int b) { return a > b ? a : b; }
 	public static float Max(float a, float b) { return a > b ? a : b; }
+	public static long Max(long a, long b) { return a > b ? a : b; }
 	public static TimeSpan Max(TimeSpan a, TimeSpan b) { return a > b ? a : b; }
 
 	public static int Clamp(int v, int min, int max) { return v < min ? min : (v > max ? max : v); }
