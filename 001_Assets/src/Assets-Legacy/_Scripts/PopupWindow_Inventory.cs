@@ -12,9 +12,9 @@ public static class PopupWindow_Inventory {
         string contentHeight =  (hasForge) ?  "25%ss,100%" : "45%ss,100%";
 
         var gameState = (Game.currentScreen as GameScreen_Town).world;
-        var normalTab = PopUpTab.Create(UIText.Get("available"), () => BuildInventoryContents(gameState), height: contentHeight, selected: (lastOpenTab == 0));
-        var inUseTab = PopUpTab.Create(UIText.Get("in_use"), () => BuildItemsInUseContents(gameState), height: contentHeight, selected: (lastOpenTab == 1));
-        var forgeTab = PopUpTab.Create(UIText.Get("forge"), () => BuildForgeItemsContents(gameState), height: contentHeight, selected: (lastOpenTab == 2));
+        var normalTab = PopUpTab.Create(UIText.Get("available"), () => BuildInventoryContents(gameState), sizeString: contentHeight, enabledByDefault: (lastOpenTab == 0));
+        var inUseTab = PopUpTab.Create(UIText.Get("in_use"), () => BuildItemsInUseContents(gameState), sizeString: contentHeight, enabledByDefault: (lastOpenTab == 1));
+        var forgeTab = PopUpTab.Create(UIText.Get("forge"), () => BuildForgeItemsContents(gameState), sizeString: contentHeight, enabledByDefault: (lastOpenTab == 2));
         
         var window = (hasForge) ? PopupWindow_Tabbed.Display(UIText.Get("inventory"), true, normalTab, inUseTab, forgeTab) : PopupWindow_Tabbed.Display(UIText.Get("inventory"), true, normalTab, inUseTab);
         window.TryRemove("stone_sd");
@@ -43,7 +43,7 @@ public static class PopupWindow_Inventory {
                             if (success) {
                                 PopupWindows.CloseAllPopUpWindows();
                             }
-                        }, 60, 60, okayButtonText: "okay", cancelButtonText: "cancel");
+                        }, 60, 60, confirmTextId: "okay", cancelTextId: "cancel");
                     }
                 });
 
@@ -55,11 +55,11 @@ public static class PopupWindow_Inventory {
                             if (success) {
                                 PopupWindows.CloseAllPopUpWindows();
                             }
-                        }, 60, 60, okayButtonText: "okay", cancelButtonText: "cancel");
+                        }, 60, 60, confirmTextId: "okay", cancelTextId: "cancel");
                     }); 
                 }		
             }
-				if (buttonsBuilder.CountControls()==1) //no buttons
+				if (buttonsBuilder.optionCount==1) //no buttons
 					PopupWindow_ItemInfo.Display(item, PopupWindow_ItemInfo.DisplayMode.InfoWithSellOption, null, null); //bypass popup menu 
 				else
             	buttonsBuilder.Display(34, -1059);

@@ -7,8 +7,6 @@ using Priralin;
 
 using DrawCall = Priralin.IUIRenderCall;
 
-using ButtonEmblemData = Priralin.PopupWindows.ButtonEmblemData;
-using DrawCallGetFunc = Priralin.PopupWindows.DrawCallGetFunc;
 
 ////////////////////////////////////////////////////
 // Used for displaying popup window for buildings //

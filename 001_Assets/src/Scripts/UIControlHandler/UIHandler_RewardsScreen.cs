@@ -122,7 +122,7 @@ public class UIHandler_RewardsScreen : UIControlHandler {
 
         // Adjust the item quantities in our *local* copy of the data.
         for (int i = 0; i < quantity; ++i) {
-            Game.lastKnownHomeTown.inventory.RemoveItem(itemTypeId);
+            Game.lastKnownHomeTown.inventory.RemoveItem(Game.lastKnownHomeTown.inventory.GetItemByTypeId(itemTypeId));
         }
 
         return true;

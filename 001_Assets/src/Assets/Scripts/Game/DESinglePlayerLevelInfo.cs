@@ -24,6 +24,9 @@ public class DESinglePlayerLevelInfo
 	[ProtoMember(5)]
 	public int currency1Taken = 0;
     
+    // Single-player levels by name (level ids; the tutorial looks at the first one).
+    public enum Level { CrimeCoastPier = 0 }
+
     public const int firstLevelId = 21;
     
     public const int maxSinglePlayerLevels = 56;
