@@ -93,6 +93,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 
         Assert.True(connection.SessionEstablished());
         Assert.True(ServerTime.hasTime);
+        ServerTime.Update(); // as every frame of the game does
         Assert.True(Math.Abs((ServerTime.now - DateTime.UtcNow).TotalMinutes) < 1);
         Assert.NotNull(DE.settings);
     }
