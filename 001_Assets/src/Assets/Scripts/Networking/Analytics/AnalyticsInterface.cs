@@ -32,6 +32,10 @@ public class AnalyticsInterface
     {
     }
 
+    public virtual void LogVirtualCurrencyPurchase(string packageName, int virtualCurrencyAmount, string virtualCurrencyName, string paymentType, double revenue, string revenueCurrency, double payout, string payoutCurrency)
+    {
+    }
+
     public virtual void TrackCompletedTutorial()
     {
         LogEvent("completedTutorial", "completedTutorial", "completedTutorial", 1L);
