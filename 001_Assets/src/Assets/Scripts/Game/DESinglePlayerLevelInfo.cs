@@ -25,7 +25,7 @@ public class DESinglePlayerLevelInfo
 	public int currency1Taken = 0;
     
     // Single-player levels by name (level ids; the tutorial looks at the first one).
-    public enum Level { CrimeCoastPier = 0 }
+    public static class Level { public const int CrimeCoastPier = 0; }
 
     public const int firstLevelId = 21;
     
