@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 public class DEStructureUpgradableItems
 {
+    // Indexes of the upgradable items by what they upgrade (the guard tower's gun is its item 0).
+    public enum PackIndex { GuardGun = 0 }
+
     private DEObject_Structure owner;
     private List<int> itemLevels = null;
 
@@ -138,7 +141,7 @@ public class DEStructureUpgradableItems
         return rawSpreadsheet.GetString("upgradableItem_" + itemIndex + "_p" + propertyIndex + "_titleId", "LVL1");
     }
 
-    public int GetPropertyIntValue(int itemIndex, int propertyIndex, bool forNextLevel)
+    public int GetPropertyIntValue(int itemIndex, int propertyIndex, bool forNextLevel = false)
     {
         return rawSpreadsheet.GetInt("upgradableItem_" + itemIndex + "_p" + propertyIndex + "_intValue", "LVL" + (GetCurrentLevel(itemIndex) + (forNextLevel ? 1 : 0)));
     }
