@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+// The boot job: the start (stubs/Player) runs the game from Game.Start through the player loop against the
+// game-server stand-in. A first start boots as a new player and ends on the home screen with the new player's
+// town; a second start with the same data folder is the same player with the same town.
+public class BootTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastBootTests_" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        if (Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
+    }
+
+    // Starts the Player and runs it until a dump shows the home screen with its town (or a minute has passed);
+    // returns that dump.
+    List<string> StartToHomeTown()
+    {
+        ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+        info.Environment["UNITY_DATA_DIR"] = dataFolder;
+        info.UseShellExecute = false;
+        info.RedirectStandardInput = true;
+        info.RedirectStandardOutput = true;
+
+        using (Process player = Process.Start(info))
+        {
+            List<string> dump = new List<string>();
+            DateTime giveUp = DateTime.Now.AddSeconds(60);
+            while (!IsHomeTown(dump) && DateTime.Now < giveUp && !player.HasExited)
+            {
+                player.StandardInput.WriteLine("frames 30");
+                player.StandardInput.WriteLine("dump");
+                dump = ReadDump(player.StandardOutput);
+            }
+            player.StandardInput.WriteLine("quit");
+            player.StandardInput.Close();
+            player.StandardOutput.ReadToEnd();
+            player.WaitForExit();
+            return dump;
+        }
+    }
+
+    static bool IsHomeTown(List<string> dump)
+    {
+        return dump.Contains("screen GameScreen_Town_Home") && dump.Exists(l => l.StartsWith("town "));
+    }
+
+    // The lines between "dump frame N" and "dump end" (the game's own log lines come before).
+    static List<string> ReadDump(StreamReader output)
+    {
+        List<string> dump = new List<string>();
+        string line;
+        while ((line = output.ReadLine()) != null && !line.StartsWith("dump frame")) { }
+        while ((line = output.ReadLine()) != null && line != "dump end") dump.Add(line);
+        return dump;
+    }
+
+    static List<string> TownObjects(List<string> dump)
+    {
+        // type and level; the screen position follows the camera
+        return dump.FindAll(l => l.StartsWith("object ")).ConvertAll(l => l.Substring(0, l.IndexOf(" at ")));
+    }
+
+    [Fact]
+    public void A_first_start_boots_a_new_player_to_the_home_town_and_a_second_start_is_the_same_player()
+    {
+        List<string> first = StartToHomeTown();
+        Assert.True(IsHomeTown(first), "the first start did not reach the home town:\n" + string.Join("\n", first));
+        string town = first.Find(l => l.StartsWith("town "));
+        Assert.True(int.Parse(town.Split(' ')[1]) >= 0, town);
+
+        List<string> second = StartToHomeTown();
+        Assert.True(IsHomeTown(second), "the second start did not reach the home town:\n" + string.Join("\n", second));
+        Assert.Equal(town, second.Find(l => l.StartsWith("town ")));
+        Assert.Equal(TownObjects(first), TownObjects(second));
+    }
+}
