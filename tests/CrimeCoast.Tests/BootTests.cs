@@ -7,7 +7,8 @@ using Xunit;
 // The boot job: the start (stubs/Player) runs the game from Game.Start through the player loop against the
 // game-server stand-in. A first start boots as a new player and ends on the home screen with the new player's
 // town; a second start with the same data folder is the same player with the same town.
-public class BootTests : IClassFixture<GameServerFixture>, IDisposable
+[Collection("GameServer")]
+public class BootTests : IDisposable
 {
     readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastBootTests_" + Guid.NewGuid().ToString("N"));
 

@@ -43,8 +43,13 @@ public class GameServerFixture : IDisposable
     }
 }
 
+// The test classes that talk to the server share one (it listens on the configured port) and run one at a time.
+[CollectionDefinition("GameServer")]
+public class GameServerCollection : ICollectionFixture<GameServerFixture> { }
+
 // The client's connection to the game server: the secure session, and requests answered from the stored towns.
-public class ServerTests : IClassFixture<GameServerFixture>
+[Collection("GameServer")]
+public class ServerTests
 {
     readonly List<string> errors = new List<string>();
 
