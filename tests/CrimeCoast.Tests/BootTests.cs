@@ -11,6 +11,7 @@ using Xunit;
 public class BootTests : IDisposable
 {
     readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastBootTests_" + Guid.NewGuid().ToString("N"));
+    readonly List<string> errors = new List<string>();
 
     public void Dispose()
     {
@@ -18,7 +19,7 @@ public class BootTests : IDisposable
     }
 
     // Starts the Player and runs it until a dump shows the home screen with its town (or a minute has passed);
-    // returns that dump.
+    // returns that dump. The game's errors and warnings (standard error) are kept in `errors`.
     List<string> StartToHomeTown()
     {
         ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
@@ -27,9 +28,12 @@ public class BootTests : IDisposable
         info.UseShellExecute = false;
         info.RedirectStandardInput = true;
         info.RedirectStandardOutput = true;
+        info.RedirectStandardError = true;
 
         using (Process player = Process.Start(info))
         {
+            player.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (errors) errors.Add(e.Data); };
+            player.BeginErrorReadLine();
             List<string> dump = new List<string>();
             DateTime giveUp = DateTime.Now.AddSeconds(60);
             while (!IsHomeTown(dump) && DateTime.Now < giveUp && !player.HasExited)
@@ -38,7 +42,7 @@ public class BootTests : IDisposable
                 player.StandardInput.WriteLine("dump");
                 dump = ReadDump(player.StandardOutput);
             }
-            player.StandardInput.WriteLine("quit");
+            if (!player.HasExited) player.StandardInput.WriteLine("quit");
             player.StandardInput.Close();
             player.StandardOutput.ReadToEnd();
             player.WaitForExit();
@@ -61,6 +65,11 @@ public class BootTests : IDisposable
         return dump;
     }
 
+    string Report(List<string> dump)
+    {
+        lock (errors) return string.Join("\n", dump) + "\n" + string.Join("\n", errors);
+    }
+
     static List<string> TownObjects(List<string> dump)
     {
         // type and level; the screen position follows the camera
@@ -71,12 +80,12 @@ public class BootTests : IDisposable
     public void A_first_start_boots_a_new_player_to_the_home_town_and_a_second_start_is_the_same_player()
     {
         List<string> first = StartToHomeTown();
-        Assert.True(IsHomeTown(first), "the first start did not reach the home town:\n" + string.Join("\n", first));
+        Assert.True(IsHomeTown(first), "the first start did not reach the home town:\n" + Report(first));
         string town = first.Find(l => l.StartsWith("town "));
         Assert.True(int.Parse(town.Split(' ')[1]) >= 0, town);
 
         List<string> second = StartToHomeTown();
-        Assert.True(IsHomeTown(second), "the second start did not reach the home town:\n" + string.Join("\n", second));
+        Assert.True(IsHomeTown(second), "the second start did not reach the home town:\n" + Report(second));
         Assert.Equal(town, second.Find(l => l.StartsWith("town ")));
         Assert.Equal(TownObjects(first), TownObjects(second));
     }
