@@ -56,8 +56,8 @@ public class DEObject_Unit_Air_Airplane_ClusterBomber : DEObject_Unit_Air_Airpla
 				}
 				if( ( other.position3D - position3D ).sqrMagnitude < 2 * 2 ) {
 					if( Map.IsWithinBounds( this.position2D ) ) {
-						other.hitPoints = 0f;
-						this.hitPoints = 0f;
+						other.ForceDead();
+						this.ForceDead();
 
 						Vector3 pos = this.position3D + ( this.position3D - other.position3D ) * 0.5f;
 						RenderObjectManager.Create3DEffect( "Effects/AAMissileExplosion", pos );
