@@ -97,8 +97,6 @@ public class ChatDataTests
         }
     }
 
-#if CHAT_TYPES_COMPILE // DEChatMessage, DEBattleSummary(+List), DEMafiaWar(+League) and DEIconEditorNode wait on
-                       // PlayerSummary, HousedUnits, DEObject_Structure, DEGameState, DECurrencyAmount and DE; drop this #if once they compile
 
     static DEObject_Structure Wall(int id, float hitPoints)
     {
@@ -227,5 +225,4 @@ public class ChatDataTests
         Assert.Empty(editor.GetTotalCostToUnlock(path => false));
         Assert.Equal(3, DEIconEditorNode.DefaultMafiaIcon().layers.Count);
     }
-#endif
 }
