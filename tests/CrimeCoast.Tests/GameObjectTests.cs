@@ -6,15 +6,15 @@ using Xunit;
 // saving keeps it, and each new item kind used through DEGameState's own messages does what its command says.
 public class GameObjectTests
 {
+    // an object's data as the game writes it (its own Save: a storage also writes its housed units)
     static DEObjectData ObjectData(string objectTypeId, int id, Vector2 pos, int level)
     {
-        var data = new DEObjectData();
-        data.SetString("objectTypeId", objectTypeId);
-        data.SetInt("id", id);
-        data.SetVector2("pos", pos);
-        data.SetInt("level", level);
-        data.SetFloat("hitPoints", 1000f);
-        return data;
+        var obj = DEObjectFactory.Create(objectTypeId);
+        obj.id = id;
+        obj.SetPosition(pos);
+        obj.level = level;
+        obj.SetHitpoints(1000f);
+        return obj.Save();
     }
 
     static DEGameState Town(params DEObjectData[] objects)
