@@ -27,9 +27,11 @@ public class ScreenTests
         root.Update();
     }
 
-    // a mouse click (pressed for one frame, then released), in UI pixels (y down)
+    // a mouse click (pressed for one frame, then released), in UI pixels (y down); first waits out the buttons'
+    // double-tap guard (a click within 0.25 s, real time, of a click on another button is dropped)
     static void Click(UI root, Vector2 p)
     {
+        System.Threading.Thread.Sleep(300);
         Input.SetMousePosition(p.x, Screen.height - p.y);
         Input.SetMouseButton(0, true);
         Frame(root);

@@ -55,9 +55,11 @@ public class UIFrameworkTests
         Assert.False(box.FindControl<UIControl_Sprite>("checkbox_disabled").visible);
     }
 
-    // a finger down on the point (screen pixels, y down as the UI counts) for one frame, then lifted
+    // a finger down on the point (screen pixels, y down as the UI counts) for one frame, then lifted; first waits
+    // out the buttons' double-tap guard (a click within 0.25 s, real time, of a click on another button is dropped)
     static void Tap(UI root, Vector2 p)
     {
+        System.Threading.Thread.Sleep(300);
         Input.SetTouch(0, p.x, Screen.height - p.y);
         PlayerLoop.Frame(1f / 60f);
         root.Update();
