@@ -7,7 +7,7 @@ using Xunit;
 public class GameObjectTests
 {
     // an object's data as the game writes it (its own Save: a storage also writes its housed units)
-    static DEObjectData ObjectData(string objectTypeId, int id, Vector2 pos, int level)
+    internal static DEObjectData ObjectData(string objectTypeId, int id, Vector2 pos, int level)
     {
         var obj = DEObjectFactory.Create(objectTypeId);
         obj.id = id;
