@@ -43,6 +43,10 @@ public class GameServer
             { "timecheck", TimeCheck },
             { "retrieve_for_editing", RetrieveForEditing },
             { "edit_action", EditAction },
+            { "retrieve_for_visit", RetrieveForVisit },
+            { "throw_remote_party", ThrowRemoteParty },
+            { "cloak_remote_structure", CloakRemoteStructure },
+            { "cloak_all_remote_structures", CloakAllRemoteStructures },
             { "request_messages", RequestMessages },
             { "get_public_messages", GetPublicMessages },
             { "user_offline", UserOffline },
@@ -269,6 +273,83 @@ public class GameServer
         return response;
     }
 
+    // Another player's stored town as retrieve_for_editing gives it; an unknown id gets an empty answer (no town).
+    DEObjectData RetrieveForVisit(DEObjectData request)
+    {
+        string playerKey;
+        DEObjectData townData = LoadOtherTown(request.GetInt("targetGameStateId"), out playerKey);
+        return townData ?? new DEObjectData();
+    }
+
+    // The visitor pays the building's party cost; the party starts in the visited town.
+    DEObjectData ThrowRemoteParty(DEObjectData request)
+    {
+        return RemoteAction(request, (visitor, target) =>
+        {
+            DEObject_UnitStorage building = target.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
+            return building != null && !building.isThereAPartyGoingOn && !building.upgrading
+                && visitor.DeductCurrency(building.costToThrowParty, "throw_party", "another_city") && building.StartParty();
+        });
+    }
+
+    // The visitor pays one structure's cloaking; that structure of the visited town is cloaked.
+    DEObjectData CloakRemoteStructure(DEObjectData request)
+    {
+        return RemoteAction(request, (visitor, target) =>
+        {
+            DEObject_Structure structure = target.RetrieveObject(request.GetInt("objectId")) as DEObject_Structure;
+            return structure != null && structure.isCloakable && !structure.isCloaked && structure.hitPoints > 0f
+                && visitor.DeductCurrency(DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost), "cloak_remote", "cloak_remote")
+                && structure.Cloak();
+        });
+    }
+
+    // The visitor pays one structure's cloaking for each cloakable structure not yet cloaked; all get cloaked.
+    DEObjectData CloakAllRemoteStructures(DEObjectData request)
+    {
+        return RemoteAction(request, (visitor, target) =>
+        {
+            int cloakableCount = 0;
+            for (int i = 0; i < target.ObjectCount(); i++)
+            {
+                DEObject_Structure structure = target.GetObjectByIndex(i) as DEObject_Structure;
+                if (structure != null && structure.isCloakable && !structure.isCloaked)
+                    cloakableCount++;
+            }
+            DECurrencyAmount single = DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost);
+            return cloakableCount > 0
+                && visitor.DeductCurrency(DECurrencyAmount.Create(single.currencyType, single.amount * cloakableCount), "cloak_remote", "cloak_remote")
+                && target.ProcessMessage_CloakAll(null, false);
+        });
+    }
+
+    // Applies a visitor's action to the town targetGameStateId; both towns are stored only when it succeeds.
+    DEObjectData RemoteAction(DEObjectData request, Func<DEGameState, DEGameState, bool> apply)
+    {
+        DEObjectData visitorData = LoadTown(request);
+        if (visitorData == null)
+            return null;
+
+        string targetKey;
+        DEObjectData targetData = LoadOtherTown(request.GetInt("targetGameStateId"), out targetKey);
+        DEGameState visitor = DEGameState.FromData(visitorData);
+        DEGameState target = DEGameState.FromData(targetData);
+
+        DEObjectData response = new DEObjectData();
+        if (target != null && target.worldId != visitor.worldId && apply(visitor, target))
+        {
+            SaveTown(visitor.worldId, request.GetString("playerKey"), visitor.ToData());
+            SaveTown(target.worldId, targetKey, target.ToData());
+            Console.WriteLine(request.GetString("action") + ": " + request.GetString("actorName") + " in world " + target.worldId);
+            response.SetString("status", "OK");
+        }
+        else
+        {
+            response.SetString("status", "failed");
+        }
+        return response;
+    }
+
     DEObjectData RequestMessages(DEObjectData request)
     {
         DEObjectData response = new DEObjectData();
@@ -312,6 +393,19 @@ public class GameServer
 
         string[] lines = File.ReadAllLines(path);
         return lines[0] == playerKey ? DEObjectData.FromString(lines[1]) : null;
+    }
+
+    // Any player's stored town and its player key, or null when there is no such town.
+    DEObjectData LoadOtherTown(int worldId, out string playerKey)
+    {
+        playerKey = null;
+        string path = TownPath(worldId);
+        if (!File.Exists(path))
+            return null;
+
+        string[] lines = File.ReadAllLines(path);
+        playerKey = lines[0];
+        return DEObjectData.FromString(lines[1]);
     }
 
     void SaveTown(int worldId, string playerKey, DEObjectData town)

@@ -13,7 +13,7 @@ public class GameScreen_Town_Visit : GameScreen_Town
 	{
 		DEServerRequest request = new DEServerRequest();
 		request.SetString("action", "retrieve_for_visit");
-		request.SetInt("worldId", townId);
+		request.SetInt("targetGameStateId", townId); // worldId is the sender's own (DEServerConnection sets it)
 		return request;
 	}
 
@@ -27,7 +27,7 @@ public class GameScreen_Town_Visit : GameScreen_Town
 	{
 		world = DEGameState.FromData(GameScreen_Load.loadedData, null);
 		GameScreen_Load.loadedData = null;
-		if (world == null)
+		if (world == null || world.worldId < 0)
 		{
 			UserMessages.ReportId("town_not_found");
 			GameScreen_Town_Home.GoTo();
