@@ -284,30 +284,28 @@ public class GameServer
     // The visitor pays the building's party cost; the party starts in the visited town.
     DEObjectData ThrowRemoteParty(DEObjectData request)
     {
-        return RemoteAction(request, (visitor, target) =>
+        return RemoteAction(request, target =>
         {
             DEObject_UnitStorage building = target.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
-            return building != null && !building.isThereAPartyGoingOn && !building.upgrading
-                && visitor.DeductCurrency(building.costToThrowParty, "throw_party", "another_city") && building.StartParty();
+            return building != null && !building.isThereAPartyGoingOn && !building.upgrading ? building.costToThrowParty : null;
         });
     }
 
     // The visitor pays one structure's cloaking; that structure of the visited town is cloaked.
     DEObjectData CloakRemoteStructure(DEObjectData request)
     {
-        return RemoteAction(request, (visitor, target) =>
+        return RemoteAction(request, target =>
         {
             DEObject_Structure structure = target.RetrieveObject(request.GetInt("objectId")) as DEObject_Structure;
             return structure != null && structure.isCloakable && !structure.isCloaked && structure.hitPoints > 0f
-                && visitor.DeductCurrency(DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost), "cloak_remote", "cloak_remote")
-                && structure.Cloak();
+                ? DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost) : null;
         });
     }
 
     // The visitor pays one structure's cloaking for each cloakable structure not yet cloaked; all get cloaked.
     DEObjectData CloakAllRemoteStructures(DEObjectData request)
     {
-        return RemoteAction(request, (visitor, target) =>
+        return RemoteAction(request, target =>
         {
             int cloakableCount = 0;
             for (int i = 0; i < target.ObjectCount(); i++)
@@ -317,14 +315,13 @@ public class GameServer
                     cloakableCount++;
             }
             DECurrencyAmount single = DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost);
-            return cloakableCount > 0
-                && visitor.DeductCurrency(DECurrencyAmount.Create(single.currencyType, single.amount * cloakableCount), "cloak_remote", "cloak_remote")
-                && target.ProcessMessage_CloakAll(null, false);
+            return cloakableCount > 0 ? DECurrencyAmount.Create(single.currencyType, single.amount * cloakableCount) : null;
         });
     }
 
-    // Applies a visitor's action to the town targetGameStateId; both towns are stored only when it succeeds.
-    DEObjectData RemoteAction(DEObjectData request, Func<DEGameState, DEGameState, bool> apply)
+    // The visitor pays what the action costs in the town targetGameStateId (null: it can't be done there), then the
+    // request is processed by that town as the message it is (its id names the change); both towns are stored.
+    DEObjectData RemoteAction(DEObjectData request, Func<DEGameState, DECurrencyAmount> cost)
     {
         DEObjectData visitorData = LoadTown(request);
         if (visitorData == null)
@@ -335,8 +332,10 @@ public class GameServer
         DEGameState visitor = DEGameState.FromData(visitorData);
         DEGameState target = DEGameState.FromData(targetData);
 
+        DECurrencyAmount price = target != null && target.worldId != visitor.worldId ? cost(target) : null;
+
         DEObjectData response = new DEObjectData();
-        if (target != null && target.worldId != visitor.worldId && apply(visitor, target))
+        if (price != null && visitor.DeductCurrency(price, request.GetString("action"), "another_city") && target.ProcessMessage(request))
         {
             SaveTown(visitor.worldId, request.GetString("playerKey"), visitor.ToData());
             SaveTown(target.worldId, targetKey, target.ToData());

@@ -13,7 +13,7 @@ using Xunit;
 public class GameServerFixture : IDisposable
 {
     readonly Process server;
-    readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastServerTests_" + Guid.NewGuid().ToString("N"));
+    public readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastServerTests_" + Guid.NewGuid().ToString("N"));
 
     public GameServerFixture()
     {
@@ -52,6 +52,12 @@ public class GameServerCollection : ICollectionFixture<GameServerFixture> { }
 public class ServerTests
 {
     readonly List<string> errors = new List<string>();
+    readonly GameServerFixture server;
+
+    public ServerTests(GameServerFixture server)
+    {
+        this.server = server;
+    }
 
     DEServerConnection Connect()
     {
@@ -163,6 +169,59 @@ public class ServerTests
         while (!www.isDone)
             Thread.Sleep(5);
         Assert.Contains("400", www.error);
+    }
+
+    [Fact]
+    public void A_visitor_retrieves_another_players_town_and_pays_for_a_party_and_cloaking_there()
+    {
+        DEServerConnection connection = Connect();
+        DEObjectData owner = Send(connection, Request("new_game"));
+        DEObjectData visitor = Send(connection, Request("new_game"));
+        int ownerId = owner.GetInt("worldId"), visitorId = visitor.GetInt("worldId");
+
+        // The owner's stored town has a house and two mortars; the visitor has 60 gold.
+        DEObjectData ownerTown = DEDefaultGameState.Create().ToData();
+        ownerTown.SetInt("worldId", ownerId);
+        ownerTown.SetData("object0", GameObjectTests.ObjectData("house", 1, new Vector2(10.5f, 10.5f), 1));
+        ownerTown.SetData("object1", GameObjectTests.ObjectData("mortar", 2, new Vector2(20.5f, 20.5f), 1));
+        ownerTown.SetData("object2", GameObjectTests.ObjectData("mortar", 3, new Vector2(30.5f, 30.5f), 1));
+        File.WriteAllLines(Path.Combine(server.dataFolder, "town_" + ownerId + ".txt"), new[] { owner.GetString("playerKey"), ownerTown.ToString() });
+        DEObjectData visitorTown = DEDefaultGameState.Create().ToData();
+        visitorTown.SetInt("worldId", visitorId);
+        visitorTown.SetInt("gold", 60);
+        File.WriteAllLines(Path.Combine(server.dataFolder, "town_" + visitorId + ".txt"), new[] { visitor.GetString("playerKey"), visitorTown.ToString() });
+        PlayerPrefs.SetInt("HomeTownID", visitorId);
+        PlayerPrefs.SetString("playerKey", visitor.GetString("playerKey"));
+
+        DEGameState visited = DEGameState.FromData(Send(connection, GameScreen_Town_Visit.CreateRetrieveRequest(ownerId)));
+        Assert.Equal(ownerId, visited.worldId);
+        Assert.Equal(3, visited.ObjectCount());
+        Assert.Equal(-1, DEGameState.FromData(Send(connection, GameScreen_Town_Visit.CreateRetrieveRequest(ownerId + 100))).worldId);
+
+        // As the structure panel sends them: party in the house (50 gold), cloak mortar 2 (1), cloak all (mortar 3: 1).
+        Assert.Equal("OK", Send(connection, RemoteRequest("throw_remote_party", ownerId, 1)).GetString("status"));
+        Assert.Equal("OK", Send(connection, RemoteRequest("cloak_remote_structure", ownerId, 2)).GetString("status"));
+        Assert.Equal("failed", Send(connection, RemoteRequest("cloak_remote_structure", ownerId, 2)).GetString("status"));
+        Assert.Equal("OK", Send(connection, RemoteRequest("cloak_all_remote_structures", ownerId, -1)).GetString("status"));
+        Assert.Equal("failed", Send(connection, RemoteRequest("throw_remote_party", ownerId, 1)).GetString("status"));
+
+        visited = DEGameState.FromData(Send(connection, GameScreen_Town_Visit.CreateRetrieveRequest(ownerId)));
+        Assert.True((visited.RetrieveObject(1) as DEObject_UnitStorage).isThereAPartyGoingOn);
+        Assert.True((visited.RetrieveObject(2) as DEObject_Structure).isCloaked);
+        Assert.True((visited.RetrieveObject(3) as DEObject_Structure).isCloaked);
+        DEServerRequest retrieve = Request("retrieve_for_editing");
+        Assert.Equal(8, DEGameState.FromData(Send(connection, retrieve)).gold);
+    }
+
+    static DEServerRequest RemoteRequest(string action, int targetGameStateId, int objectId)
+    {
+        DEServerRequest request = Request(action);
+        request.SetString("id", action);
+        request.SetInt("targetGameStateId", targetGameStateId);
+        if (objectId >= 0)
+            request.SetInt("objectId", objectId);
+        request.SetString("actorName", "Visitor");
+        return request;
     }
 
     static object Field(ClientSession session, string name)
