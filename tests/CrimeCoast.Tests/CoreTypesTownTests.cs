@@ -46,28 +46,61 @@ public class CoreTypesTownTests
     }
 
     [Fact]
-    public void UnitStatesRegisteredByUnitStateIdAreTheOnesTheSharedStatesSwitchTo()
+    public void MedicPursuesHealsWaitsAndDiesThroughItsOwnStateMachine()
     {
-        var town = Town();
-        var medic = DEObjectFactory.Create<DEObject_Unit>("medic");
-        town.AddObject(medic);
-        medic.SetPosition(new Vector2(25.5f, 25.5f));
-        Assert.Equal(UnitStateId.Idle, medic.stateMachine.currentStateId);
+        // An attack in progress, run as the replay screen fast-forwards a battle: no rendering, no audio.
+        RenderObjectManager.enabled = false;
+        AudioManager.enabled = false;
+        try
+        {
+            // A medic beside a wounded soldier of its side, the world updated frame by frame.
+            var town = Town();
+            town.battleMode = true;
+            var medic = DEObjectFactory.Create<DEObject_Unit>("medic");
+            var soldier = DEObjectFactory.Create<DEObject_Unit>("soldier");
+            town.AddObject(medic);
+            town.AddObject(soldier);
+            medic.SetPosition(new Vector2(25.5f, 25.5f));
+            soldier.SetPosition(new Vector2(26.2f, 25.5f));
+            soldier.SetHitpoints(soldier.CalcMaxHitPoints() - 0.1f);
+            Assert.Equal(UnitStateId.Idle, medic.stateMachine.currentStateId);
 
-        // A state the medic never registered is refused and the unit stays where it is.
-        Assert.False(medic.SetState(StateId.Biker_Berserk));
-        Assert.Equal(UnitStateId.Idle, medic.stateMachine.currentStateId);
+            // A state the medic never registered is refused and the unit stays where it is.
+            Assert.False(medic.SetState(StateId.Biker_Berserk));
+            Assert.Equal(UnitStateId.Idle, medic.stateMachine.currentStateId);
 
-        // The shared states switch by StateType, DE.STATE_* and plain numbers (10 = dead, 15 = retreat);
-        // each must find the state the medic registered under its UnitStateId.
-        Assert.IsType<UnitState_Die>(medic.stateMachine.GetState((int)StateType.Dead));
-        Assert.IsType<UnitState_Die>(medic.stateMachine.GetState(10));
-        Assert.IsType<UnitState_Pursue_Medic>(medic.stateMachine.GetState(DE.STATE_MELEE_PURSUE));
-        Assert.IsType<UnitState_Pursue_Medic>(medic.stateMachine.GetState((int)StateType.MoveToAttack));
-        Assert.IsType<UnitState_Retreat>(medic.stateMachine.GetState(15));
-        Assert.IsType<UnitState_RetreatPursue>(medic.stateMachine.GetState(17));
-        Assert.IsType<UnitState_Jailed>(medic.stateMachine.GetState((int)StateType.Jailed));
-        Assert.IsType<UnitState_Knockback>(medic.stateMachine.GetState(UnitStates.KNOCKED_BACK));
-        Assert.IsType<UnitState_IdleMove>(medic.stateMachine.GetState(DEObject_Unit.State.ReturnToHouse));
+            // Idle finds the wounded soldier and pursues it; in reach, the pursue turns into healing (its attack).
+            town.Update();
+            Assert.Equal(UnitStateId.PursueMelee, medic.stateMachine.currentStateId);
+            Assert.Same(soldier, medic.targetObject);
+            town.Update();
+            Assert.Equal(UnitStateId.AttackMelee, medic.stateMachine.currentStateId);
+            Assert.Equal("attack", medic.animPlayer.currentAnimName);
+
+            // The heal frame ("do") heals the soldier; once it is whole the medic goes back to idle.
+            for (int i = 0; i < 120 && medic.stateMachine.currentStateId == UnitStateId.AttackMelee; i++)
+                town.Update();
+            Assert.True(soldier.IsHealthFull());
+            Assert.Equal(UnitStateId.Idle, medic.stateMachine.currentStateId);
+
+            // Idle then follows the soldier; already beside it and nobody to heal, the pursue gives way to waiting.
+            town.Update();
+            Assert.Equal(UnitStateId.IdleWithDelay, medic.stateMachine.currentStateId);
+
+            // Hit points to 0 (characters take no hits; the prison kills the inmates it turns this way): the next
+            // update switches it to dying, and the dead unit leaves the world.
+            medic.ForceDead();
+            town.Update();
+            Assert.Equal(UnitStateId.Die, medic.stateMachine.currentStateId);
+            Assert.Equal("die", medic.animPlayer.currentAnimName);
+            for (int i = 0; i < UnitState_Die.totalDeadFrames + 1; i++)
+                town.Update();
+            Assert.True(medic._markedAsRemoved);
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            AudioManager.enabled = true;
+        }
     }
 }

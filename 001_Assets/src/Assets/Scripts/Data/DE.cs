@@ -70,7 +70,7 @@ public static class DE
 	}
 
 	// State ids the shared unit states switch to (see StateId).
-	public const int STATE_IDLE = StateId.Idle;
+	public const int STATE_IDLE = StateId.Idle_WithDelay;
 	public const int STATE_IDLE_STAND = StateId.Idle;
 	public const int STATE_PURSUE = StateId.Pursue;
 	public const int STATE_MELEE_PURSUE = StateId.Pursue;
