@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A short-lived circle on the map that acts on the units inside it every cycle while it lasts,
-/// following its owner while the owner lives.
+/// A short-lived circle on the map, where its creator places it, that acts on the units inside it every cycle
+/// while it lasts.
 /// </summary>
 public abstract class DEObject_Aura : DEObject
 {
@@ -30,11 +30,6 @@ public abstract class DEObject_Aura : DEObject
 	public override void Update()
 	{
 		base.Update();
-
-		if (owner != null && owner.hitPoints > 0f)
-		{
-			SetPosition(owner.position3D);
-		}
 
 		for (int i = 0; i < world.UnitCount(); i++)
 		{
