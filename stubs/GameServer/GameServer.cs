@@ -294,11 +294,30 @@ public class GameServer
         return Path.Combine(dataFolder, "town_" + worldId + ".txt");
     }
 
+    // A new player's town: the game's default state, with what the client reads of every home town: a level-1
+    // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, and a blank
+    // record for each single-player level (kept by the server; the tutorial reads the first ones).
     static DEObjectData NewTown(int worldId)
     {
         DEGameState town = DEDefaultGameState.Create();
         town.worldId = worldId;
+        AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25));
+        AddStructure(town, "house", new UnityEngine.Vector2(25, 20));
+        town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
+        for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
+            town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
+        town.Update();
         return town.ToData();
+    }
+
+    static void AddStructure(DEGameState town, string objectTypeId, UnityEngine.Vector2 position)
+    {
+        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
+        structure.level = 1;
+        structure.id = town.NextFixedObjectId();
+        town.AddObject(structure);
+        structure.SetPosition(position);
+        structure.SetHitpoints(structure.CalcMaxHitPoints());
     }
 
     // The requesting player's stored town (a new one if it has none), or null when the player key is not theirs.
