@@ -9,7 +9,7 @@ public enum StateType
 	StandDistanceAttackFormation = StateId.Attack,
 	StandDistanceAttack = StateId.EffectiveAttack,
 	MoveToAttack = StateId.Pursue,
-	MoveIntoIdle = StateId.IdleMove,
+	MoveIntoIdle = StateId.Pursue,
 	Dead = StateId.Dead,
 	Retreat = StateId.Retreat,
 	Jailed = StateId.Jailed,
