@@ -9,7 +9,8 @@
 //   key NAME            press and release a key (a KeyCode name, e.g. Escape)
 //   type TEXT           type TEXT into the focused text input
 //   dump                print the current screen, each visible UI control with an id or a text (id, type, screen
-//                       rect, text), the town and its objects (type, level, screen position)
+//                       rect, text), the town and its objects (type, id, level, screen position; an object kept
+//                       with the town has an id above 0, one the client made for the moment (units arriving, effects) below)
 //   quit                quit
 // Screen pixels have their origin at the top left, y down, as dump prints them. The game's data folder (its
 // PlayerPrefs) is $UNITY_DATA_DIR, else ./data.
@@ -209,7 +210,7 @@ public static class Player
             {
                 if (o == null) continue;
                 Vector2 p = Map.MapToScreen(o.position2D);
-                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "object {0} level {1} at {2:0} {3:0}", o.objectTypeId, o.level, p.x, p.y));
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "object {0} id {1} level {2} at {3:0} {4:0}", o.objectTypeId, o.id, o.level, p.x, p.y));
             }
         }
         Console.WriteLine("dump end");

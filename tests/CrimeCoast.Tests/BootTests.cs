@@ -70,10 +70,20 @@ public class BootTests : IDisposable
         lock (errors) return string.Join("\n", dump) + "\n" + string.Join("\n", errors);
     }
 
+    // The objects kept with the town (id above 0; the tutorial's arriving van and crew are the client's own, below 0),
+    // by id: type, id and level; the screen position follows the camera.
     static List<string> TownObjects(List<string> dump)
     {
-        // type and level; the screen position follows the camera
-        return dump.FindAll(l => l.StartsWith("object ")).ConvertAll(l => l.Substring(0, l.IndexOf(" at ")));
+        List<string> kept = dump.FindAll(l => l.StartsWith("object ")).ConvertAll(l => l.Substring(0, l.IndexOf(" at ")));
+        kept.RemoveAll(l => Id(l) <= 0);
+        kept.Sort((a, b) => Id(a).CompareTo(Id(b)));
+        return kept;
+    }
+
+    static int Id(string objectLine)
+    {
+        string[] w = objectLine.Split(' ');
+        return int.Parse(w[Array.IndexOf(w, "id") + 1]);
     }
 
     [Fact]
@@ -83,6 +93,7 @@ public class BootTests : IDisposable
         Assert.True(IsHomeTown(first), "the first start did not reach the home town:\n" + Report(first));
         string town = first.Find(l => l.StartsWith("town "));
         Assert.True(int.Parse(town.Split(' ')[1]) >= 0, town);
+        Assert.NotEmpty(TownObjects(first));
 
         List<string> second = StartToHomeTown();
         Assert.True(IsHomeTown(second), "the second start did not reach the home town:\n" + Report(second));
