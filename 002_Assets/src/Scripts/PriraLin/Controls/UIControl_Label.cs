@@ -25,6 +25,12 @@ namespace Priralin
 			}
 		}
 
+		public override void Init(UIControlInfo info)
+		{
+			base.Init(info);
+			text = info.textId != null && info.textId.Length > 0 ? UIText.Get(info.textId) : info.text;
+		}
+
 		float CalcFontSize()
 		{
 			float size = 16f;
