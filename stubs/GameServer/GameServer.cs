@@ -13,6 +13,7 @@ using Priralin;
 public class GameServer
 {
     const int firstWorldId = 1000; // above the single-player level ids
+    const int startingGold = 500;
     const string bundlePath = "/spreadsheets.bundle";
 
     class Session
@@ -266,6 +267,7 @@ public class GameServer
         DEGameState town = DEGameState.FromData(townData);
         if (!town.ProcessMessages(request.GetData("data")))
             Console.WriteLine("edit_action: not every command applied to world " + town.worldId);
+        town.Update(); // as the client's next frame does: objects the commands created join the town
         SaveTown(town.worldId, request.GetString("playerKey"), town.ToData());
 
         DEObjectData response = new DEObjectData();
@@ -375,14 +377,21 @@ public class GameServer
     }
 
     // A new player's town: the game's default state, with what the client reads of every home town: a level-1
-    // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, and a blank
-    // record for each single-player level (kept by the server; the tutorial reads the first ones).
+    // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, a hutch (the
+    // building co: one builder, so one structure built or upgraded at a time), and a blank
+    // record for each single-player level (kept by the server; the tutorial reads the first ones). The player starts
+    // with the mansion's vault full of cash and bad blue, and some gold: the tutorial builds a law office, bails out
+    // its crew and finishes both now with gold.
     static DEObjectData NewTown(int worldId)
     {
         DEGameState town = DEDefaultGameState.Create();
         town.worldId = worldId;
-        AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25));
+        DEObject_Storage mansion = AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25)) as DEObject_Storage;
         AddStructure(town, "house", new UnityEngine.Vector2(25, 20));
+        AddStructure(town, "hutch", new UnityEngine.Vector2(20, 25));
+        mansion.Deposit(DECurrencyType.Cash, mansion.GetMaxStorage(DECurrencyType.Cash));
+        mansion.Deposit(DECurrencyType.BadBlue, mansion.GetMaxStorage(DECurrencyType.BadBlue));
+        town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
             town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
@@ -390,7 +399,7 @@ public class GameServer
         return town.ToData();
     }
 
-    static void AddStructure(DEGameState town, string objectTypeId, UnityEngine.Vector2 position)
+    static DEObject_Structure AddStructure(DEGameState town, string objectTypeId, UnityEngine.Vector2 position)
     {
         DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
         structure.level = 1;
@@ -398,6 +407,7 @@ public class GameServer
         town.AddObject(structure);
         structure.SetPosition(position);
         structure.SetHitpoints(structure.CalcMaxHitPoints());
+        return structure;
     }
 
     // The requesting player's stored town (a new one if it has none), or null when the player key is not theirs.
