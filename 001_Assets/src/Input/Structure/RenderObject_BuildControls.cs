@@ -14,8 +14,8 @@ public class RenderObject_BuildControls : RenderObject
 	{
 		buildButton = UIGroup_BuildPanel.CreateBuildButton(obj);
 		cancelButton = UIGroup_BuildPanel.CreateCancelButton(obj);
-		Map.mapRoot.Add(buildButton);
-		Map.mapRoot.Add(cancelButton);
+		Game.uiSafeArea.Add(buildButton);
+		Game.uiSafeArea.Add(cancelButton);
 		Reposition();
 	}
 
@@ -42,18 +42,20 @@ public class RenderObject_BuildControls : RenderObject
 	{
 		base.Reposition();
 
-		Vector2 uiPos = Map.MapToUI(deObject.position2D);
-		uiPos.y += (deObject.outerBounds.size.y * 90.0f / 2.0f) + 50.0f;
-		PlaceButton(buildButton, uiPos + new Vector2(-60.0f, 0.0f));
-		PlaceButton(cancelButton, uiPos + new Vector2(60.0f, 0.0f));
+		Vector2 screenPos = Map.MapToScreen(deObject.position2D);
+		screenPos.y += (deObject.outerBounds.size.y * 90.0f / 2.0f) * Map.zoom + 50.0f;
+		PlaceButton(buildButton, screenPos + new Vector2(-60.0f, 0.0f));
+		PlaceButton(cancelButton, screenPos + new Vector2(60.0f, 0.0f));
 	}
 
-	private static void PlaceButton(UIControl button, Vector2 uiPos)
+	// The buttons are HUD controls (taps on the screen reach them there), centred on a screen position.
+	private static void PlaceButton(UIControl button, Vector2 screenPos)
 	{
 		if (button != null)
 		{
+			Rect area = Game.uiSafeArea.ComputeScreenRect();
 			button.MakeInfoUnique();
-			button.info.offset = uiPos.x + "," + uiPos.y;
+			button.info.offset = (screenPos.x - area.center.x) + "," + (screenPos.y - area.center.y);
 			button.Realign();
 		}
 	}
