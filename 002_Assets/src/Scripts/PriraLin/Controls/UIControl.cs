@@ -739,7 +739,7 @@ namespace Priralin
 		public float CalcZOffset()
 		{
 			float z = info != null ? info.zOffset : 0f;
-			if (info != null && info.zOffsetId != null && UIControlInfo.zOffsetFunc != null)
+			if (info != null && !string.IsNullOrEmpty(info.zOffsetId) && UIControlInfo.zOffsetFunc != null)
 			{
 				z += UIControlInfo.zOffsetFunc(info.zOffsetId);
 			}
