@@ -376,6 +376,6 @@ public class RenderObject_Structure : RenderObject_Renderable
         bool ret = !(Game.currentScreenId == GameScreenId.Town_Home || Game.currentScreenId == GameScreenId.Town_CityPlanner ||
                         (structure as DEObject_Structure).isCloaked == false);
 
-        return !ret;
+        return ret;
     }
 }
