@@ -47,6 +47,7 @@ public class GameServer
             { "throw_remote_party", ThrowRemoteParty },
             { "cloak_remote_structure", CloakRemoteStructure },
             { "cloak_all_remote_structures", CloakAllRemoteStructures },
+            { "player_name_available", PlayerNameAvailable },
             { "request_messages", RequestMessages },
             { "get_public_messages", GetPublicMessages },
             { "user_offline", UserOffline },
@@ -346,6 +347,24 @@ public class GameServer
         {
             response.SetString("status", "failed");
         }
+        return response;
+    }
+
+    // A name is available when no other player's stored town has it (the client checks its length, characters and
+    // vulgarity itself and trims it before asking).
+    DEObjectData PlayerNameAvailable(DEObjectData request)
+    {
+        string playerName = request.GetString("playerName");
+        bool available = true;
+        foreach (string path in Directory.GetFiles(dataFolder, "town_*.txt"))
+        {
+            DEObjectData town = DEObjectData.FromString(File.ReadAllLines(path)[1]);
+            if (town.GetInt("worldId") != request.GetInt("worldId") && town.GetString("playerName", null) == playerName)
+                available = false;
+        }
+
+        DEObjectData response = new DEObjectData();
+        response.SetBool("available", available);
         return response;
     }
 

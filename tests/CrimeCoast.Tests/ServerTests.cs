@@ -213,6 +213,28 @@ public class ServerTests
         Assert.Equal(8, DEGameState.FromData(Send(connection, retrieve)).gold);
     }
 
+    [Fact]
+    public void A_player_name_held_by_another_stored_town_is_not_available()
+    {
+        DEServerConnection connection = Connect();
+        DEObjectData other = Send(connection, Request("new_game"));
+        DEObjectData otherTown = DEDefaultGameState.Create().ToData();
+        otherTown.SetInt("worldId", other.GetInt("worldId"));
+        otherTown.SetString("playerName", "Vito");
+        File.WriteAllLines(Path.Combine(server.dataFolder, "town_" + other.GetInt("worldId") + ".txt"), new[] { other.GetString("playerKey"), otherTown.ToString() });
+        DEObjectData player = Send(connection, Request("new_game"));
+        PlayerPrefs.SetInt("HomeTownID", player.GetInt("worldId"));
+        PlayerPrefs.SetString("playerKey", player.GetString("playerKey"));
+
+        // As the tutorial's name dialog asks.
+        DEServerRequest taken = Request("player_name_available");
+        taken.SetString("playerName", "Vito");
+        Assert.False(Send(connection, taken).GetBool("available"));
+        DEServerRequest free = Request("player_name_available");
+        free.SetString("playerName", "Luca");
+        Assert.True(Send(connection, free).GetBool("available"));
+    }
+
     static DEServerRequest RemoteRequest(string action, int targetGameStateId, int objectId)
     {
         DEServerRequest request = Request(action);
