@@ -397,19 +397,21 @@ public class GameServer
 
     // A new player's town: the game's default state, with what the client reads of every home town: a level-1
     // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, a hutch (the
-    // building co: one builder, so one structure built or upgraded at a time), and a blank
-    // record for each single-player level (kept by the server; the tutorial reads the first ones). The player starts
-    // with the mansion's vault full of cash and bad blue, and some gold: the tutorial builds a law office, bails out
-    // its crew and finishes both now with gold.
+    // building co: one builder, so one structure built or upgraded at a time), a road along the mansion that both
+    // stand on (a structure works only when a road joins it to the mansion), and a blank record for each
+    // single-player level (kept by the server; the tutorial reads the first ones). The player starts with the
+    // mansion's vault full of cash (bad blue needs a warehouse), and some gold: the tutorial builds a law office,
+    // bails out its crew and finishes both now with gold.
     static DEObjectData NewTown(int worldId)
     {
         DEGameState town = DEDefaultGameState.Create();
         town.worldId = worldId;
         DEObject_Storage mansion = AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25)) as DEObject_Storage;
-        AddStructure(town, "house", new UnityEngine.Vector2(25, 20));
-        AddStructure(town, "hutch", new UnityEngine.Vector2(20, 25));
+        AddStructure(town, "house", new UnityEngine.Vector2(25.5f, 19.5f));
+        AddStructure(town, "hutch", new UnityEngine.Vector2(20.5f, 19.5f));
+        for (int x = 19; x <= 27; x++)
+            AddStructure(town, "connection", new UnityEngine.Vector2(x + 0.5f, 21.5f));
         mansion.Deposit(DECurrencyType.Cash, mansion.GetMaxStorage(DECurrencyType.Cash));
-        mansion.Deposit(DECurrencyType.BadBlue, mansion.GetMaxStorage(DECurrencyType.BadBlue));
         town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
