@@ -398,7 +398,7 @@ public class GameServer
     // A new player's town: the game's default state, with what the client reads of every home town: a level-1
     // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, a hutch (the
     // building co: one builder, so one structure built or upgraded at a time), a road along the mansion that both
-    // stand on (a structure works only when a road joins it to the mansion), and a blank record for each
+    // stand beside (a structure works only when a road joins it to the mansion), and a blank record for each
     // single-player level (kept by the server; the tutorial reads the first ones). The player starts with the
     // mansion's vault full of cash (bad blue needs a warehouse), and some gold: the tutorial builds a law office,
     // bails out its crew and finishes both now with gold.
