@@ -10,7 +10,8 @@ using System.Net;
 using System.Text;
 using Priralin;
 
-public class GameServer
+// The actions of each part of the game (battles, chat and mafias, ...) are added in its own file of this class.
+public partial class GameServer
 {
     const int firstWorldId = 1000; // above the single-player level ids
     const int startingGold = 500;
@@ -53,7 +54,22 @@ public class GameServer
             { "get_public_messages", GetPublicMessages },
             { "user_offline", UserOffline },
         };
+        AddBattleActions();
+        AddSinglePlayerActions();
+        AddLeaderboardActions();
+        AddCityPlannerActions();
+        AddChatAndMafiaActions();
+        AddMafiaWarsActions();
+        AddItemActions();
     }
+
+    partial void AddBattleActions();
+    partial void AddSinglePlayerActions();
+    partial void AddLeaderboardActions();
+    partial void AddCityPlannerActions();
+    partial void AddChatAndMafiaActions();
+    partial void AddMafiaWarsActions();
+    partial void AddItemActions();
 
     public void Run()
     {
@@ -358,9 +374,8 @@ public class GameServer
     {
         string playerName = request.GetString("playerName");
         bool available = true;
-        foreach (string path in Directory.GetFiles(dataFolder, "town_*.txt"))
+        foreach (DEObjectData town in AllTowns())
         {
-            DEObjectData town = DEObjectData.FromString(File.ReadAllLines(path)[1]);
             if (town.GetInt("worldId") != request.GetInt("worldId") && town.GetString("playerName", null) == playerName)
                 available = false;
         }
@@ -460,6 +475,28 @@ public class GameServer
     void SaveTown(int worldId, string playerKey, DEObjectData town)
     {
         File.WriteAllLines(TownPath(worldId), new[] { playerKey, town.ToString() });
+    }
+
+    // Every stored town, in world id order.
+    IEnumerable<DEObjectData> AllTowns()
+    {
+        string[] paths = Directory.GetFiles(dataFolder, "town_*.txt");
+        Array.Sort(paths, StringComparer.Ordinal);
+        foreach (string path in paths)
+            yield return DEObjectData.FromString(File.ReadAllLines(path)[1]);
+    }
+
+    // What the stand-in keeps besides the towns (battles, messages, mafias, layouts...), one file a name under the
+    // data folder: the DEObjectData as base64; an empty one when nothing is kept yet.
+    DEObjectData LoadKept(string name)
+    {
+        string path = Path.Combine(dataFolder, name + ".txt");
+        return File.Exists(path) ? DEObjectData.FromString(File.ReadAllText(path)) : new DEObjectData();
+    }
+
+    void SaveKept(string name, DEObjectData data)
+    {
+        File.WriteAllText(Path.Combine(dataFolder, name + ".txt"), data.ToString());
     }
 
     // Resources/Spreadsheets as an asset bundle in the Unity stand-in's format: a zip of Spreadsheets/<name>.txt.
