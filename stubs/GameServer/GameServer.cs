@@ -385,13 +385,24 @@ public partial class GameServer
         return response;
     }
 
+    // The messages pushed to the polling player ("0".."n", each with its messageType): from the battles part (a
+    // live battle against this player) and the chat and mafia part (what other players sent this player).
     DEObjectData RequestMessages(DEObjectData request)
     {
+        List<DEObjectData> messages = new List<DEObjectData>();
+        AddBattleMessages(request, messages);
+        AddPlayerMessages(request, messages);
+
         DEObjectData response = new DEObjectData();
         response.SetInt("lastSentId", request.GetInt("lastSentId"));
         response.SetDate("toTime", ServerTime.now);
+        for (int i = 0; i < messages.Count; i++)
+            response.SetData(i.ToString(), messages[i]);
         return response;
     }
+
+    partial void AddBattleMessages(DEObjectData request, List<DEObjectData> messages);
+    partial void AddPlayerMessages(DEObjectData request, List<DEObjectData> messages);
 
     // Nobody's chat messages are kept yet, so there are none to give.
     DEObjectData GetPublicMessages(DEObjectData request)
