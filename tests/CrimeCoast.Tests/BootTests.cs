@@ -19,8 +19,9 @@ public class BootTests : IDisposable
     }
 
     // Starts the Player and runs it until a dump shows the home screen with its town (or a minute has passed);
-    // returns that dump. The game's errors and warnings (standard error) are kept in `errors`.
-    List<string> StartToHomeTown()
+    // returns that dump, or, given commands, runs them there and returns the dump after them. The game's errors and
+    // warnings (standard error) are kept in `errors`.
+    List<string> StartToHomeTown(params string[] thenCommands)
     {
         ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
@@ -39,6 +40,13 @@ public class BootTests : IDisposable
             while (!IsHomeTown(dump) && DateTime.Now < giveUp && !player.HasExited)
             {
                 player.StandardInput.WriteLine("frames 30");
+                player.StandardInput.WriteLine("dump");
+                dump = ReadDump(player.StandardOutput);
+            }
+            if (thenCommands.Length > 0 && IsHomeTown(dump))
+            {
+                foreach (string command in thenCommands)
+                    player.StandardInput.WriteLine(command);
                 player.StandardInput.WriteLine("dump");
                 dump = ReadDump(player.StandardOutput);
             }
@@ -99,5 +107,18 @@ public class BootTests : IDisposable
         Assert.True(IsHomeTown(second), "the second start did not reach the home town:\n" + Report(second));
         Assert.Equal(town, second.Find(l => l.StartsWith("town ")));
         Assert.Equal(TownObjects(first), TownObjects(second));
+    }
+
+    // Leaving a screen goes through the transition screen and the Load screen: closing the city planner sends the
+    // home town's request again and ends on the home screen with the server's answer, the transition screen gone.
+    [Fact]
+    public void Closing_the_city_planner_goes_through_the_load_screen_back_to_the_home_town()
+    {
+        Directory.CreateDirectory(dataFolder);
+        File.WriteAllText(Path.Combine(dataFolder, "PlayerPrefs.txt"), "i\tdisableTutorials\t1\n");
+        List<string> home = StartToHomeTown("tap cityPlannerButton", "frames 120", "tap sps_close_button", "frames 300");
+        Assert.True(IsHomeTown(home), "closing the city planner did not end at the home town:\n" + Report(home));
+        Assert.DoesNotContain(home, l => l.StartsWith("control transitionScreen "));
+        Assert.NotEmpty(TownObjects(home));
     }
 }
