@@ -195,7 +195,7 @@ public static class Player
                 // the map's draw calls are the town, listed below as objects
                 if (!c.visible || c == Map.mapRoot) return VisitResult.SkipBranch;
                 UIControl_Label label = c as UIControl_Label;
-                string text = label != null ? label.text : "";
+                string text = label != null ? UIColorCoding.StripColorCodes(label.text) : ""; // as drawn: colour codes are not shown
                 if (c.id == null && text.Length == 0) return VisitResult.Continue;
                 Rect r = c.ComputeScreenRect();
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "control {0} {1} {2:0} {3:0} {4:0} {5:0} \"{6}\"",
