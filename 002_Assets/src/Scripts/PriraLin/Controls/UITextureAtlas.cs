@@ -8,7 +8,8 @@ namespace Priralin
 {
 	/// <summary>
 	/// A sprite sheet. JSON form: {"texturePath":"Assets/Resources/Atlases/XTexture.png","sprites":[{"id":"a","minx":0,"miny":0,"maxx":1,"maxy":1,"originalWidth":64,...}]}
-	/// where each sprite's keys are UISprite members.
+	/// where each sprite's keys are UISprite members. The art here is blank placeholders, so a sprite gives only its id
+	/// and what differs from the blank 64x64 sprite (BlankSprite), e.g. {"id":"a","relativeCentre":true}.
 	/// </summary>
 	public class UITextureAtlas
 	{
@@ -80,7 +81,7 @@ namespace Priralin
 					{
 						foreach (JsonElement se in e.EnumerateArray())
 						{
-							UISprite sprite = new UISprite();
+							UISprite sprite = BlankSprite();
 							foreach (JsonProperty p in se.EnumerateObject())
 							{
 								SetMember(sprite, p.Name, p.Value);
@@ -101,6 +102,21 @@ namespace Priralin
 				Debug.LogError("Unable to parse atlas json: " + ex.Message);
 				return null;
 			}
+		}
+
+		// The blank placeholder: the whole of a 64x64 texture.
+		static UISprite BlankSprite()
+		{
+			UISprite sprite = new UISprite();
+			sprite.minx = 0.0;
+			sprite.miny = 0.0;
+			sprite.maxx = 1.0;
+			sprite.maxy = 1.0;
+			sprite.originalWidth = 64;
+			sprite.originalHeight = 64;
+			sprite.originalTextureWidth = 64;
+			sprite.originalTextureHeight = 64;
+			return sprite;
 		}
 
 		static string ToResourcePath(string texturePath)
