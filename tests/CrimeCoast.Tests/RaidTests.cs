@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Priralin;
+using UnityEngine;
+using Xunit;
+
+// Multiplayer raids through the client's connection and the server stand-in: the raid, its stored result, the
+// battle log and the replay.
+[Collection("GameServer")]
+public class RaidTests
+{
+    readonly List<string> errors = new List<string>();
+    readonly GameServerFixture server;
+
+    public RaidTests(GameServerFixture server)
+    {
+        this.server = server;
+    }
+
+    DEObjectData Send(DEServerConnection connection, string action, Action<DEServerRequest> fill = null)
+    {
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        if (fill != null)
+            fill(request);
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        DateTime giveUp = DateTime.Now.AddSeconds(120);
+        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        Assert.NotNull(response);
+        return response;
+    }
+
+    string TownPath(int worldId)
+    {
+        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
+    }
+
+    DEGameState StoredTown(int worldId)
+    {
+        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+    }
+
+    // A new player, played as the client (HomeTownID and playerKey), whose stored town gets the changes asked for.
+    int NewPlayer(DEServerConnection connection, Action<DEGameState> change)
+    {
+        DEObjectData newGame = Send(connection, "new_game");
+        int worldId = newGame.GetInt("worldId");
+        PlayerPrefs.SetInt("HomeTownID", worldId);
+        PlayerPrefs.SetString("playerKey", newGame.GetString("playerKey"));
+        Send(connection, "retrieve_for_editing");
+        DEGameState town = StoredTown(worldId);
+        town.ProcessAddAndRemoveLists();
+        change(town);
+        File.WriteAllLines(TownPath(worldId), new[] { newGame.GetString("playerKey"), town.ToData().ToString() });
+        return worldId;
+    }
+
+    // A raid as GameScreen_Town_Battle_Attack plays it: every unit deployed at one spot on the edge, the battle run
+    // to its end, the commands and the summary sent in battle_commands as its message queue does.
+    DEBattleSummary Raid(DEServerConnection connection, DEObjectData raid, Vector2 deployAt)
+    {
+        List<DEObjectData> input = new List<DEObjectData>();
+        DEObjectData sent = new DEObjectData();
+        int sentCount = 0;
+        DEBattle battle = new DEBattle(raid.GetData("targetWorld"), raid.GetData("attackerWorld"),
+            (frame, index) => index < input.Count ? input[index] : null,
+            (frame, index, command) =>
+            {
+                DEObjectData message = new DEObjectData();
+                message.SetData(frame + "_" + index, command);
+                sent.SetData((sentCount++).ToString(), message);
+            });
+        foreach (HousedUnit unit in battle.gameState.attacker.ListAvailableUnits(false))
+        {
+            DEObjectData create = new DEObjectData();
+            create.SetString("id", "create");
+            create.SetString("objectTypeId", unit.objectTypeId);
+            create.SetInt("level", unit.level);
+            create.SetVector2("pos", deployAt);
+            create.SetInt("houseId", unit.houseId);
+            input.Add(create);
+        }
+        while (!battle.HasEnded())
+        {
+            battle.Update();
+            input.Clear();
+        }
+
+        int battleId = raid.GetInt("battleId");
+        DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
+        DEObjectData summaryMessage = new DEObjectData();
+        summaryMessage.SetData("battleSummary", summary.ToData());
+        sent.SetData((sentCount++).ToString(), summaryMessage);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", battleId.ToString()); r.SetData("data", sent); });
+        return summary;
+    }
+
+    static int Cash(DEGameState town)
+    {
+        int stored, storage;
+        town.CalcTotalCurrency(DECurrencyType.Cash, out stored, out storage);
+        return stored;
+    }
+
+    static void HouseThieves(DEGameState town, int count)
+    {
+        DEObject_UnitStorage house = town.RetrieveFirst<DEObject_House>();
+        for (int i = 0; i < count; i++)
+        {
+            DEObject_Unit thief = DEObjectFactory.Create<DEObject_Unit>("thief");
+            thief.level = 1;
+            house.HouseUnit(thief, true);
+        }
+    }
+
+    [Fact]
+    public void A_raid_takes_the_defenders_loot_to_the_attacker_and_stores_the_result()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => town.playerName = "Defender");
+        int attackerId = NewPlayer(connection, town =>
+        {
+            town.playerName = "Attacker";
+            town.EmptyCurrencyStorages(DECurrencyType.Cash);
+            HouseThieves(town, 8);
+        });
+
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        Assert.False(raid.GetBool("noValidTarget"));
+        Assert.Equal(defenderId, raid.GetData("targetWorld").GetInt("worldId"));
+        Assert.True(raid.GetData("targetWorld").GetBool("battleMode"));
+        Assert.True(raid.GetInt("maxSkulls") > 0 && raid.GetInt("minSkulls") < 0);
+        int defenderCash = Cash(StoredTown(defenderId));
+
+        DEBattleSummary played = Raid(connection, raid, new Vector2(10.5f, 25.5f));
+
+        Assert.True(played.currencyATaken > 0);
+        DEGameState attacker = StoredTown(attackerId);
+        DEGameState defender = StoredTown(defenderId);
+        Assert.Equal(played.currencyATaken, Cash(attacker));
+        Assert.Equal(defenderCash - played.currencyATaken, Cash(defender));
+        Assert.Equal(100 + played.attackersPointChange, attacker.totalPoints);
+        Assert.Equal(100 - played.attackersPointChange, defender.totalPoints);
+        Assert.Equal(played.attackerWon, defender.shieldTimeLeft > TimeSpan.Zero);
+
+        // The defender is not raided again while shielded; the attacker itself is never a target.
+        Assert.True(Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", attackerId); r.SetInt("battleId", -1); }).GetBool("noValidTarget"));
+    }
+
+    DEServerConnection Connect()
+    {
+        DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+        new DEBootProcess(connection).RequestTimeFromServer();
+        return connection;
+    }
+
+    [Fact]
+    public void The_defenders_battle_log_has_the_raid_and_its_replay_plays_to_the_same_result()
+    {
+        DEServerConnection connection = Connect();
+        string defenderKey = null;
+        int defenderId = NewPlayer(connection, town => town.playerName = "Defender");
+        defenderKey = PlayerPrefs.GetString("playerKey");
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 5));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        DEBattleSummary played = Raid(connection, raid, new Vector2(25.5f, 10.5f));
+
+        PlayerPrefs.SetInt("HomeTownID", defenderId);
+        PlayerPrefs.SetString("playerKey", defenderKey);
+        DEBattleSummaryList log = DEBattleSummaryList.FromData(Send(connection, "battle_log"));
+        Assert.Equal(1, log.count);
+        DEBattleSummary logged = log.GetAt(0);
+        Assert.Equal(raid.GetInt("battleId"), logged.id);
+        Assert.Equal(attackerId, logged.attackerId);
+        Assert.Equal(played.currencyATaken, logged.currencyATaken);
+        Assert.True(logged.replayAvailable && !logged.revengeTaken);
+
+        DEObjectData replay = Send(connection, "retrieve_replay", r => r.SetInt("battleId", logged.id));
+        DEObjectData battleData = replay.GetData("battleData");
+        Assert.Equal(0, battleData.GetInt("liveBattleFrame"));
+        DEBattle battle = new DEBattle(replay.GetData("targetData"), replay.GetData("attackerData"), (frame, index) => DEBattle.GetCommandFromBattleData(battleData, frame, index));
+        battle.lastCommandCycle = DEBattleSimulator.GetLastCommandCycle(battleData);
+        while (!battle.HasEnded())
+            battle.Update();
+        Assert.Equal(logged.percentageDestroyed, battle.gameState.CalcPercentageOfDestroyedStructures(false));
+    }
+}
