@@ -51,7 +51,6 @@ public partial class GameServer
             { "cloak_all_remote_structures", CloakAllRemoteStructures },
             { "player_name_available", PlayerNameAvailable },
             { "request_messages", RequestMessages },
-            { "get_public_messages", GetPublicMessages },
             { "user_offline", UserOffline },
         };
         AddBattleActions();
@@ -404,12 +403,6 @@ public partial class GameServer
     partial void AddBattleMessages(DEObjectData request, List<DEObjectData> messages);
     partial void AddPlayerMessages(DEObjectData request, List<DEObjectData> messages);
 
-    // Nobody's chat messages are kept yet, so there are none to give.
-    DEObjectData GetPublicMessages(DEObjectData request)
-    {
-        return new DEObjectData();
-    }
-
     DEObjectData UserOffline(DEObjectData request)
     {
         Console.WriteLine("Player " + request.GetInt("worldId") + " went offline");
@@ -495,6 +488,29 @@ public partial class GameServer
         Array.Sort(paths, StringComparer.Ordinal);
         foreach (string path in paths)
             yield return DEObjectData.FromString(File.ReadAllLines(path)[1]);
+    }
+
+    // A stored town as the leaderboards, mafia member lists and chat show its player.
+    PlayerSummary PlayerSummaryOf(DEObjectData town)
+    {
+        DEGameState state = DEGameState.FromData(town);
+        DEObject_Mansion mansion = state.RetrieveFirst<DEObject_Mansion>();
+        return new PlayerSummary
+        {
+            id = state.worldId,
+            playerName = state.playerName,
+            totalPoints = state.totalPoints,
+            totalTrophies = Math.Max(state.totalTrophies, 0),
+            power = state.CalcPower(),
+            groupId = state.groupId,
+            groupName = state.groupName,
+            groupStatus = state.groupStatus,
+            troopsDonated = state.gameStats.donatedTroops,
+            troopsReceived = state.gameStats.receivedTroops,
+            iconDescriptor = state.playerIcon,
+            protectorId = state.protectorId,
+            mansionLevel = mansion != null ? mansion.level : -1,
+        };
     }
 
     // What the stand-in keeps besides the towns (battles, messages, mafias, layouts...), one file a name under the
