@@ -497,6 +497,34 @@ public partial class GameServer
             yield return DEObjectData.FromString(File.ReadAllLines(path)[1]);
     }
 
+    // The game's PlayerSummary of a stored town, as the leaderboards, searches and mafia lists show a player: its
+    // points, trophies, mafia, icon, power and mansion level; online when its town was stored in the last minutes
+    // (every few of a player's actions store it), hidden when the player hides it. leaderboardPosition is left to
+    // the list that ranks it.
+    PlayerSummary PlayerSummaryOf(DEObjectData townData)
+    {
+        DEGameState town = DEGameState.FromData(townData);
+        DEObject_Mansion mansion = town.RetrieveFirst<DEObject_Mansion>();
+        PlayerSummary summary = new PlayerSummary();
+        summary.id = town.worldId;
+        summary.playerName = town.playerName;
+        summary.totalPoints = town.totalPoints;
+        summary.totalTrophies = town.totalTrophies;
+        summary.groupId = town.groupId;
+        summary.groupName = town.groupName;
+        summary.groupStatus = town.groupStatus;
+        summary.iconDescriptor = town.playerIcon;
+        summary.power = town.CalcPower();
+        summary.mansionLevel = mansion != null ? mansion.level : 0;
+        if (!town.onlineIndicator)
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Hidden;
+        else if (File.GetLastWriteTimeUtc(TownPath(town.worldId)) > DateTime.UtcNow.AddMinutes(-5))
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Online;
+        else
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Offline;
+        return summary;
+    }
+
     // What the stand-in keeps besides the towns (battles, messages, mafias, layouts...), one file a name under the
     // data folder: the DEObjectData as base64; an empty one when nothing is kept yet.
     DEObjectData LoadKept(string name)
