@@ -70,6 +70,7 @@ public partial class GameServer
     partial void AddChatAndMafiaActions();
     partial void AddMafiaWarsActions();
     partial void AddItemActions();
+    partial void CheckReferralRewards(DEGameState town, DEObjectData editRequest);
 
     public void Run()
     {
@@ -282,6 +283,7 @@ public partial class GameServer
             return null;
 
         DEGameState town = DEGameState.FromData(townData);
+        CheckReferralRewards(town, request);
         if (!town.ProcessMessages(request.GetData("data")))
             Console.WriteLine("edit_action: not every command applied to world " + town.worldId);
         town.Update(); // as the client's next frame does: objects the commands created join the town
