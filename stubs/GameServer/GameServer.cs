@@ -69,6 +69,7 @@ public partial class GameServer
     partial void AddChatAndMafiaActions();
     partial void AddMafiaWarsActions();
     partial void AddItemActions();
+    partial void CheckReferralRewards(DEGameState town, DEObjectData editRequest);
 
     public void Run()
     {
@@ -281,6 +282,7 @@ public partial class GameServer
             return null;
 
         DEGameState town = DEGameState.FromData(townData);
+        CheckReferralRewards(town, request);
         if (!town.ProcessMessages(request.GetData("data")))
             Console.WriteLine("edit_action: not every command applied to world " + town.worldId);
         town.Update(); // as the client's next frame does: objects the commands created join the town
@@ -490,27 +492,35 @@ public partial class GameServer
             yield return DEObjectData.FromString(File.ReadAllLines(path)[1]);
     }
 
-    // A stored town as the leaderboards, mafia member lists and chat show its player.
-    PlayerSummary PlayerSummaryOf(DEObjectData town)
+    // The game's PlayerSummary of a stored town, as the leaderboards, searches and mafia lists show a player: its
+    // points, trophies, mafia (with troops donated and received and who watches its back), icon, power and mansion level; online when its town was stored in the last minutes
+    // (every few of a player's actions store it), hidden when the player hides it. leaderboardPosition is left to
+    // the list that ranks it.
+    PlayerSummary PlayerSummaryOf(DEObjectData townData)
     {
-        DEGameState state = DEGameState.FromData(town);
-        DEObject_Mansion mansion = state.RetrieveFirst<DEObject_Mansion>();
-        return new PlayerSummary
-        {
-            id = state.worldId,
-            playerName = state.playerName,
-            totalPoints = state.totalPoints,
-            totalTrophies = Math.Max(state.totalTrophies, 0),
-            power = state.CalcPower(),
-            groupId = state.groupId,
-            groupName = state.groupName,
-            groupStatus = state.groupStatus,
-            troopsDonated = state.gameStats.donatedTroops,
-            troopsReceived = state.gameStats.receivedTroops,
-            iconDescriptor = state.playerIcon,
-            protectorId = state.protectorId,
-            mansionLevel = mansion != null ? mansion.level : -1,
-        };
+        DEGameState town = DEGameState.FromData(townData);
+        DEObject_Mansion mansion = town.RetrieveFirst<DEObject_Mansion>();
+        PlayerSummary summary = new PlayerSummary();
+        summary.id = town.worldId;
+        summary.playerName = town.playerName;
+        summary.totalPoints = town.totalPoints;
+        summary.totalTrophies = town.totalTrophies;
+        summary.groupId = town.groupId;
+        summary.groupName = town.groupName;
+        summary.groupStatus = town.groupStatus;
+        summary.troopsDonated = town.gameStats.donatedTroops;
+        summary.troopsReceived = town.gameStats.receivedTroops;
+        summary.protectorId = town.protectorId;
+        summary.iconDescriptor = town.playerIcon;
+        summary.power = town.CalcPower();
+        summary.mansionLevel = mansion != null ? mansion.level : 0;
+        if (!town.onlineIndicator)
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Hidden;
+        else if (File.GetLastWriteTimeUtc(TownPath(town.worldId)) > DateTime.UtcNow.AddMinutes(-5))
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Online;
+        else
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Offline;
+        return summary;
     }
 
     // What the stand-in keeps besides the towns (battles, messages, mafias, layouts...), one file a name under the
