@@ -271,8 +271,11 @@ public partial class GameServer
 
     DEObjectData RetrieveForEditing(DEObjectData request)
     {
+        GiveOfferAndRemovable(request);
         return LoadTown(request);
     }
+
+    partial void GiveOfferAndRemovable(DEObjectData request);
 
     // Applies the batched commands to the stored town the way the client applied them.
     DEObjectData EditAction(DEObjectData request)
@@ -438,6 +441,7 @@ public partial class GameServer
         for (int x = 19; x <= 27; x++)
             AddStructure(town, "connection", new UnityEngine.Vector2(x + 0.5f, 21.5f));
         mansion.Deposit(DECurrencyType.Cash, mansion.GetMaxStorage(DECurrencyType.Cash));
+        AddFirstRemovables(town);
         town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)

@@ -36,7 +36,9 @@ public class InAppPurchaseManager_UnityPlayer : InAppPurchaseManager
         {
             return null;
         }
-        return new InAppPurchaseItemData(productList[n]);
+        InAppPurchaseItemData iapItem = new InAppPurchaseItemData(productList[n]);
+        PlayerStore.GetPrice(iapItem.itemId, out iapItem.price, out iapItem.currency);
+        return iapItem;
     }
 
     public override bool RequestPurchase(string itemId)
