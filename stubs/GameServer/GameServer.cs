@@ -82,6 +82,7 @@ public partial class GameServer
         settings = DEGameSettings.FromData(new DEObjectData());
         DE.InitSettings(settings);
         DEFrameworkBindings.Init();
+        RenderObjectManager.enabled = false; // nothing is drawn here (removing a removable would place an effect on the map)
         spreadsheetBundle = BuildSpreadsheetBundle();
 
         HttpListener listener = new HttpListener();

@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Priralin;
+using Xunit;
+
+// Items against the server stand-in: a claimed key opens a safe (use_crew_cards) into an item kept in the town; the
+// special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
+// their reward when removed.
+[Collection("GameServer")]
+public class ItemTests
+{
+    readonly List<string> errors = new List<string>();
+    readonly GameServerFixture server;
+    DEServerConnection connection;
+    string playerKey;
+
+    public ItemTests(GameServerFixture server)
+    {
+        this.server = server;
+        connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+        new DEBootProcess(connection).RequestTimeFromServer();
+        DEObjectData newGame = Send(Request("new_game"));
+        playerKey = newGame.GetString("playerKey");
+        UnityEngine.PlayerPrefs.SetInt("HomeTownID", newGame.GetInt("worldId"));
+        UnityEngine.PlayerPrefs.SetString("playerKey", playerKey);
+        ServerTime.Update();
+    }
+
+    DEObjectData Send(DEServerRequest request)
+    {
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        DateTime giveUp = DateTime.Now.AddSeconds(60);
+        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        return response;
+    }
+
+    static DEServerRequest Request(string action)
+    {
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        return request;
+    }
+
+    DEGameState Retrieve()
+    {
+        return DEGameState.FromData(Send(Request("retrieve_for_editing")));
+    }
+
+    void Store(DEGameState town)
+    {
+        File.WriteAllLines(Path.Combine(server.dataFolder, "town_" + town.worldId + ".txt"), new[] { playerKey, town.ToData().ToString() });
+    }
+
+    // The commands the home screen sends while applying them to its own copy of the town, as one edit_action batch.
+    DEGameState Edit(DEGameState town, Action send)
+    {
+        DEObjectData batch = new DEObjectData();
+        int count = 0;
+        GameScreen.SendMessageFunc previous = GameScreen_Town_Home.sendMessageFunc;
+        GameScreen_Town_Home.sendMessageFunc = (message, flush) =>
+        {
+            batch.SetData((count++).ToString(), message);
+            return town.ProcessMessage(message);
+        };
+        Game.SetLastKnownHomeTown(town);
+        RenderObjectManager.enabled = false; // no map drawn here
+        try
+        {
+            send();
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            GameScreen_Town_Home.sendMessageFunc = previous;
+            Game.SetLastKnownHomeTown(null);
+        }
+        DEServerRequest edit = Request("edit_action");
+        edit.SetData("data", batch);
+        Send(edit);
+        return Retrieve();
+    }
+
+    [Fact]
+    public void A_claimed_key_opens_a_safe_into_an_item_kept_in_the_town()
+    {
+        DEGameState town = Retrieve();
+        town.nextIronKey = DE.serverNow.AddMinutes(-1);
+        Store(town);
+        town = Edit(Retrieve(), DEItem_Key.UpdateKeyClaim);
+        Assert.Equal(1, town.inventory.CountItemsOfTypeId("key_iron"));
+
+        // The safe sends use_crew_cards as the rewards screen does; the answer names the item drawn.
+        DEServerRequest open = Request("use_crew_cards");
+        open.SetString("card_type", "key_iron");
+        open.SetInt("quantity", 1);
+        DEObjectData rewarded = Send(open);
+        DEItem item = DEItem.FromItemTypeId(rewarded.GetString("0"));
+        Assert.False(rewarded.ContainsKey("1"));
+        Assert.True(item.canBeDrawn);
+
+        town = Retrieve();
+        Assert.Equal(0, town.inventory.CountItemsOfTypeId("key_iron"));
+        Assert.Equal(1, town.inventory.Count());
+        Assert.Equal(item.itemTypeId, town.inventory.GetByIndex(0).itemTypeId);
+
+        // No key left: a second safe gives nothing.
+        Assert.False(Send(open).ContainsKey("0"));
+    }
+
+    [Fact]
+    public void A_towns_special_offer_has_a_price_and_bought_unpaid_delivers_nothing_then_the_next_follows_it()
+    {
+        GameInAppPurchaseManager.Init();
+        DEGameState town = Retrieve();
+        DESpecialOffer offer = town.currentSpecialOffer;
+        Assert.Equal(offer.offerId, town.lastSpecialOfferId);
+        Assert.True(offer.CountItemQuantities() > 0);
+        Assert.False(string.IsNullOrEmpty(InAppPurchaseManager.Get().GetAvailableItemData(offer.GetResolvedProductId()).price));
+
+        DEObjectData sent = null;
+        GameInAppPurchaseManager.OrderPurchase(offer.GetResolvedProductId());
+        GameInAppPurchaseManager.UpdateDeliverItems(town, (message, flush) => { sent = message; return town.ProcessMessage(message); });
+        Assert.Null(sent);
+        Assert.Equal(0, town.inventory.Count());
+        Assert.Same(offer, town.currentSpecialOffer);
+
+        // Once it has expired the town is given the offer after it.
+        offer.expiryDate = DE.serverNow.AddMinutes(-1);
+        Store(town);
+        Assert.NotEqual(offer.offerId, Retrieve().currentSpecialOffer.offerId);
+    }
+
+    static List<DEObject_Removable> Removables(DEGameState town)
+    {
+        return new List<DEObject_Removable>(town.GetObjects<DEObject_Removable>(null)).FindAll(r => r != null);
+    }
+
+    [Fact]
+    public void A_removable_is_given_in_time_and_removing_it_pays_its_reward()
+    {
+        DEGameState town = Retrieve();
+        Assert.Equal(3, Removables(town).Count);
+        town.lastRemovableGiven = DE.serverNow.Subtract(DEObject_Removable.giveoutInterval).AddMinutes(-1);
+        Store(town);
+        town = Retrieve();
+        List<DEObject_Removable> removables = Removables(town);
+        Assert.Equal(4, removables.Count);
+
+        DEObject_Removable removable = removables[0];
+        DECurrencyAmount cost = DEObject.GetCost(removable);
+        int cash, gold = town.gold, storage;
+        town.CalcTotalCurrency(DECurrencyType.Cash, out cash, out storage);
+        // As the remove button sends it (UIButtonClickHandler_Upgrade: an upgrade of the removable).
+        DEObjectData remove = new DEObjectData();
+        remove.SetString("id", "upgrade");
+        remove.SetInt("objectId", removable.id);
+        town = Edit(town, () => GameScreen_Town_Home.sendMessageFunc(remove, false));
+
+        int cashAfter;
+        town.CalcTotalCurrency(DECurrencyType.Cash, out cashAfter, out storage);
+        Assert.Equal(3, Removables(town).Count);
+        Assert.Null(town.RetrieveObject(removable.id));
+        Assert.Equal(cash - cost.amount, cashAfter);
+        Assert.Equal(gold + removable.reward.amount, town.gold);
+    }
+}
