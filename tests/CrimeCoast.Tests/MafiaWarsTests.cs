@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Priralin;
+using UnityEngine;
+using Xunit;
+
+// Mafia Wars through the client's connection and the server stand-in: two mafias of two players enter the next war
+// (a mafia below the minimum number of players is refused), the war starts, and a match raided changes the scores.
+[Collection("GameServer")]
+public class MafiaWarsTests
+{
+    readonly List<string> errors = new List<string>();
+    readonly GameServerFixture server;
+    readonly Dictionary<int, string> playerKeys = new Dictionary<int, string>();
+
+    public MafiaWarsTests(GameServerFixture server)
+    {
+        this.server = server;
+    }
+
+    DEObjectData Send(DEServerConnection connection, int worldId, string action, Action<DEServerRequest> fill = null)
+    {
+        PlayerPrefs.SetInt("HomeTownID", worldId);
+        PlayerPrefs.SetString("playerKey", playerKeys[worldId]);
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        if (fill != null)
+            fill(request);
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        DateTime giveUp = DateTime.Now.AddSeconds(120);
+        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        Assert.NotNull(response);
+        return response;
+    }
+
+    string TownPath(int worldId)
+    {
+        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
+    }
+
+    // A new player with a club (mafias need one) and, for a leader, the mansion level and cash a mafia costs; a crew
+    // of thieves to raid with.
+    int NewPlayer(DEServerConnection connection, string name, bool leader)
+    {
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", "new_game");
+        DEObjectData newGame = null;
+        request.SetResponseCallback(r => newGame = r);
+        connection.Enqueue(request);
+        while (newGame == null && errors.Count == 0)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        int worldId = newGame.GetInt("worldId");
+        playerKeys[worldId] = newGame.GetString("playerKey");
+        Send(connection, worldId, "retrieve_for_editing");
+
+        DEGameState town = DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+        town.ProcessAddAndRemoveLists();
+        town.playerName = name;
+        DEObject_Structure club = DEObjectFactory.Create<DEObject_Structure>("embassy");
+        club.level = 1;
+        club.id = town.NextFixedObjectId();
+        town.AddObject(club);
+        club.SetPosition(new Vector2(30.5f, 30.5f));
+        town.Update();
+        if (leader)
+        {
+            town.RetrieveFirst<DEObject_Mansion>().level = 6;
+            town.Update();
+            town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Cash, 40000), "test", "test");
+        }
+        DEObject_UnitStorage house = town.RetrieveFirst<DEObject_House>();
+        for (int i = 0; i < 8; i++)
+        {
+            DEObject_Unit thief = DEObjectFactory.Create<DEObject_Unit>("thief");
+            thief.level = 1;
+            house.HouseUnit(thief, true);
+        }
+        File.WriteAllLines(TownPath(worldId), new[] { playerKeys[worldId], town.ToData().ToString() });
+        return worldId;
+    }
+
+    // The raid of a match as GameScreen_Town_Battle_Attack plays it: the crew deployed at one spot on the edge, the
+    // battle run to its end, the commands and the summary sent in battle_commands.
+    DEBattleSummary Raid(DEServerConnection connection, int worldId, DEObjectData raid)
+    {
+        List<DEObjectData> input = new List<DEObjectData>();
+        DEObjectData sent = new DEObjectData();
+        int sentCount = 0;
+        DEBattle battle = new DEBattle(raid.GetData("targetWorld"), raid.GetData("attackerWorld"),
+            (frame, index) => index < input.Count ? input[index] : null,
+            (frame, index, command) =>
+            {
+                DEObjectData message = new DEObjectData();
+                message.SetData(frame + "_" + index, command);
+                sent.SetData((sentCount++).ToString(), message);
+            });
+        foreach (HousedUnit unit in battle.gameState.attacker.ListAvailableUnits(false))
+        {
+            DEObjectData create = new DEObjectData();
+            create.SetString("id", "create");
+            create.SetString("objectTypeId", unit.objectTypeId);
+            create.SetInt("level", unit.level);
+            create.SetVector2("pos", new Vector2(10.5f, 25.5f));
+            create.SetInt("houseId", unit.houseId);
+            input.Add(create);
+        }
+        while (!battle.HasEnded())
+        {
+            battle.Update();
+            input.Clear();
+        }
+        int battleId = raid.GetInt("battleId");
+        DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
+        DEObjectData summaryMessage = new DEObjectData();
+        summaryMessage.SetData("battleSummary", summary.ToData());
+        sent.SetData((sentCount++).ToString(), summaryMessage);
+        Send(connection, worldId, "battle_commands", r => { r.SetString("battleId", battleId.ToString()); r.SetData("data", sent); });
+        return summary;
+    }
+
+    [Fact]
+    public void Two_mafias_enter_the_next_war_and_a_raided_match_scores_for_the_attackers_mafia()
+    {
+        // The stand-in's schedule for this run: the first war starts in a few seconds and lasts two rounds of an hour.
+        string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MafiaWars.txt"));
+        DateTime startTime = DateTime.UtcNow.AddSeconds(8);
+        string start = startTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        File.WriteAllText(Path.Combine(server.dataFolder, "MafiaWars.txt"),
+            System.Text.RegularExpressions.Regex.Replace(shipped, "firstWarStart\t\\S+", "firstWarStart\t" + start)
+                .Replace("roundDuration\t1.00:00:00", "roundDuration\t01:00:00").Replace("rounds\t3", "rounds\t2"));
+
+        DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+        new DEBootProcess(connection).RequestTimeFromServer();
+        int alphaLeader = NewPlayer(connection, "Al", true), alphaMember = NewPlayer(connection, "Ann", false);
+        int betaLeader = NewPlayer(connection, "Bo", true), betaMember = NewPlayer(connection, "Ben", false);
+        int alpha = Send(connection, alphaLeader, "group_create", r => r.SetString("groupName", "Alpha")).GetInt("groupId");
+        int beta = Send(connection, betaLeader, "group_create", r => r.SetString("groupName", "Beta")).GetInt("groupId");
+
+        // A mafia of one player is refused; with a second member it enters the war's lowest league.
+        DEObjectData refused = Send(connection, alphaLeader, "mafia_wars_joinnextglobalwar");
+        Assert.False(refused.GetBool("success"));
+        Assert.Equal(2, refused.GetInt("minNumberOfPlayers"));
+        Send(connection, alphaMember, "group_join", r => r.SetInt("groupId", alpha));
+        Send(connection, betaMember, "group_join", r => r.SetInt("groupId", beta));
+        Assert.False(Send(connection, alphaMember, "mafia_wars_joinnextglobalwar").GetBool("success")); // not a leader
+        Assert.True(Send(connection, alphaLeader, "mafia_wars_joinnextglobalwar").GetBool("success"));
+        Assert.True(Send(connection, betaLeader, "mafia_wars_joinnextglobalwar").GetBool("success"));
+        Assert.True(Send(connection, alphaMember, "mafia_wars_overview").GetBool("nextWarPlayerMafiaEnrolled"));
+
+        // Once the war starts, each player has a match a round against a player of the other mafia.
+        DEObjectData raids = Send(connection, alphaLeader, "mafia_wars_yourraids");
+        while (!raids.ContainsKey("self_0") && DateTime.UtcNow < startTime.AddSeconds(30))
+        {
+            Thread.Sleep(500);
+            raids = Send(connection, alphaLeader, "mafia_wars_yourraids");
+        }
+        DEMafiaWar war = DEMafiaWar.FromData(raids.GetData("currentWar"));
+        DEMafiaWarPlayer self = DEMafiaWarPlayer.FromData(raids.GetData("self_0"));
+        ServerTime.InitServerDateTime(Send(connection, alphaLeader, "timecheck").GetDate("serverDateTime"));
+        ServerTime.Update();
+        Assert.True(war.clearedToStart && war.isInProgress);
+        Assert.Equal(2, self.outgoingMatches.Count);
+        DEMafiaWarMatch first = DEMafiaWarMatch.FromData(raids.GetData("match_" + self.outgoingMatches[0]));
+        DEMafiaWarMatch second = DEMafiaWarMatch.FromData(raids.GetData("match_" + self.outgoingMatches[1]));
+        Assert.Contains(first.targetId, new[] { betaLeader, betaMember });
+        Assert.True(first.IsUnlocked(war) && !second.IsUnlocked(war));
+        Assert.True(Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", second.matchId); }).GetBool("noValidTarget"));
+
+        DEObjectData raid = Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", first.matchId); });
+        Assert.Equal(first.targetId, raid.GetData("targetWorld").GetInt("worldId"));
+        DEBattleSummary played = Raid(connection, alphaLeader, raid);
+        Assert.True(played.percentageDestroyed > 0);
+
+        DEObjectData mafiaView = Send(connection, alphaMember, "mafia_wars_yourmafia", r => r.SetInt("warId", -1));
+        DEMafiaWarMatch done = DEMafiaWarMatch.FromData(mafiaView.GetData("match_" + first.matchId));
+        Assert.Equal(played.percentageDestroyed, done.destruction);
+        Assert.Equal(done.AttackerScore(), DEMafiaWarMafia.FromData(mafiaView.GetData("mafia")).score);
+        DEObjectData league = Send(connection, betaMember, "mafia_wars_yourleague", r => r.SetInt("warId", -1));
+        List<int> ranked = new List<int>();
+        for (int j = 0; league.ContainsKey("league_" + league.GetInt("leagueId") + "_" + j); j++)
+            ranked.Add(DEMafiaWarMafia.FromData(league.GetData("league_" + league.GetInt("leagueId") + "_" + j)).groupId);
+        Assert.Equal(2, ranked.Count);
+        Assert.Contains(alpha, ranked);
+        Assert.Contains(beta, ranked);
+    }
+}
