@@ -51,7 +51,6 @@ public partial class GameServer
             { "cloak_all_remote_structures", CloakAllRemoteStructures },
             { "player_name_available", PlayerNameAvailable },
             { "request_messages", RequestMessages },
-            { "get_public_messages", GetPublicMessages },
             { "user_offline", UserOffline },
         };
         AddBattleActions();
@@ -83,6 +82,7 @@ public partial class GameServer
         settings = DEGameSettings.FromData(new DEObjectData());
         DE.InitSettings(settings);
         DEFrameworkBindings.Init();
+        RenderObjectManager.enabled = false; // nothing is drawn here (removing a removable would place an effect on the map)
         spreadsheetBundle = BuildSpreadsheetBundle();
 
         HttpListener listener = new HttpListener();
@@ -272,8 +272,11 @@ public partial class GameServer
 
     DEObjectData RetrieveForEditing(DEObjectData request)
     {
+        GiveOfferAndRemovable(request);
         return LoadTown(request);
     }
+
+    partial void GiveOfferAndRemovable(DEObjectData request);
 
     // Applies the batched commands to the stored town the way the client applied them.
     DEObjectData EditAction(DEObjectData request)
@@ -406,12 +409,6 @@ public partial class GameServer
     partial void AddBattleMessages(DEObjectData request, List<DEObjectData> messages);
     partial void AddPlayerMessages(DEObjectData request, List<DEObjectData> messages);
 
-    // Nobody's chat messages are kept yet, so there are none to give.
-    DEObjectData GetPublicMessages(DEObjectData request)
-    {
-        return new DEObjectData();
-    }
-
     DEObjectData UserOffline(DEObjectData request)
     {
         Console.WriteLine("Player " + request.GetInt("worldId") + " went offline");
@@ -440,6 +437,7 @@ public partial class GameServer
         for (int x = 19; x <= 27; x++)
             AddStructure(town, "connection", new UnityEngine.Vector2(x + 0.5f, 21.5f));
         mansion.Deposit(DECurrencyType.Cash, mansion.GetMaxStorage(DECurrencyType.Cash));
+        AddFirstRemovables(town);
         town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
@@ -500,7 +498,7 @@ public partial class GameServer
     }
 
     // The game's PlayerSummary of a stored town, as the leaderboards, searches and mafia lists show a player: its
-    // points, trophies, mafia, icon, power and mansion level; online when its town was stored in the last minutes
+    // points, trophies, mafia (with troops donated and received and who watches its back), icon, power and mansion level; online when its town was stored in the last minutes
     // (every few of a player's actions store it), hidden when the player hides it. leaderboardPosition is left to
     // the list that ranks it.
     PlayerSummary PlayerSummaryOf(DEObjectData townData)
@@ -515,6 +513,9 @@ public partial class GameServer
         summary.groupId = town.groupId;
         summary.groupName = town.groupName;
         summary.groupStatus = town.groupStatus;
+        summary.troopsDonated = town.gameStats.donatedTroops;
+        summary.troopsReceived = town.gameStats.receivedTroops;
+        summary.protectorId = town.protectorId;
         summary.iconDescriptor = town.playerIcon;
         summary.power = town.CalcPower();
         summary.mansionLevel = mansion != null ? mansion.level : 0;
