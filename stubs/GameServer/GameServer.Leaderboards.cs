@@ -19,6 +19,8 @@ public partial class GameServer
         actions.Add("top_players_1", TopPlayers);
         actions.Add("local_leaderboard", LocalLeaderboard);
         actions.Add("player_search", PlayerSearch);
+        actions.Add("group_topgroups1", TopGroups);
+        actions.Add("group_search", GroupSearch);
         actions.Add("tourney_top_players", TourneyTopPlayers);
         actions.Add("showdown_join", ShowdownJoin);
         actions.Add("tourney_switch_hoods", TourneySwitchHoods);
@@ -87,6 +89,68 @@ public partial class GameServer
         }
         DEObjectData response = list.ToData();
         response.SetBool("isPlayerList", true);
+        return response;
+    }
+
+    // The mafias ranked by their trophies (then points), each with its place.
+    List<GroupSummary> RankedMafias()
+    {
+        List<GroupSummary> ranked = AllMafias().Select(GroupSummaryOf)
+            .OrderByDescending(g => g.totalTrophies).ThenByDescending(g => g.totalPoints).ThenBy(g => g.id).ToList();
+        for (int i = 0; i < ranked.Count; i++)
+            ranked[i].leaderboardPosition = i;
+        return ranked;
+    }
+
+    static GroupSummary GroupSummaryOf(DEGroupState mafia)
+    {
+        GroupSummary summary = new GroupSummary();
+        summary.id = mafia.id;
+        summary.name = mafia.name;
+        summary.iconDescriptor = mafia.iconDescriptor;
+        summary.reputation = mafia.reputation;
+        summary.totalTrophies = mafia.totalTrophies;
+        foreach (PlayerSummary member in mafia.playerSummaryList.list)
+        {
+            summary.totalPoints += member.totalPoints;
+            if (member.id == mafia.leaderGameStateId)
+                summary.leaderName = member.playerName;
+        }
+        return summary;
+    }
+
+    // The top mafias, with the big heist (the mafias' tournament) of the running showdown season.
+    DEObjectData TopGroups(DEObjectData request)
+    {
+        if (LoadTown(request) == null)
+            return null;
+        DataItemList<GroupSummary> list = new DataItemList<GroupSummary>();
+        foreach (GroupSummary mafia in RankedMafias().Take(leaderboardLength))
+            list.Add(mafia);
+
+        ShowdownSeason season = ShowdownSeason.Load();
+        DEObjectData response = list.ToData();
+        response.SetDate("bigHeistEndDate", season.Current().endDate);
+        response.SetString("bigHeistPrizes", season.bigHeistPrizes);
+        response.SetInt("bigHeistTopPlayersToDividePrizesWith", season.bigHeistTopPlayersToDividePrizesWith);
+        return response;
+    }
+
+    // The mafias whose name holds the search term, in their ranking order.
+    DEObjectData GroupSearch(DEObjectData request)
+    {
+        if (LoadTown(request) == null)
+            return null;
+        string term = request.GetString("searchTerm").Trim();
+        DataItemList<GroupSummary> list = new DataItemList<GroupSummary>();
+        if (term.Length > 0)
+        {
+            foreach (GroupSummary mafia in RankedMafias().Where(g => g.name != null
+                && g.name.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0).Take(searchResultsLength))
+                list.Add(mafia);
+        }
+        DEObjectData response = list.ToData();
+        response.SetBool("isPlayerList", false);
         return response;
     }
 
