@@ -69,6 +69,7 @@ public partial class GameServer
     partial void AddChatAndMafiaActions();
     partial void AddMafiaWarsActions();
     partial void AddItemActions();
+    partial void CheckReferralRewards(DEGameState town, DEObjectData editRequest);
 
     public void Run()
     {
@@ -81,6 +82,7 @@ public partial class GameServer
         settings = DEGameSettings.FromData(new DEObjectData());
         DE.InitSettings(settings);
         DEFrameworkBindings.Init();
+        RenderObjectManager.enabled = false; // nothing is drawn here (removing a removable would place an effect on the map)
         spreadsheetBundle = BuildSpreadsheetBundle();
 
         HttpListener listener = new HttpListener();
@@ -270,8 +272,11 @@ public partial class GameServer
 
     DEObjectData RetrieveForEditing(DEObjectData request)
     {
+        GiveOfferAndRemovable(request);
         return LoadTown(request);
     }
+
+    partial void GiveOfferAndRemovable(DEObjectData request);
 
     // Applies the batched commands to the stored town the way the client applied them.
     DEObjectData EditAction(DEObjectData request)
@@ -281,6 +286,7 @@ public partial class GameServer
             return null;
 
         DEGameState town = DEGameState.FromData(townData);
+        CheckReferralRewards(town, request);
         if (!town.ProcessMessages(request.GetData("data")))
             Console.WriteLine("edit_action: not every command applied to world " + town.worldId);
         town.Update(); // as the client's next frame does: objects the commands created join the town
@@ -431,6 +437,7 @@ public partial class GameServer
         for (int x = 19; x <= 27; x++)
             AddStructure(town, "connection", new UnityEngine.Vector2(x + 0.5f, 21.5f));
         mansion.Deposit(DECurrencyType.Cash, mansion.GetMaxStorage(DECurrencyType.Cash));
+        AddFirstRemovables(town);
         town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
@@ -490,27 +497,35 @@ public partial class GameServer
             yield return DEObjectData.FromString(File.ReadAllLines(path)[1]);
     }
 
-    // A stored town as the leaderboards, mafia member lists and chat show its player.
-    PlayerSummary PlayerSummaryOf(DEObjectData town)
+    // The game's PlayerSummary of a stored town, as the leaderboards, searches and mafia lists show a player: its
+    // points, trophies, mafia (with troops donated and received and who watches its back), icon, power and mansion level; online when its town was stored in the last minutes
+    // (every few of a player's actions store it), hidden when the player hides it. leaderboardPosition is left to
+    // the list that ranks it.
+    PlayerSummary PlayerSummaryOf(DEObjectData townData)
     {
-        DEGameState state = DEGameState.FromData(town);
-        DEObject_Mansion mansion = state.RetrieveFirst<DEObject_Mansion>();
-        return new PlayerSummary
-        {
-            id = state.worldId,
-            playerName = state.playerName,
-            totalPoints = state.totalPoints,
-            totalTrophies = Math.Max(state.totalTrophies, 0),
-            power = state.CalcPower(),
-            groupId = state.groupId,
-            groupName = state.groupName,
-            groupStatus = state.groupStatus,
-            troopsDonated = state.gameStats.donatedTroops,
-            troopsReceived = state.gameStats.receivedTroops,
-            iconDescriptor = state.playerIcon,
-            protectorId = state.protectorId,
-            mansionLevel = mansion != null ? mansion.level : -1,
-        };
+        DEGameState town = DEGameState.FromData(townData);
+        DEObject_Mansion mansion = town.RetrieveFirst<DEObject_Mansion>();
+        PlayerSummary summary = new PlayerSummary();
+        summary.id = town.worldId;
+        summary.playerName = town.playerName;
+        summary.totalPoints = town.totalPoints;
+        summary.totalTrophies = town.totalTrophies;
+        summary.groupId = town.groupId;
+        summary.groupName = town.groupName;
+        summary.groupStatus = town.groupStatus;
+        summary.troopsDonated = town.gameStats.donatedTroops;
+        summary.troopsReceived = town.gameStats.receivedTroops;
+        summary.protectorId = town.protectorId;
+        summary.iconDescriptor = town.playerIcon;
+        summary.power = town.CalcPower();
+        summary.mansionLevel = mansion != null ? mansion.level : 0;
+        if (!town.onlineIndicator)
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Hidden;
+        else if (File.GetLastWriteTimeUtc(TownPath(town.worldId)) > DateTime.UtcNow.AddMinutes(-5))
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Online;
+        else
+            summary.onlineStatus = PlayerSummary.OnlineStatus.Offline;
+        return summary;
     }
 
     // What the stand-in keeps besides the towns (battles, messages, mafias, layouts...), one file a name under the
