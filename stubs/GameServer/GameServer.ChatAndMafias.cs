@@ -46,6 +46,8 @@ public partial class GameServer
         actions.Add("group_stop_watching_back", GroupStopWatchingBack);
         actions.Add("group_snitch_on_player", GroupSnitchOnPlayer);
         actions.Add("group_snitch_revenge", GroupSnitchRevenge);
+        actions.Add("battle_direct", BattleDirect);
+        actions.Add("battle_teachlesson", BattleTeachLesson);
 
         // Troop requests and donations are home-town commands: the requester's mafia hears of them.
         Func<DEObjectData, DEObjectData> editAction = actions["edit_action"];
@@ -56,7 +58,7 @@ public partial class GameServer
         actions["retrieve_for_editing"] = r =>
         {
             DEObjectData town = retrieveForEditing(r);
-            if (town != null)
+            if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
                 SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
             return town;
         };
@@ -627,20 +629,16 @@ public partial class GameServer
         DEGroupState group = FindMafia(request.GetInt("groupId"));
         if (group == null)
             return new DEObjectData();
-        if (request.GetBool("includeOnlineStatus") && town.groupId == group.id)
+        bool showOnline = request.GetBool("includeOnlineStatus") && town.groupId == group.id;
+        foreach (PlayerSummary member in group.playerSummaryList.list)
         {
-            foreach (PlayerSummary member in group.playerSummaryList.list)
-            {
-                string key;
-                DEGameState memberTown = OtherTown(member.id, out key);
-                DateTime seen;
-                if (!memberTown.onlineIndicator)
-                    member.onlineStatus = PlayerSummary.OnlineStatus.Hidden;
-                else if (lastSeen.TryGetValue(member.id, out seen) && ServerTime.now - seen < onlineWindow)
-                    member.onlineStatus = PlayerSummary.OnlineStatus.Online;
-                else
-                    member.onlineStatus = PlayerSummary.OnlineStatus.Offline;
-            }
+            DateTime seen;
+            if (!showOnline || member.onlineStatus == PlayerSummary.OnlineStatus.Hidden)
+                member.onlineStatus = PlayerSummary.OnlineStatus.Hidden;
+            else if (lastSeen.TryGetValue(member.id, out seen) && ServerTime.now - seen < onlineWindow)
+                member.onlineStatus = PlayerSummary.OnlineStatus.Online;
+            else
+                member.onlineStatus = PlayerSummary.OnlineStatus.Offline;
         }
         return group.ToData();
     }
@@ -1035,5 +1033,87 @@ public partial class GameServer
         if (data.housingSpaceLeft == 0)
             PostToRoom(room, ServerMessage(requester, DEChatMessage.ChatMessageType.SystemText, null,
                 SystemText(DEChatMessage.SystemTextType.TroopRequestResolved, requester)));
+    }
+
+    // ---------------------------------------------------------------------------------------------------------
+    // Direct battles (answered as a raid on the named player)
+
+    // A challenge taken up from the mafia chat (the challenger's town is attacked; the challenge shows it is taken),
+    // or a bully card naming its target (the card is used up). Anything else finds no target.
+    DEObjectData BattleDirect(DEObjectData request)
+    {
+        DEGameState attacker = RequesterTown(request);
+        if (attacker == null)
+            return null;
+        int targetId = request.GetInt("targetId");
+        DEObjectData refused = new DEObjectData();
+        refused.SetBool("noValidTarget", true);
+
+        if (request.GetBool("isBullySpecific"))
+        {
+            DEItem_Bully_Specific card = null;
+            foreach (DEItem item in attacker.inventory != null ? attacker.inventory.GetItemList() : new List<DEItem>())
+            {
+                DEItem_Bully_Specific bully = item as DEItem_Bully_Specific;
+                if (bully != null && bully.targetId == targetId && ServerTime.now < bully.expiryDate)
+                    card = bully;
+            }
+            if (card == null)
+                return refused;
+            DEObjectData battle = StartBattle(request, targetId);
+            if (battle.ContainsKey("battleId"))
+            {
+                attacker = RequesterTown(request);
+                attacker.inventory.RemoveItem(attacker.inventory.GetByInventoryId(card.inventoryId));
+                Save(attacker, request.GetString("playerKey"));
+            }
+            return battle;
+        }
+
+        int challengeId = request.GetInt("challengeId", -1);
+        string room = GroupRoom(attacker.groupId);
+        DEObjectData kept = LoadKept(room);
+        for (long id = kept.GetLong("lastId", 0); challengeId >= 0 && attacker.groupId > 0 && id > 0; id--)
+        {
+            DEChatMessage message = DEChatMessage.FromData(kept.GetData(id.ToString()));
+            DEChallengeInfo challenge = message != null && message.chatMessageType == DEChatMessage.ChatMessageType.Challenge
+                ? DEObjectDataSerializable<DEChallengeInfo>.FromData(message.messageData) : null;
+            if (challenge == null || challenge.challengeId != challengeId)
+                continue;
+            if (challenge.battleId >= 0 || message.gameStateId != targetId || targetId == attacker.worldId)
+                break;
+
+            DEObjectData battle = StartBattle(request, targetId);
+            if (battle.ContainsKey("battleId"))
+            {
+                challenge.battleId = battle.GetInt("battleId");
+                challenge.challengedId = attacker.worldId;
+                challenge.challengedName = attacker.playerName;
+                UpdateKeptMessage(room, id, challenge.ToData());
+                PostToRoom(room, ServerMessage(attacker, DEChatMessage.ChatMessageType.ChallengeUpdate, null, challenge.ToData()));
+            }
+            return battle;
+        }
+        return refused;
+    }
+
+    // The battle a revenge_key from group_snitch_revenge was given for, once.
+    DEObjectData BattleTeachLesson(DEObjectData request)
+    {
+        DEGameState attacker = RequesterTown(request);
+        if (attacker == null)
+            return null;
+        DEObjectData revenges = LoadKept("revenges");
+        string revengeKey = request.GetString("revenge_key");
+        DEObjectData revenge = revengeKey.Length > 0 ? revenges.GetData(revengeKey) : null;
+        if (revenge == null || revenge.GetInt("attackerId") != attacker.worldId)
+        {
+            DEObjectData refused = new DEObjectData();
+            refused.SetBool("noValidTarget", true);
+            return refused;
+        }
+        revenges.RemoveKey(revengeKey);
+        SaveKept("revenges", revenges);
+        return StartBattle(request, revenge.GetInt("targetId"));
     }
 }
