@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Priralin;
+using UnityEngine;
+using Xunit;
+
+// Chat, mafias and troop donations through the client's connection and the server stand-in, several players at once.
+[Collection("GameServer")]
+public class ChatAndMafiaTests
+{
+    readonly List<string> errors = new List<string>();
+    readonly GameServerFixture server;
+
+    public ChatAndMafiaTests(GameServerFixture server)
+    {
+        this.server = server;
+    }
+
+    // A player as the client plays them: the connection stamps worldId and playerKey from PlayerPrefs at send time.
+    class Player
+    {
+        public int worldId;
+        public string playerKey;
+    }
+
+    DEObjectData Send(Player player, string action, Action<DEServerRequest> fill = null)
+    {
+        if (player.worldId >= 0)
+        {
+            PlayerPrefs.SetInt("HomeTownID", player.worldId);
+            PlayerPrefs.SetString("playerKey", player.playerKey);
+        }
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        if (fill != null)
+            fill(request);
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        DateTime giveUp = DateTime.Now.AddSeconds(120);
+        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        Assert.NotNull(response);
+        return response;
+    }
+
+    DEServerConnection connection;
+
+    void Connect()
+    {
+        connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+    }
+
+    string TownPath(int worldId)
+    {
+        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
+    }
+
+    DEGameState StoredTown(Player player)
+    {
+        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(player.worldId))[1]));
+    }
+
+    // A new player with a name and a night club, whose stored town gets the other changes asked for.
+    Player NewPlayer(string name, Action<DEGameState> change = null)
+    {
+        Player player = new Player { worldId = -1 };
+        DEObjectData newGame = Send(player, "new_game");
+        player.worldId = newGame.GetInt("worldId");
+        player.playerKey = newGame.GetString("playerKey");
+        Send(player, "retrieve_for_editing");
+        DEGameState town = StoredTown(player);
+        town.ProcessAddAndRemoveLists();
+        town.playerName = name;
+        Add(town, "embassy", 1, new Vector2(16.5f, 19.5f));
+        for (int x = 14; x <= 18; x++)
+            Add(town, "connection", 1, new Vector2(x + 0.5f, 21.5f)); // joined to the mansion's road, so it houses troops
+        if (change != null)
+            change(town);
+        town.Update();
+        File.WriteAllLines(TownPath(player.worldId), new[] { player.playerKey, town.ToData().ToString() });
+        return player;
+    }
+
+    static DEObject_Structure Add(DEGameState town, string objectTypeId, int level, Vector2 position)
+    {
+        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
+        structure.level = level;
+        structure.id = town.NextFixedObjectId();
+        town.AddObject(structure);
+        structure.SetPosition(position);
+        return structure;
+    }
+
+    // Room for the mafia creation cost (the mansion and three banks at their top level), all of it in cash.
+    static void Rich(DEGameState town)
+    {
+        town.RetrieveFirst<DEObject_Mansion>().level = 3;
+        for (int i = 0; i < 3; i++)
+            Add(town, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
+        town.Update();
+        town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Cash, 40000, false), "test", "test");
+    }
+
+    static int Cash(DEGameState town)
+    {
+        int stored, storage;
+        town.CalcTotalCurrency(DECurrencyType.Cash, out stored, out storage);
+        return stored;
+    }
+
+    static void HouseThieves(DEGameState town, int count)
+    {
+        DEObject_UnitStorage house = town.RetrieveFirst<DEObject_House>();
+        for (int i = 0; i < count; i++)
+        {
+            DEObject_Unit thief = DEObjectFactory.Create<DEObject_Unit>("thief");
+            thief.level = 1;
+            house.HouseUnit(thief, true);
+        }
+    }
+
+    static DEObjectData Message(string text, DEChatMessage.ChatMessageType type = DEChatMessage.ChatMessageType.Text, DEObjectData messageData = null)
+    {
+        return DEChatMessage.Create("someone else", text, messageData, -1, -1, null, DateTime.UtcNow, type, PlayerSummary.GroupStatus.Member, DateTime.MinValue, 0).ToData();
+    }
+
+    static List<DEChatMessage> Messages(DEObjectData response)
+    {
+        List<DEChatMessage> messages = new List<DEChatMessage>();
+        for (int i = 0; response.ContainsKey(i.ToString()); i++)
+            messages.Add(DEChatMessage.FromData(response.GetData(i.ToString())));
+        return messages;
+    }
+
+    // The game-state messages pushed to a player in request_messages' "ogsm" items.
+    List<DEObjectData> Pushed(Player player)
+    {
+        DEObjectData response = Send(player, "request_messages", r => r.SetInt("lastSentId", 7));
+        Assert.Equal(7, response.GetInt("lastSentId"));
+        List<DEObjectData> pushed = new List<DEObjectData>();
+        for (int i = 0; response.ContainsKey(i.ToString()); i++)
+        {
+            DEObjectData item = response.GetData(i.ToString());
+            for (int j = 0; item.GetString("messageType") == "ogsm" && item.ContainsKey(j.ToString()); j++)
+                pushed.Add(item.GetData(j.ToString()));
+        }
+        return pushed;
+    }
+
+    [Fact]
+    public void A_public_message_is_seen_by_another_player_under_its_senders_stored_name()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice");
+        Player bob = NewPlayer("Bob");
+        List<DEChatMessage> earlier = Messages(Send(bob, "get_public_messages", r => r.SetLong("lastId", -1)));
+        long before = earlier.Count > 0 ? earlier[earlier.Count - 1].id : -1;
+
+        Send(alice, "post_public_message", r => r.SetData("message", Message("Hello from Alice")));
+        Send(alice, "post_public_message", r => r.SetData("message", Message(""))); // an empty text is not kept
+        Send(alice, "post_public_message", r => r.SetData("message", Message("a system text", DEChatMessage.ChatMessageType.SystemText)));
+
+        List<DEChatMessage> seen = Messages(Send(bob, "get_public_messages", r => r.SetLong("lastId", before)));
+        Assert.Single(seen);
+        Assert.Equal("Hello from Alice", seen[0].messageText);
+        Assert.Equal("Alice", seen[0].playerName);
+        Assert.Equal(alice.worldId, seen[0].gameStateId);
+        Assert.True(seen[0].id > before);
+        Assert.Empty(Messages(Send(bob, "get_public_messages", r => r.SetLong("lastId", seen[0].id))));
+
+        // A private message opens a tab for its reader, once.
+        Send(alice, "post_p2p_message", r => { r.SetInt("otherGameStateId", bob.worldId); r.SetData("message", Message("psst")); });
+        DEChatPlayerList tabs = DEChatPlayerList.FromData(Send(bob, "get_public_messages", r => r.SetLong("lastId", seen[0].id)).GetData("p2pTabsToOpen"));
+        Assert.True(tabs.Contains(alice.worldId));
+        Assert.False(Send(bob, "get_public_messages", r => r.SetLong("lastId", seen[0].id)).ContainsKey("p2pTabsToOpen"));
+        Assert.Equal("psst", Messages(Send(bob, "get_p2p_messages", r => { r.SetInt("otherGameStateId", alice.worldId); r.SetLong("lastId", -1); }))[0].messageText);
+
+        // Muting goes into the stored town, as the client applied it.
+        Send(bob, "edit_action_single", r => { r.SetString("id", "chat_add_to_muted"); r.SetInt("gameStateId", alice.worldId); r.SetString("playerName", "Alice"); });
+        Assert.True(StoredTown(bob).chatMutedList.Contains(alice.worldId));
+    }
+
+    [Fact]
+    public void A_mafia_is_created_at_the_clubs_cost_and_a_player_joins_it_once_a_leader_accepts()
+    {
+        Connect();
+        string name = "Alpha" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Player alice = NewPlayer("Alice", Rich);
+        Player bob = NewPlayer("Bob");
+
+        Assert.True(Send(alice, "group_name_available", r => r.SetString("groupName", name)).GetBool("available"));
+        DEObjectData created = Send(alice, "group_create", r => r.SetString("groupName", name));
+        int groupId = created.GetInt("groupId", -1);
+        Assert.True(groupId > 0);
+        DEGameState leader = StoredTown(alice);
+        Assert.Equal(groupId, leader.groupId);
+        Assert.Equal(PlayerSummary.GroupStatus.Leader, leader.groupStatus);
+        Assert.Equal(0, Cash(leader));
+        Assert.False(Send(bob, "group_name_available", r => r.SetString("groupName", name.ToLowerInvariant())).GetBool("available", true));
+
+        Send(alice, "group_change_info", r => { r.SetBool("approvalNeeded", true); r.SetString("info", "ask first"); });
+        Assert.True(Send(bob, "group_join", r => r.SetInt("groupId", groupId)).GetBool("requestPosted"));
+        Assert.True(Send(bob, "group_join", r => r.SetInt("groupId", groupId)).GetBool("requestAlreadyPosted"));
+        Assert.Equal(-1, StoredTown(bob).groupId);
+
+        DEChatMessage joinRequest = Messages(Send(alice, "get_group_messages", r => r.SetLong("lastId", -1)))
+            .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoin);
+        Assert.Equal(bob.worldId, joinRequest.gameStateId);
+        DEObjectData accepted = Send(alice, "group_accept_join_request", r =>
+        {
+            r.SetInt("gameStateIdToActOn", bob.worldId);
+            r.SetInt("joinRequestId", joinRequest.messageData.GetInt("joinRequestId"));
+        });
+        Assert.Equal("", accepted.GetString("errorMessage"));
+        Assert.Equal(groupId, StoredTown(bob).groupId);
+        Assert.Contains(Pushed(bob), m => m.GetString("id") == "join_group" && m.GetInt("groupId") == groupId);
+
+        DEGroupState group = DEGroupState.FromData(Send(bob, "group_getdata", r => { r.SetInt("groupId", groupId); r.SetBool("includeOnlineStatus", true); }));
+        Assert.Equal(name, group.name);
+        Assert.True(group.approvalNeeded);
+        Assert.Equal(alice.worldId, group.leaderGameStateId);
+        Assert.True(group.HasMember(alice.worldId) && group.HasMember(bob.worldId));
+
+        // The request is answered: a second answer is refused.
+        Assert.NotEqual("", Send(alice, "group_accept_join_request", r =>
+        {
+            r.SetInt("gameStateIdToActOn", bob.worldId);
+            r.SetInt("joinRequestId", joinRequest.messageData.GetInt("joinRequestId"));
+        }).GetString("errorMessage"));
+    }
+
+    [Fact]
+    public void Members_act_only_on_lower_ranks_and_a_promoted_coleader_takes_over_from_the_leader()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice", Rich);
+        Player bob = NewPlayer("Bob");
+        Player carl = NewPlayer("Carl");
+        int groupId = Send(alice, "group_create", r => r.SetString("groupName", "Beta" + Guid.NewGuid().ToString("N").Substring(0, 6))).GetInt("groupId");
+        Assert.True(Send(bob, "group_join", r => r.SetInt("groupId", groupId)).GetBool("success"));
+        Assert.True(Send(carl, "group_join", r => r.SetInt("groupId", groupId)).GetBool("success"));
+
+        Send(bob, "group_kick", r => r.SetInt("gameStateIdToActOn", carl.worldId)); // same rank: refused
+        Assert.Equal(groupId, StoredTown(carl).groupId);
+
+        Send(alice, "group_promote", r => r.SetInt("gameStateIdToActOn", bob.worldId));
+        Send(alice, "group_promote", r => r.SetInt("gameStateIdToActOn", bob.worldId));
+        Assert.Equal(PlayerSummary.GroupStatus.CoLeader, StoredTown(bob).groupStatus);
+        Send(bob, "group_kick", r => r.SetInt("gameStateIdToActOn", carl.worldId));
+        Assert.Equal(-1, StoredTown(carl).groupId);
+        Assert.True(Send(carl, "get_group_messages", r => r.SetLong("lastId", -1)).GetBool("kicked"));
+
+        Send(alice, "group_promote", r => r.SetInt("gameStateIdToActOn", bob.worldId));
+        Assert.Equal(PlayerSummary.GroupStatus.Leader, StoredTown(bob).groupStatus);
+        Assert.Equal(PlayerSummary.GroupStatus.CoLeader, StoredTown(alice).groupStatus);
+        Assert.Equal(bob.worldId, DEGroupState.FromData(Send(alice, "group_getdata", r => r.SetInt("groupId", groupId))).leaderGameStateId);
+    }
+
+    [Fact]
+    public void Donated_troops_leave_the_donor_and_reach_the_requesters_club()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice", town => { Rich(town); HouseThieves(town, 5); });
+        Player bob = NewPlayer("Bob");
+        int groupId = Send(alice, "group_create", r => r.SetString("groupName", "Gamma" + Guid.NewGuid().ToString("N").Substring(0, 6))).GetInt("groupId");
+        Send(bob, "group_join", r => r.SetInt("groupId", groupId));
+
+        DEObjectData request = new DEObjectData();
+        request.SetString("id", "request_troops");
+        request.SetInt("objectId", StoredTown(bob).RetrieveFirst<DEObject_Club>().id);
+        request.SetString("requestText", "send crew");
+        DEObjectData requests = new DEObjectData();
+        requests.SetData("0", request);
+        Send(bob, "edit_action", r => { r.SetString("worldId", bob.worldId.ToString()); r.SetData("data", requests); });
+
+        DEChatMessage troopRequest = Messages(Send(alice, "get_group_messages", r => r.SetLong("lastId", -1)))
+            .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.TroopRequest);
+        Assert.Equal(bob.worldId, troopRequest.gameStateId);
+        Assert.Equal(10, troopRequest.troopRequestData.totalTroopsRequested);
+
+        // Two dispatch_units of one request, merged as the client's queue merges them.
+        DEObjectData dispatches = new DEObjectData();
+        for (int i = 0; i < 2; i++)
+        {
+            DEObjectDescriptor thief = new DEObjectDescriptor { objectTypeId = "thief", level = 1 };
+            DEObjectData dispatch = new DEObjectData();
+            dispatch.SetString("id", "dispatch_units");
+            dispatch.SetInt("objectId", StoredTown(alice).RetrieveFirst<DEObject_Club>().id);
+            dispatch.SetInt("troopRequestId", troopRequest.troopRequestData.troopRequestId);
+            dispatch.SetData("0", thief.ToData());
+            dispatches.SetData(i.ToString(), dispatch);
+        }
+        DEObject_Club.GroupDispatchUnitsMessages(dispatches, 0);
+        Send(alice, "edit_action", r => { r.SetString("worldId", alice.worldId.ToString()); r.SetData("data", dispatches); });
+
+        Assert.Equal(3, StoredTown(alice).ListAvailableUnits(false).Count);
+        DEGameState requester = StoredTown(bob);
+        Assert.Equal(2, requester.RetrieveFirst<DEObject_Club>().housedUnits.Size());
+        Assert.Equal(2, requester.gameStats.receivedTroops);
+        DEObjectData received = Pushed(bob).Find(m => m.GetString("id") == "receive_troops");
+        Assert.Equal("Alice", received.GetString("sender"));
+        Assert.Equal("thief", DEObjectDescriptor.FromData(received.GetData("1")).objectTypeId);
+        Assert.Empty(Pushed(bob));
+
+        DEChatMessage update = Messages(Send(bob, "get_group_messages", r => r.SetLong("lastId", troopRequest.id)))
+            .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.TroopRequestUpdate);
+        Assert.Equal(2, update.troopRequestData.totalTroopsDonated);
+    }
+}
