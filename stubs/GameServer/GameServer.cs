@@ -82,7 +82,8 @@ public partial class GameServer
         settings = DEGameSettings.FromData(new DEObjectData());
         DE.InitSettings(settings);
         DEFrameworkBindings.Init();
-        RenderObjectManager.enabled = false; // nothing is drawn here (removing a removable would place an effect on the map)
+        RenderObjectManager.enabled = false; // nothing is drawn or played here (removing a removable places an effect)
+        AudioManager.enabled = false;
         spreadsheetBundle = BuildSpreadsheetBundle();
 
         HttpListener listener = new HttpListener();
