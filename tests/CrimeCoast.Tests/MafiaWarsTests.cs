@@ -116,11 +116,13 @@ public class MafiaWarsTests
             create.SetInt("houseId", unit.houseId);
             input.Add(create);
         }
+        RenderObjectManager.enabled = false; // no map drawn here: hits place no effects
         while (!battle.HasEnded())
         {
             battle.Update();
             input.Clear();
         }
+        RenderObjectManager.enabled = true;
         int battleId = raid.GetInt("battleId");
         DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
         DEObjectData summaryMessage = new DEObjectData();

@@ -89,11 +89,13 @@ public class RaidTests
             create.SetInt("houseId", unit.houseId);
             input.Add(create);
         }
+        RenderObjectManager.enabled = false; // no map drawn here: hits place no effects
         while (!battle.HasEnded())
         {
             battle.Update();
             input.Clear();
         }
+        RenderObjectManager.enabled = true;
 
         int battleId = raid.GetInt("battleId");
         DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
@@ -191,8 +193,10 @@ public class RaidTests
         Assert.Equal(0, battleData.GetInt("liveBattleFrame"));
         DEBattle battle = new DEBattle(replay.GetData("targetData"), replay.GetData("attackerData"), (frame, index) => DEBattle.GetCommandFromBattleData(battleData, frame, index));
         battle.lastCommandCycle = DEBattleSimulator.GetLastCommandCycle(battleData);
+        RenderObjectManager.enabled = false;
         while (!battle.HasEnded())
             battle.Update();
+        RenderObjectManager.enabled = true;
         Assert.Equal(logged.percentageDestroyed, battle.gameState.CalcPercentageOfDestroyedStructures(false));
     }
 }
