@@ -15,9 +15,10 @@ public class UIGroup_ReplaySummary : UIGroup_RaidSummary
 		this.showResultsAtEnd = showResultsAtEnd;
 	}
 
+	// An instant attack's live replay has no home button: its results window is the way home.
 	public override bool ShouldBeVisible()
 	{
-		return showResultsAtEnd && base.ShouldBeVisible();
+		return (showResultsAtEnd || GameScreen_Town_Battle_Replay.instantAttackMode) && base.ShouldBeVisible();
 	}
 
 	public override void Update()
