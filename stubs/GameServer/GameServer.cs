@@ -253,9 +253,9 @@ public partial class GameServer
 
     DEObjectData TimeCheck(DEObjectData request)
     {
-        // The intro battle (load_intro) is not answered yet, so its A/B test is off.
+        // The intro battle (load_intro) for a new player: its A/B test is on.
         DEObjectData off = new DEObjectData();
-        off.SetInt("value", 0);
+        off.SetInt("value", 1);
         DEObjectData introTest = new DEObjectData();
         introTest.SetData("0", off);
         DEObjectData abTests = new DEObjectData();
@@ -424,8 +424,8 @@ public partial class GameServer
     // A new player's town: the game's default state, with what the client reads of every home town: a level-1
     // mansion (it sets how many of each building may stand), a house for the tutorial's first crew, a hutch (the
     // building co: one builder, so one structure built or upgraded at a time), a road along the mansion that both
-    // stand beside (a structure works only when a road joins it to the mansion), and a blank record for each
-    // single-player level (kept by the server; the tutorial reads the first ones). The player starts with the
+    // stand beside (a structure works only when a road joins it to the mansion), and a record for each
+    // single-player level, the loot its town holds (kept by the server; the tutorial reads the first ones). The player starts with the
     // mansion's vault full of cash (bad blue needs a warehouse), and some gold: the tutorial builds a law office,
     // bails out its crew and finishes both now with gold.
     static DEObjectData NewTown(int worldId)
@@ -441,7 +441,7 @@ public partial class GameServer
         town.GiveGold(startingGold, "new_game", "new_game");
         town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
         for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
-            town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
+            town.gameStats.singlePlayerLevelInfo[i] = NewSinglePlayerLevelInfo(i);
         town.Update();
         return town.ToData();
     }
