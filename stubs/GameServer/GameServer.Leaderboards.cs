@@ -187,7 +187,7 @@ public partial class GameServer
             entry.SetInt("worldId", town.worldId);
             entry.SetInt("arenaId", arena.id);
             entry.SetInt("hoodId", hood.id);
-            entry.SetInt("skulls", tourney.startingSkulls);
+            entry.SetDate("joined", ServerTime.now);
             entries.SetData(entries.GetInt("count").ToString(), entry);
             entries.SetInt("count", entries.GetInt("count") + 1);
             SaveKept("showdown", entries);
@@ -244,7 +244,7 @@ public partial class GameServer
             if (player == null)
                 continue;
             PlayerSummary summary = PlayerSummaryOf(player);
-            summary.totalPoints = entry.GetInt("skulls");
+            summary.totalPoints = ShowdownSkulls(entry, tourney);
             players.Add(summary);
         }
         players = players.OrderByDescending(p => p.totalPoints).ThenBy(p => p.id).ToList();
@@ -276,8 +276,25 @@ public partial class GameServer
         return response;
     }
 
-    // The entries of the running season ("0".."count-1", one a player: worldId, arenaId, hoodId, skulls); a new
-    // season starts empty.
+    // A showdown player's skulls: the season's starting skulls and what their showdown raids since joining won or
+    // lost (the battles part keeps each raid's summary).
+    int ShowdownSkulls(DEObjectData entry, DEShowdown tourney)
+    {
+        int skulls = tourney.startingSkulls;
+        foreach (DEObjectData line in BattleIndexEntries())
+        {
+            if (line.GetInt("attackerId") != entry.GetInt("worldId") || !line.GetBool("hasSummary")
+                || line.GetDate("startTime") < entry.GetDate("joined"))
+                continue;
+            DEObjectData battle = LoadBattle(line.GetInt("battleId"));
+            if (battle != null && battle.GetBool("isShowdownRaid"))
+                skulls += DEBattleSummary.FromData(battle.GetData("summary")).attackersPointChange;
+        }
+        return skulls;
+    }
+
+    // The entries of the running season ("0".."count-1", one a player: worldId, arenaId, hoodId, the date they
+    // joined); a new season starts empty.
     DEObjectData ShowdownEntries(DEShowdown tourney)
     {
         DEObjectData entries = LoadKept("showdown");
