@@ -88,13 +88,20 @@ namespace Priralin
 			}
 		}
 
+		/// <summary>
+		/// Kept in the info (callers show and hide controls through MakeInfoUnique().visible as well as here)
+		/// </summary>
 		public bool visible
 		{
-			get { return _visible; }
+			get { return info != null ? info.visible : _visible; }
 			set
 			{
-				if (_visible != value)
+				if (visible != value)
 				{
+					if (info != null)
+					{
+						MakeInfoUnique().visible = value;
+					}
 					_visible = value;
 					DrawCallChanged();
 					if (value)
