@@ -6,12 +6,15 @@ using Xunit;
 // Lists longer than the screen: the game's card list (the shop's, training's, research's) is the
 // horizontal_scrolling_list template of Resources/UI/MainUI.xml, a scroll pane whose cards the game makes with
 // PopUpWindow_HorizontalScroll.CreateCardButton. A drag moves the cards without buying one; a tap then reaches the
-// card under the pointer.
+// card under the pointer. A pop-up menu (PopUpMenuBuilder: player options, the showdown's arenas and neighbourhoods)
+// opens where the player tapped, kept on the screen.
 [Collection("GameServer")]
 public class ScrollPaneTests
 {
     static ScrollPaneTests()
     {
+        // as Game.Start registers them (UIDefs holds the menu's textButton)
+        Assert.True(UISystem.RegisterConfig("UI/UIDefs"));
         Assert.True(UISystem.RegisterConfig("UI/MainUI"));
     }
 
@@ -88,5 +91,31 @@ public class ScrollPaneTests
         Tap(root, cards[8].ComputeScreenRect().center);
         Assert.Equal(new[] { "card 9", "card 8" }, clicked);
         root.Remove(list);
+    }
+
+    [Fact]
+    public void A_popup_menu_opens_at_the_tap_within_the_screen_and_a_tap_on_an_option_runs_it()
+    {
+        var root = new UI();
+        var chosen = new List<string>();
+        var builder = new PopUpMenuBuilder();
+        builder.AddButton("Visit", c => chosen.Add("Visit"));
+        builder.AddButton("Stats", c => chosen.Add("Stats"));
+        var menu = root.Add(builder.Build(new Vector2(800, 300), 20, -1059f));
+        Frames(root, 1);
+        Assert.Equal(new Vector2(800, 300), menu.ComputeScreenRect().position);
+        var options = menu.FindControls<UIControl_Button>();
+        Assert.Equal(2, options.Count);
+
+        Tap(root, options[1].ComputeScreenRect().center);
+        Assert.Equal(new[] { "Stats" }, chosen);
+        Assert.Null(menu.parent);
+
+        // a tap near the corner: the menu is moved back onto the screen
+        menu = root.Add(builder.Build(new Vector2(Screen.width - 10, Screen.height - 10), 20, -1059f));
+        Frames(root, 1);
+        Rect r = menu.ComputeScreenRect();
+        Assert.True(r.xMax <= Screen.width && r.yMax <= Screen.height && r.x > Screen.width / 2f && r.y > Screen.height / 2f, r.ToString());
+        root.Remove(menu);
     }
 }
