@@ -8,6 +8,10 @@
 //   drag X1 Y1 X2 Y2    press at (X1, Y1), move to (X2, Y2) over 10 frames, release
 //   key NAME            press and release a key (a KeyCode name, e.g. Escape)
 //   type TEXT           type TEXT into the focused text input
+//   scroll DELTA [X Y]  turn the mouse wheel by DELTA for one frame (Input.GetAxis("Mouse ScrollWheel"); > 0 zooms
+//                       in) with the pointer at (X, Y), else where it is (the screen's centre if it has not moved yet)
+//   pause / resume      the application goes to the background / comes back: OnApplicationPause(true/false) to
+//                       every active script, as the Unity player sends it (frames run on only with `frames`)
 //   dump                print the current screen, each visible UI control with an id or a text (id, type, screen
 //                       rect, text), the town and its objects (type, id, level, screen position; an object kept
 //                       with the town has an id above 0, one the client made for the moment (units arriving, effects) below)
@@ -113,6 +117,18 @@ public static class Player
             case "type":
                 Input.AddInputString(line.Length > 5 ? line.Substring(5) : "");
                 Frame();
+                break;
+            case "scroll":
+                if (w.Length > 3) Input.SetMousePosition(Number(w[2]), Screen.height - Number(w[3]));
+                else if (Input.mousePosition == Vector3.zero) Input.SetMousePosition(Screen.width / 2f, Screen.height / 2f);
+                Input.SetAxis("Mouse ScrollWheel", Number(w[1]));
+                Frame();
+                break;
+            case "pause":
+                PlayerLoop.SendApplicationMessage("OnApplicationPause", true);
+                break;
+            case "resume":
+                PlayerLoop.SendApplicationMessage("OnApplicationPause", false);
                 break;
             case "dump":
                 Dump();
