@@ -53,6 +53,7 @@ public class PopUpMenuBuilder
 		menu.info.id = "popUpMenu";
 		menu.info.align = "top left";
 		menu.info.offset = position.x + "," + position.y;
+		menu.info.size = buttonSize.Split(',')[0] + "," + (options.Count * buttonSpacingSS) + "%ss"; // the options' column (else the whole screen, pushed back to the corner)
 		menu.info.interactionPriority = interactionPriority;
 		menu.info.zOffset = zOffset;
 		menu.info.keepWithinView = true;
