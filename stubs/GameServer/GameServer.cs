@@ -255,9 +255,10 @@ public partial class GameServer
 
     DEObjectData TimeCheck(DEObjectData request)
     {
-        // The intro battle (load_intro) for a new player: its A/B test is on.
+        // The intro battle (load_intro) is answered, but it can't be played to its end yet (its snipers raze the
+        // whole town, so the battle is over before the van step), so its A/B test is off.
         DEObjectData off = new DEObjectData();
-        off.SetInt("value", 1);
+        off.SetInt("value", 0);
         DEObjectData introTest = new DEObjectData();
         introTest.SetData("0", off);
         DEObjectData abTests = new DEObjectData();
