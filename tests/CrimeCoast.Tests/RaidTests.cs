@@ -195,4 +195,23 @@ public class RaidTests
             battle.Update();
         Assert.Equal(logged.percentageDestroyed, battle.gameState.CalcPercentageOfDestroyedStructures(false));
     }
+
+    [Fact]
+    public void Revenge_raids_the_attacker_once_a_battle()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => HouseThieves(town, 5));
+        string defenderKey = PlayerPrefs.GetString("playerKey");
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 5));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        Raid(connection, raid, new Vector2(10.5f, 25.5f));
+
+        PlayerPrefs.SetInt("HomeTownID", defenderId);
+        PlayerPrefs.SetString("playerKey", defenderKey);
+        int battleId = raid.GetInt("battleId");
+        DEObjectData revenge = Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); });
+        Assert.Equal(attackerId, revenge.GetData("targetWorld").GetInt("worldId"));
+        Assert.True(DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).revengeTaken);
+        Assert.True(Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); }).GetBool("noValidTarget"));
+    }
 }
