@@ -69,11 +69,12 @@ public partial class GameServer
         DEObjectData attackerData = attacker.ToData();
         SaveTown(attacker.worldId, request.GetString("playerKey"), attackerData);
 
-        // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose.
+        // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose;
+        // a showdown raid's crowns go from none to the most.
         DEGameState target = DEGameState.FromData(targetData);
         int difference = (target.totalPoints - attacker.totalPoints) / 10;
         int maxSkulls = Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
-        int minSkulls = -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
+        int minSkulls = showdownRaid ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
         target.battleMode = true;
         target.battleDateTime = ServerTime.now;
         target.battleMinPoints = minSkulls;
