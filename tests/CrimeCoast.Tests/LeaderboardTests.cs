@@ -108,6 +108,43 @@ public class LeaderboardTests
         Assert.Empty(DataItemList<PlayerSummary>.FromData(Send("player_search", r => r.SetString("searchTerm", "  "))).list);
     }
 
+    static void AddStructure(DEGameState town, string objectTypeId, int level, Vector2 position)
+    {
+        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
+        structure.level = level;
+        structure.id = town.NextFixedObjectId();
+        town.AddObject(structure);
+        structure.SetPosition(position);
+    }
+
+    [Fact]
+    public void The_top_mafias_list_the_kept_mafias_with_their_leader_and_the_big_heist_prizes()
+    {
+        string mafia = Unique("Docks");
+        string leader = Unique("Vito");
+        NewPlayer(t =>
+        {
+            t.playerName = leader;
+            t.RetrieveFirst<DEObject_Mansion>().level = 3;
+            AddStructure(t, "club", 1, new Vector2(12, 10));
+            for (int i = 0; i < 3; i++)
+                AddStructure(t, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
+            t.Update();
+            t.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Cash, 40000, false), "test", "test");
+        });
+        Assert.True(Send("group_create", r => r.SetString("groupName", mafia)).GetInt("groupId") > 0);
+
+        DEObjectData top = Send("group_topgroups1");
+        GroupSummary listed = DataItemList<GroupSummary>.FromData(top).list.Single(g => g.name == mafia);
+        Assert.Equal(leader, listed.leaderName);
+        Assert.True(top.GetDate("bigHeistEndDate") > DateTime.UtcNow);
+        Assert.Equal(3, DEShowdownArena.GetPrizesFromStringDescriptor(top.GetString("bigHeistPrizes")).Count);
+
+        DEObjectData found = Send("group_search", r => r.SetString("searchTerm", mafia.Substring(2)));
+        Assert.False(found.GetBool("isPlayerList"));
+        Assert.Equal(listed.id, DataItemList<GroupSummary>.FromData(found).list.Single().id);
+    }
+
     [Fact]
     public void A_player_found_in_a_search_is_visited_in_their_stored_town()
     {
