@@ -340,7 +340,7 @@ public partial class GameServer
     static bool IsReferredBy(DEGameState town, int referrerId)
     {
         string code = town.referralCodeUsed;
-        return code != null && DEReferralCode.IsValidReferralCode(code) && DEReferralCode.InverseTransform(code) == referrerId;
+        return code != null && code != DEReferralCode.NO_REFERRAL_CODE_USED && DEReferralCode.InverseTransform(code) == referrerId;
     }
 
     static string ClaimKey(int referrerId, int referredId)
