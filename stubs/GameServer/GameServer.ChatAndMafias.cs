@@ -460,7 +460,8 @@ public partial class GameServer
         return response;
     }
 
-    // An open mafia takes the player at once; one that needs approval gets a join request in its chat.
+    // An open mafia takes the player at once; one that needs approval gets a join request in its chat. A mafia has
+    // room for the settings' maxPlayersPerGroup.
     DEObjectData GroupJoin(DEObjectData request)
     {
         DEGameState town = RequesterTown(request);
@@ -472,6 +473,11 @@ public partial class GameServer
             return response; // the client reports error_joining_alliance
 
         response.SetString("groupName", group.name);
+        if (group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response;
+        }
         if (!group.approvalNeeded)
         {
             JoinMafia(town, group, PlayerSummary.GroupStatus.Member);
@@ -533,6 +539,11 @@ public partial class GameServer
         {
             response.SetString("errorMessage", "join_player_in_another_mafia");
             accept = false;
+        }
+        else if (accept && group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response; // the request stays open until there is room
         }
         else if (accept)
         {
