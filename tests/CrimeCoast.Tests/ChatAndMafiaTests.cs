@@ -315,4 +315,34 @@ public class ChatAndMafiaTests
             .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.TroopRequestUpdate);
         Assert.Equal(2, update.troopRequestData.totalTroopsDonated);
     }
+
+    [Fact]
+    public void A_challenge_from_the_mafia_chat_is_taken_once_as_a_raid_on_the_challenger()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice", Rich);
+        Player bob = NewPlayer("Bob", town => HouseThieves(town, 5));
+        int groupId = Send(alice, "group_create", r => r.SetString("groupName", "Delta" + Guid.NewGuid().ToString("N").Substring(0, 6))).GetInt("groupId");
+        Send(bob, "group_join", r => r.SetInt("groupId", groupId));
+        DEChallengeInfo challenge = new DEChallengeInfo(4242, "Alice", alice.worldId, "Bob", bob.worldId);
+        Send(alice, "post_group_message", r => r.SetData("message", Message("Alice challenges Bob", DEChatMessage.ChatMessageType.Challenge, challenge.ToData())));
+
+        Action<DEServerRequest> takeChallenge = r =>
+        {
+            r.SetInt("attackerId", bob.worldId);
+            r.SetInt("targetId", alice.worldId);
+            r.SetBool("useBullyCard", false);
+            r.SetInt("challengeId", 4242);
+            r.SetBool("isBullySpecific", false);
+        };
+        DEObjectData battle = Send(bob, "battle_direct", takeChallenge);
+        Assert.True(battle.GetInt("battleId") > 0);
+        Assert.Equal(alice.worldId, battle.GetData("targetWorld").GetInt("worldId"));
+        Assert.Equal(bob.worldId, battle.GetData("attackerWorld").GetInt("worldId"));
+
+        DEChatMessage taken = Messages(Send(alice, "get_group_messages", r => r.SetLong("lastId", -1)))
+            .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.Challenge);
+        Assert.Equal(battle.GetInt("battleId"), DEObjectDataSerializable<DEChallengeInfo>.FromData(taken.messageData).battleId);
+        Assert.True(Send(bob, "battle_direct", takeChallenge).GetBool("noValidTarget"));
+    }
 }
