@@ -54,14 +54,19 @@ public partial class GameServer
         actions["edit_action"] = r => EditActionWithTroops(r, editAction);
 
         // A loaded home town already holds what was waiting to be pushed to it.
-        Func<DEObjectData, DEObjectData> retrieveForEditing = actions["retrieve_for_editing"];
-        actions["retrieve_for_editing"] = r =>
+        foreach (string load in new[] { "retrieve_for_editing", "retrieve_for_editing_uselayouteditorindex" })
         {
-            DEObjectData town = retrieveForEditing(r);
-            if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
-                SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
-            return town;
-        };
+            Func<DEObjectData, DEObjectData> retrieve;
+            if (!actions.TryGetValue(load, out retrieve))
+                continue;
+            actions[load] = r =>
+            {
+                DEObjectData town = retrieve(r);
+                if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
+                    SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
+                return town;
+            };
+        }
 
         Func<DEObjectData, DEObjectData> userOffline = actions["user_offline"];
         actions["user_offline"] = r =>
