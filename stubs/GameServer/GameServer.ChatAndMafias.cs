@@ -24,7 +24,8 @@ public partial class GameServer
         actions.Add("get_p2p_messages", r => GetChatMessages(r, P2PRoom(r.GetInt("worldId"), r.GetInt("otherGameStateId"))));
         actions.Add("post_public_message", r => PostChatMessage(r, t => PublicRoom()));
         actions.Add("post_group_message", r => PostChatMessage(r, t => t.groupId > 0 ? GroupRoom(t.groupId) : null));
-        actions.Add("post_p2p_message", r => PostChatMessage(r, t => OtherTownExists(r.GetInt("otherGameStateId")) ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
+        actions.Add("post_p2p_message", r => PostChatMessage(r, t => t.worldId != r.GetInt("otherGameStateId") && OtherTownExists(r.GetInt("otherGameStateId"))
+            ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
         actions.Add("chat_report", ChatReport);
         actions.Add("chat_moderator_ban", ChatModeratorBan);
         actions.Add("edit_action_single", EditActionSingle);
