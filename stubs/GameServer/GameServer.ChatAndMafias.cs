@@ -24,7 +24,8 @@ public partial class GameServer
         actions.Add("get_p2p_messages", r => GetChatMessages(r, P2PRoom(r.GetInt("worldId"), r.GetInt("otherGameStateId"))));
         actions.Add("post_public_message", r => PostChatMessage(r, t => PublicRoom()));
         actions.Add("post_group_message", r => PostChatMessage(r, t => t.groupId > 0 ? GroupRoom(t.groupId) : null));
-        actions.Add("post_p2p_message", r => PostChatMessage(r, t => OtherTownExists(r.GetInt("otherGameStateId")) ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
+        actions.Add("post_p2p_message", r => PostChatMessage(r, t => t.worldId != r.GetInt("otherGameStateId") && OtherTownExists(r.GetInt("otherGameStateId"))
+            ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
         actions.Add("chat_report", ChatReport);
         actions.Add("chat_moderator_ban", ChatModeratorBan);
         actions.Add("edit_action_single", EditActionSingle);
@@ -54,14 +55,19 @@ public partial class GameServer
         actions["edit_action"] = r => EditActionWithTroops(r, editAction);
 
         // A loaded home town already holds what was waiting to be pushed to it.
-        Func<DEObjectData, DEObjectData> retrieveForEditing = actions["retrieve_for_editing"];
-        actions["retrieve_for_editing"] = r =>
+        foreach (string load in new[] { "retrieve_for_editing", "retrieve_for_editing_uselayouteditorindex" })
         {
-            DEObjectData town = retrieveForEditing(r);
-            if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
-                SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
-            return town;
-        };
+            Func<DEObjectData, DEObjectData> retrieve;
+            if (!actions.TryGetValue(load, out retrieve))
+                continue;
+            actions[load] = r =>
+            {
+                DEObjectData town = retrieve(r);
+                if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
+                    SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
+                return town;
+            };
+        }
 
         Func<DEObjectData, DEObjectData> userOffline = actions["user_offline"];
         actions["user_offline"] = r =>
@@ -460,7 +466,8 @@ public partial class GameServer
         return response;
     }
 
-    // An open mafia takes the player at once; one that needs approval gets a join request in its chat.
+    // An open mafia takes the player at once; one that needs approval gets a join request in its chat. A mafia has
+    // room for the settings' maxPlayersPerGroup.
     DEObjectData GroupJoin(DEObjectData request)
     {
         DEGameState town = RequesterTown(request);
@@ -472,6 +479,11 @@ public partial class GameServer
             return response; // the client reports error_joining_alliance
 
         response.SetString("groupName", group.name);
+        if (group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response;
+        }
         if (!group.approvalNeeded)
         {
             JoinMafia(town, group, PlayerSummary.GroupStatus.Member);
@@ -533,6 +545,11 @@ public partial class GameServer
         {
             response.SetString("errorMessage", "join_player_in_another_mafia");
             accept = false;
+        }
+        else if (accept && group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response; // the request stays open until there is room
         }
         else if (accept)
         {
