@@ -79,7 +79,7 @@ public partial class GameServer
         ServerTime.InitServerDateTime(DateTime.UtcNow);
         Middleware.InitSpreadsheetSystem();
         Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
-        settings = DEGameSettings.FromData(new DEObjectData());
+        settings = LoadSettings();
         DE.InitSettings(settings);
         DEFrameworkBindings.Init();
         RenderObjectManager.enabled = false; // nothing is drawn here (removing a removable would place an effect on the map)
@@ -254,14 +254,6 @@ public partial class GameServer
 
     DEObjectData TimeCheck(DEObjectData request)
     {
-        // The intro battle (load_intro) is not answered yet, so its A/B test is off.
-        DEObjectData off = new DEObjectData();
-        off.SetInt("value", 0);
-        DEObjectData introTest = new DEObjectData();
-        introTest.SetData("0", off);
-        DEObjectData abTests = new DEObjectData();
-        abTests.SetData("intro_enable", introTest);
-
         DEObjectData response = new DEObjectData();
         response.SetDate("serverDateTime", ServerTime.now);
         response.SetData("gameSettings_new", settings.ToData());
