@@ -79,11 +79,6 @@ public class UIHandler_FadeOutSubtreeAndDie : UIControlHandler
 	{
 		if (owner != null && owner.parent != null)
 		{
-			var container = owner as UIControl_Container;
-			if (container != null)
-			{
-				container.RemoveAll ();
-			}
 			owner.parent.Remove (owner,true);
 			
 			if (onRemoved != null)
