@@ -364,7 +364,7 @@ public partial class GameServer
                 PlayerSummary member = PlayerSummaryOf(town);
                 member.lastCaughtSnitching = LastCaughtSnitching(member.id);
                 group.playerSummaryList.Add(member);
-                group.totalTrophies += member.totalTrophies;
+                group.totalTrophies += Math.Max(member.totalTrophies, 0); // -1: no trophies yet
             }
         }
         return groups;
@@ -591,7 +591,13 @@ public partial class GameServer
         }
 
         DEGroupState group = FindMafia(town.groupId);
-        RemoveFromMafia(town, request.GetString("playerKey"), group);
+        if (group != null)
+            RemoveFromMafia(town, request.GetString("playerKey"), group);
+        else
+        {
+            LeaveMafia(town);
+            Save(town, request.GetString("playerKey"));
+        }
         response.SetBool("success", true);
         return response;
     }
