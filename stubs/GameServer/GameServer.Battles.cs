@@ -35,7 +35,8 @@ public partial class GameServer
     }
 
     // Called when a battle's result is stored (its "summary" is the server's DEBattleSummary data).
-    partial void BattleEnded(DEObjectData battle);
+    partial void MafiaWarsBattleEnded(DEObjectData battle);
+    partial void ChallengeBattleEnded(DEObjectData battle);
 
     DEObjectData NewRaid(DEObjectData request)
     {
@@ -273,7 +274,8 @@ public partial class GameServer
         SaveBattle(battle);
         Console.WriteLine("Battle " + battleId + ": " + (int)(summary.percentageDestroyed * 100) + "% destroyed, " + summary.currencyATaken
             + " cash and " + summary.currencyBTaken + " bad blue taken, " + summary.attackersPointChange + " skulls");
-        BattleEnded(battle);
+        MafiaWarsBattleEnded(battle);
+        ChallengeBattleEnded(battle);
     }
 
     // Ends the battles whose attacker left without sending their end (those of newAttackerId, who starts another now,

@@ -434,7 +434,7 @@ public partial class GameServer
     }
 
     // A match's battle has ended: its destruction is the match's result.
-    partial void BattleEnded(DEObjectData battle)
+    partial void MafiaWarsBattleEnded(DEObjectData battle)
     {
         int matchId = battle.GetInt("mafiaWarsMatchId", 0);
         if (matchId <= 0)
