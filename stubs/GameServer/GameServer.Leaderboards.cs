@@ -19,6 +19,8 @@ public partial class GameServer
         actions.Add("top_players_1", TopPlayers);
         actions.Add("local_leaderboard", LocalLeaderboard);
         actions.Add("player_search", PlayerSearch);
+        actions.Add("group_topgroups1", TopGroups);
+        actions.Add("group_search", GroupSearch);
         actions.Add("tourney_top_players", TourneyTopPlayers);
         actions.Add("showdown_join", ShowdownJoin);
         actions.Add("tourney_switch_hoods", TourneySwitchHoods);
@@ -90,6 +92,68 @@ public partial class GameServer
         return response;
     }
 
+    // The mafias ranked by their trophies (then points), each with its place.
+    List<GroupSummary> RankedMafias()
+    {
+        List<GroupSummary> ranked = AllMafias().Select(GroupSummaryOf)
+            .OrderByDescending(g => g.totalTrophies).ThenByDescending(g => g.totalPoints).ThenBy(g => g.id).ToList();
+        for (int i = 0; i < ranked.Count; i++)
+            ranked[i].leaderboardPosition = i;
+        return ranked;
+    }
+
+    static GroupSummary GroupSummaryOf(DEGroupState mafia)
+    {
+        GroupSummary summary = new GroupSummary();
+        summary.id = mafia.id;
+        summary.name = mafia.name;
+        summary.iconDescriptor = mafia.iconDescriptor;
+        summary.reputation = mafia.reputation;
+        summary.totalTrophies = mafia.totalTrophies;
+        foreach (PlayerSummary member in mafia.playerSummaryList.list)
+        {
+            summary.totalPoints += member.totalPoints;
+            if (member.id == mafia.leaderGameStateId)
+                summary.leaderName = member.playerName;
+        }
+        return summary;
+    }
+
+    // The top mafias, with the big heist (the mafias' tournament) of the running showdown season.
+    DEObjectData TopGroups(DEObjectData request)
+    {
+        if (LoadTown(request) == null)
+            return null;
+        DataItemList<GroupSummary> list = new DataItemList<GroupSummary>();
+        foreach (GroupSummary mafia in RankedMafias().Take(leaderboardLength))
+            list.Add(mafia);
+
+        ShowdownSeason season = ShowdownSeason.Load();
+        DEObjectData response = list.ToData();
+        response.SetDate("bigHeistEndDate", season.Current().endDate);
+        response.SetString("bigHeistPrizes", season.bigHeistPrizes);
+        response.SetInt("bigHeistTopPlayersToDividePrizesWith", season.bigHeistTopPlayersToDividePrizesWith);
+        return response;
+    }
+
+    // The mafias whose name holds the search term, in their ranking order.
+    DEObjectData GroupSearch(DEObjectData request)
+    {
+        if (LoadTown(request) == null)
+            return null;
+        string term = request.GetString("searchTerm").Trim();
+        DataItemList<GroupSummary> list = new DataItemList<GroupSummary>();
+        if (term.Length > 0)
+        {
+            foreach (GroupSummary mafia in RankedMafias().Where(g => g.name != null
+                && g.name.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0).Take(searchResultsLength))
+                list.Add(mafia);
+        }
+        DEObjectData response = list.ToData();
+        response.SetBool("isPlayerList", false);
+        return response;
+    }
+
     // The showdown players of one hood of one arena (-1, -1: the asking player's own, or where joining would put them).
     DEObjectData TourneyTopPlayers(DEObjectData request)
     {
@@ -123,7 +187,7 @@ public partial class GameServer
             entry.SetInt("worldId", town.worldId);
             entry.SetInt("arenaId", arena.id);
             entry.SetInt("hoodId", hood.id);
-            entry.SetInt("skulls", tourney.startingSkulls);
+            entry.SetDate("joined", ServerTime.now);
             entries.SetData(entries.GetInt("count").ToString(), entry);
             entries.SetInt("count", entries.GetInt("count") + 1);
             SaveKept("showdown", entries);
@@ -180,7 +244,7 @@ public partial class GameServer
             if (player == null)
                 continue;
             PlayerSummary summary = PlayerSummaryOf(player);
-            summary.totalPoints = entry.GetInt("skulls");
+            summary.totalPoints = ShowdownSkulls(entry, tourney);
             players.Add(summary);
         }
         players = players.OrderByDescending(p => p.totalPoints).ThenBy(p => p.id).ToList();
@@ -212,8 +276,25 @@ public partial class GameServer
         return response;
     }
 
-    // The entries of the running season ("0".."count-1", one a player: worldId, arenaId, hoodId, skulls); a new
-    // season starts empty.
+    // A showdown player's skulls: the season's starting skulls and what their showdown raids since joining won or
+    // lost (the battles part keeps each raid's summary).
+    int ShowdownSkulls(DEObjectData entry, DEShowdown tourney)
+    {
+        int skulls = tourney.startingSkulls;
+        foreach (DEObjectData line in BattleIndexEntries())
+        {
+            if (line.GetInt("attackerId") != entry.GetInt("worldId") || !line.GetBool("hasSummary")
+                || line.GetDate("startTime") < entry.GetDate("joined"))
+                continue;
+            DEObjectData battle = LoadBattle(line.GetInt("battleId"));
+            if (battle != null && battle.GetBool("isShowdownRaid"))
+                skulls += DEBattleSummary.FromData(battle.GetData("summary")).attackersPointChange;
+        }
+        return skulls;
+    }
+
+    // The entries of the running season ("0".."count-1", one a player: worldId, arenaId, hoodId, the date they
+    // joined); a new season starts empty.
     DEObjectData ShowdownEntries(DEShowdown tourney)
     {
         DEObjectData entries = LoadKept("showdown");
@@ -259,7 +340,7 @@ public partial class GameServer
     static bool IsReferredBy(DEGameState town, int referrerId)
     {
         string code = town.referralCodeUsed;
-        return code != null && DEReferralCode.IsValidReferralCode(code) && DEReferralCode.InverseTransform(code) == referrerId;
+        return code != null && code != DEReferralCode.NO_REFERRAL_CODE_USED && DEReferralCode.InverseTransform(code) == referrerId;
     }
 
     static string ClaimKey(int referrerId, int referredId)

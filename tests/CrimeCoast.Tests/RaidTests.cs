@@ -89,11 +89,13 @@ public class RaidTests
             create.SetInt("houseId", unit.houseId);
             input.Add(create);
         }
+        RenderObjectManager.enabled = false; // no map drawn here: hits place no effects
         while (!battle.HasEnded())
         {
             battle.Update();
             input.Clear();
         }
+        RenderObjectManager.enabled = true;
 
         int battleId = raid.GetInt("battleId");
         DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
@@ -191,8 +193,29 @@ public class RaidTests
         Assert.Equal(0, battleData.GetInt("liveBattleFrame"));
         DEBattle battle = new DEBattle(replay.GetData("targetData"), replay.GetData("attackerData"), (frame, index) => DEBattle.GetCommandFromBattleData(battleData, frame, index));
         battle.lastCommandCycle = DEBattleSimulator.GetLastCommandCycle(battleData);
+        RenderObjectManager.enabled = false;
         while (!battle.HasEnded())
             battle.Update();
+        RenderObjectManager.enabled = true;
         Assert.Equal(logged.percentageDestroyed, battle.gameState.CalcPercentageOfDestroyedStructures(false));
+    }
+
+    [Fact]
+    public void Revenge_raids_the_attacker_once_a_battle()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => HouseThieves(town, 5));
+        string defenderKey = PlayerPrefs.GetString("playerKey");
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 5));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        Raid(connection, raid, new Vector2(10.5f, 25.5f));
+
+        PlayerPrefs.SetInt("HomeTownID", defenderId);
+        PlayerPrefs.SetString("playerKey", defenderKey);
+        int battleId = raid.GetInt("battleId");
+        DEObjectData revenge = Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); });
+        Assert.Equal(attackerId, revenge.GetData("targetWorld").GetInt("worldId"));
+        Assert.True(DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).revengeTaken);
+        Assert.True(Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); }).GetBool("noValidTarget"));
     }
 }
