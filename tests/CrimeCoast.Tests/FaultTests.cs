@@ -47,8 +47,10 @@ public class FaultTests : IDisposable
             player.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (errors) errors.Add(e.Data); };
             player.BeginErrorReadLine();
             DateTime giveUp = DateTime.Now.AddSeconds(60);
-            while (!dump.Exists(l => l.StartsWith("town ")) && DateTime.Now < giveUp && !player.HasExited)
+            while (!(dump.Contains("screen GameScreen_Town_Home") && dump.Exists(l => l.StartsWith("town "))) && DateTime.Now < giveUp && !player.HasExited)
             {
+                if (dump.Exists(l => l.StartsWith("control skip_intro_button"))) // a new player's intro battle
+                    player.StandardInput.WriteLine("tap skip_intro_button");
                 player.StandardInput.WriteLine("frames 30");
                 player.StandardInput.WriteLine("dump");
                 dump = ReadDump(player.StandardOutput);
