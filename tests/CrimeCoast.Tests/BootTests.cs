@@ -39,6 +39,8 @@ public class BootTests : IDisposable
             DateTime giveUp = DateTime.Now.AddSeconds(60);
             while (!IsHomeTown(dump) && DateTime.Now < giveUp && !player.HasExited)
             {
+                if (dump.Exists(l => l.StartsWith("control skip_intro_button "))) // a new player's intro battle
+                    player.StandardInput.WriteLine("tap skip_intro_button");
                 player.StandardInput.WriteLine("frames 30");
                 player.StandardInput.WriteLine("dump");
                 dump = ReadDump(player.StandardOutput);
