@@ -13,10 +13,12 @@
 //        a component type to add, e.g. "Camera" or "ThumbnailCamera" (UnityEngine or game type, by name);
 //        or "Type.property = value" to set a property/field of that component, e.g. "Camera.orthographic = true",
 //        "Camera.targetTexture = 256 256 24" (a RenderTexture: width height depth), "Transform.localScale = 1 1 1";
-//        values: bool, number, enum name, string, "x y [z]" vectors, "r g b [a]" colours.
+//        values: bool, number, enum name, string, "x y [z]" vectors, "r g b [a]" colours;
+//        or "child NAME": an empty child object of that name (the parts a model's code finds by name).
 //   .placeholder (usually empty) or any other extension         -> a blank object: the type named on its first
 //       line if any (GameObject, AudioClip, Texture2D, Material, TextAsset, ...), else by folder: Audio/ -> AudioClip,
-//       Atlases/ or Textures/ -> Texture2D, Materials/ or _GC/ -> Material, anything else -> GameObject prefab.
+//       Atlases/ or Textures/ -> Texture2D, Materials/ or _GC/ -> Material, Effects/ -> a particle effect prefab (a
+//       ParticleSystem and its Renderer), anything else -> GameObject prefab.
 // A typed load (Load<T>, Load(path, type)) of a file that loads as another type returns a blank T.
 // A missing file loads as null. Loaded assets are cached per path until UnloadAsset.
 using System;
@@ -178,6 +180,7 @@ namespace UnityEngine
             if (p.StartsWith("Audio/", StringComparison.OrdinalIgnoreCase)) return new AudioClip();
             if (p.StartsWith("Atlases/", StringComparison.OrdinalIgnoreCase) || p.StartsWith("Textures/", StringComparison.OrdinalIgnoreCase)) return new Texture2D(1, 1);
             if (p.StartsWith("Materials/", StringComparison.OrdinalIgnoreCase) || p.StartsWith("_GC/", StringComparison.OrdinalIgnoreCase)) return new Material(Shader.Find("Standard"));
+            if (p.StartsWith("Effects/", StringComparison.OrdinalIgnoreCase)) return MakePrefab(name, new[] { "ParticleSystem", "Renderer" });
             return MakePrefab(name, new string[0]);
         }
 
@@ -196,6 +199,7 @@ namespace UnityEngine
             {
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
+                if (line.StartsWith("child ")) { new GameObject(line.Substring(6).Trim(), true).transform.SetParent(go.transform); continue; }
                 if (line.Contains("=")) { SetPrefabValue(go, line); continue; }
                 Type t = FindType(line);
                 if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogError("Resources: unknown component type '" + line + "' in prefab " + name); continue; }
