@@ -1120,6 +1120,30 @@ public partial class GameServer
         return refused;
     }
 
+    // A challenge's battle has ended: its message in the attacker's mafia chat shows the destruction (kept for later
+    // readers, and a ChallengeUpdate for those whose chat already holds the challenge).
+    partial void ChallengeBattleEnded(DEObjectData battle)
+    {
+        string key;
+        DEGameState attacker = OtherTown(battle.GetInt("attackerId"), out key);
+        if (attacker == null || attacker.groupId <= 0)
+            return;
+        string room = GroupRoom(attacker.groupId);
+        DEObjectData kept = LoadKept(room);
+        for (long id = kept.GetLong("lastId", 0); id > 0; id--)
+        {
+            DEChatMessage message = DEChatMessage.FromData(kept.GetData(id.ToString()));
+            DEChallengeInfo challenge = message != null && message.chatMessageType == DEChatMessage.ChatMessageType.Challenge
+                ? DEObjectDataSerializable<DEChallengeInfo>.FromData(message.messageData) : null;
+            if (challenge == null || challenge.battleId != battle.GetInt("battleId"))
+                continue;
+            challenge.totalDestruction = DEBattleSummary.FromData(battle.GetData("summary")).percentageDestroyed;
+            UpdateKeptMessage(room, id, challenge.ToData());
+            PostToRoom(room, ServerMessage(attacker, DEChatMessage.ChatMessageType.ChallengeUpdate, null, challenge.ToData()));
+            return;
+        }
+    }
+
     // The battle a revenge_key from group_snitch_revenge was given for, once.
     DEObjectData BattleTeachLesson(DEObjectData request)
     {
