@@ -317,7 +317,7 @@ public class ChatAndMafiaTests
     }
 
     [Fact]
-    public void A_challenge_from_the_mafia_chat_is_taken_once_as_a_raid_on_the_challenger()
+    public void A_challenge_from_the_mafia_chat_is_taken_once_as_a_raid_on_the_challenger_and_shows_its_destruction()
     {
         Connect();
         Player alice = NewPlayer("Alice", Rich);
@@ -344,5 +344,46 @@ public class ChatAndMafiaTests
             .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.Challenge);
         Assert.Equal(battle.GetInt("battleId"), DEObjectDataSerializable<DEChallengeInfo>.FromData(taken.messageData).battleId);
         Assert.True(Send(bob, "battle_direct", takeChallenge).GetBool("noValidTarget"));
+
+        // Bob's raid as the battle screen plays it (his crew deployed at the edge, its commands and summary sent):
+        // its end writes the destruction to the challenge, from which the chat tells who beat whom.
+        List<DEObjectData> input = new List<DEObjectData>();
+        DEObjectData sent = new DEObjectData();
+        int sentCount = 0;
+        DEBattle raid = new DEBattle(battle.GetData("targetWorld"), battle.GetData("attackerWorld"),
+            (frame, index) => index < input.Count ? input[index] : null,
+            (frame, index, command) =>
+            {
+                DEObjectData message = new DEObjectData();
+                message.SetData(frame + "_" + index, command);
+                sent.SetData((sentCount++).ToString(), message);
+            });
+        foreach (HousedUnit unit in raid.gameState.attacker.ListAvailableUnits(false))
+        {
+            DEObjectData create = new DEObjectData();
+            create.SetString("id", "create");
+            create.SetString("objectTypeId", unit.objectTypeId);
+            create.SetInt("level", unit.level);
+            create.SetVector2("pos", new Vector2(10.5f, 25.5f));
+            create.SetInt("houseId", unit.houseId);
+            input.Add(create);
+        }
+        RenderObjectManager.enabled = false;
+        while (!raid.HasEnded())
+        {
+            raid.Update();
+            input.Clear();
+        }
+        RenderObjectManager.enabled = true;
+        DEBattleSummary summary = raid.gameState.GetFinalBattleSummary(raid.gameState.attacker, battle.GetInt("battleId"), battle.GetInt("minSkulls"), battle.GetInt("maxSkulls"));
+        DEObjectData summaryMessage = new DEObjectData();
+        summaryMessage.SetData("battleSummary", summary.ToData());
+        sent.SetData((sentCount++).ToString(), summaryMessage);
+        Send(bob, "battle_commands", r => { r.SetString("battleId", battle.GetInt("battleId").ToString()); r.SetData("data", sent); });
+
+        DEChatMessage ended = Messages(Send(alice, "get_group_messages", r => r.SetLong("lastId", -1)))
+            .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.Challenge);
+        Assert.True(summary.percentageDestroyed > 0);
+        Assert.Equal(summary.percentageDestroyed, DEObjectDataSerializable<DEChallengeInfo>.FromData(ended.messageData).totalDestruction);
     }
 }
