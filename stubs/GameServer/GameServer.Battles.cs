@@ -35,7 +35,8 @@ public partial class GameServer
     }
 
     // Called when a battle's result is stored (its "summary" is the server's DEBattleSummary data).
-    partial void BattleEnded(DEObjectData battle);
+    partial void MafiaWarsBattleEnded(DEObjectData battle);
+    partial void ChallengeBattleEnded(DEObjectData battle);
 
     DEObjectData NewRaid(DEObjectData request)
     {
@@ -69,11 +70,12 @@ public partial class GameServer
         DEObjectData attackerData = attacker.ToData();
         SaveTown(attacker.worldId, request.GetString("playerKey"), attackerData);
 
-        // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose.
+        // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose;
+        // a showdown raid's crowns go from none to the most.
         DEGameState target = DEGameState.FromData(targetData);
         int difference = (target.totalPoints - attacker.totalPoints) / 10;
         int maxSkulls = Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
-        int minSkulls = -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
+        int minSkulls = showdownRaid ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
         target.battleMode = true;
         target.battleDateTime = ServerTime.now;
         target.battleMinPoints = minSkulls;
@@ -272,7 +274,8 @@ public partial class GameServer
         SaveBattle(battle);
         Console.WriteLine("Battle " + battleId + ": " + (int)(summary.percentageDestroyed * 100) + "% destroyed, " + summary.currencyATaken
             + " cash and " + summary.currencyBTaken + " bad blue taken, " + summary.attackersPointChange + " skulls");
-        BattleEnded(battle);
+        MafiaWarsBattleEnded(battle);
+        ChallengeBattleEnded(battle);
     }
 
     // Ends the battles whose attacker left without sending their end (those of newAttackerId, who starts another now,

@@ -24,7 +24,8 @@ public partial class GameServer
         actions.Add("get_p2p_messages", r => GetChatMessages(r, P2PRoom(r.GetInt("worldId"), r.GetInt("otherGameStateId"))));
         actions.Add("post_public_message", r => PostChatMessage(r, t => PublicRoom()));
         actions.Add("post_group_message", r => PostChatMessage(r, t => t.groupId > 0 ? GroupRoom(t.groupId) : null));
-        actions.Add("post_p2p_message", r => PostChatMessage(r, t => OtherTownExists(r.GetInt("otherGameStateId")) ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
+        actions.Add("post_p2p_message", r => PostChatMessage(r, t => t.worldId != r.GetInt("otherGameStateId") && OtherTownExists(r.GetInt("otherGameStateId"))
+            ? P2PRoom(t.worldId, r.GetInt("otherGameStateId")) : null));
         actions.Add("chat_report", ChatReport);
         actions.Add("chat_moderator_ban", ChatModeratorBan);
         actions.Add("edit_action_single", EditActionSingle);
@@ -54,14 +55,19 @@ public partial class GameServer
         actions["edit_action"] = r => EditActionWithTroops(r, editAction);
 
         // A loaded home town already holds what was waiting to be pushed to it.
-        Func<DEObjectData, DEObjectData> retrieveForEditing = actions["retrieve_for_editing"];
-        actions["retrieve_for_editing"] = r =>
+        foreach (string load in new[] { "retrieve_for_editing", "retrieve_for_editing_uselayouteditorindex" })
         {
-            DEObjectData town = retrieveForEditing(r);
-            if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
-                SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
-            return town;
-        };
+            Func<DEObjectData, DEObjectData> retrieve;
+            if (!actions.TryGetValue(load, out retrieve))
+                continue;
+            actions[load] = r =>
+            {
+                DEObjectData town = retrieve(r);
+                if (town != null && LoadKept(InboxName(r.GetInt("worldId"))).ContainsKey("0"))
+                    SaveKept(InboxName(r.GetInt("worldId")), new DEObjectData());
+                return town;
+            };
+        }
 
         Func<DEObjectData, DEObjectData> userOffline = actions["user_offline"];
         actions["user_offline"] = r =>
@@ -358,7 +364,7 @@ public partial class GameServer
                 PlayerSummary member = PlayerSummaryOf(town);
                 member.lastCaughtSnitching = LastCaughtSnitching(member.id);
                 group.playerSummaryList.Add(member);
-                group.totalTrophies += member.totalTrophies;
+                group.totalTrophies += Math.Max(member.totalTrophies, 0); // -1: no trophies yet
             }
         }
         return groups;
@@ -460,7 +466,8 @@ public partial class GameServer
         return response;
     }
 
-    // An open mafia takes the player at once; one that needs approval gets a join request in its chat.
+    // An open mafia takes the player at once; one that needs approval gets a join request in its chat. A mafia has
+    // room for the settings' maxPlayersPerGroup.
     DEObjectData GroupJoin(DEObjectData request)
     {
         DEGameState town = RequesterTown(request);
@@ -472,6 +479,11 @@ public partial class GameServer
             return response; // the client reports error_joining_alliance
 
         response.SetString("groupName", group.name);
+        if (group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response;
+        }
         if (!group.approvalNeeded)
         {
             JoinMafia(town, group, PlayerSummary.GroupStatus.Member);
@@ -534,6 +546,11 @@ public partial class GameServer
             response.SetString("errorMessage", "join_player_in_another_mafia");
             accept = false;
         }
+        else if (accept && group.playerSummaryList.count >= DE.settings.maxPlayersPerGroup)
+        {
+            response.SetString("errorMessage", "join_mafia_full");
+            return response; // the request stays open until there is room
+        }
         else if (accept)
         {
             DEObjectData joinGroup = new DEObjectData();
@@ -574,7 +591,13 @@ public partial class GameServer
         }
 
         DEGroupState group = FindMafia(town.groupId);
-        RemoveFromMafia(town, request.GetString("playerKey"), group);
+        if (group != null)
+            RemoveFromMafia(town, request.GetString("playerKey"), group);
+        else
+        {
+            LeaveMafia(town);
+            Save(town, request.GetString("playerKey"));
+        }
         response.SetBool("success", true);
         return response;
     }
@@ -1095,6 +1118,30 @@ public partial class GameServer
             return battle;
         }
         return refused;
+    }
+
+    // A challenge's battle has ended: its message in the attacker's mafia chat shows the destruction (kept for later
+    // readers, and a ChallengeUpdate for those whose chat already holds the challenge).
+    partial void ChallengeBattleEnded(DEObjectData battle)
+    {
+        string key;
+        DEGameState attacker = OtherTown(battle.GetInt("attackerId"), out key);
+        if (attacker == null || attacker.groupId <= 0)
+            return;
+        string room = GroupRoom(attacker.groupId);
+        DEObjectData kept = LoadKept(room);
+        for (long id = kept.GetLong("lastId", 0); id > 0; id--)
+        {
+            DEChatMessage message = DEChatMessage.FromData(kept.GetData(id.ToString()));
+            DEChallengeInfo challenge = message != null && message.chatMessageType == DEChatMessage.ChatMessageType.Challenge
+                ? DEObjectDataSerializable<DEChallengeInfo>.FromData(message.messageData) : null;
+            if (challenge == null || challenge.battleId != battle.GetInt("battleId"))
+                continue;
+            challenge.totalDestruction = DEBattleSummary.FromData(battle.GetData("summary")).percentageDestroyed;
+            UpdateKeptMessage(room, id, challenge.ToData());
+            PostToRoom(room, ServerMessage(attacker, DEChatMessage.ChatMessageType.ChallengeUpdate, null, challenge.ToData()));
+            return;
+        }
     }
 
     // The battle a revenge_key from group_snitch_revenge was given for, once.
