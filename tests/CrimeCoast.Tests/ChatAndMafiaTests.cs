@@ -347,38 +347,8 @@ public class ChatAndMafiaTests
 
         // Bob's raid as the battle screen plays it (his crew deployed at the edge, its commands and summary sent):
         // its end writes the destruction to the challenge, from which the chat tells who beat whom.
-        List<DEObjectData> input = new List<DEObjectData>();
-        DEObjectData sent = new DEObjectData();
-        int sentCount = 0;
-        DEBattle raid = new DEBattle(battle.GetData("targetWorld"), battle.GetData("attackerWorld"),
-            (frame, index) => index < input.Count ? input[index] : null,
-            (frame, index, command) =>
-            {
-                DEObjectData message = new DEObjectData();
-                message.SetData(frame + "_" + index, command);
-                sent.SetData((sentCount++).ToString(), message);
-            });
-        foreach (HousedUnit unit in raid.gameState.attacker.ListAvailableUnits(false))
-        {
-            DEObjectData create = new DEObjectData();
-            create.SetString("id", "create");
-            create.SetString("objectTypeId", unit.objectTypeId);
-            create.SetInt("level", unit.level);
-            create.SetVector2("pos", new Vector2(10.5f, 25.5f));
-            create.SetInt("houseId", unit.houseId);
-            input.Add(create);
-        }
-        RenderObjectManager.enabled = false;
-        while (!raid.HasEnded())
-        {
-            raid.Update();
-            input.Clear();
-        }
-        RenderObjectManager.enabled = true;
-        DEBattleSummary summary = raid.gameState.GetFinalBattleSummary(raid.gameState.attacker, battle.GetInt("battleId"), battle.GetInt("minSkulls"), battle.GetInt("maxSkulls"));
-        DEObjectData summaryMessage = new DEObjectData();
-        summaryMessage.SetData("battleSummary", summary.ToData());
-        sent.SetData((sentCount++).ToString(), summaryMessage);
+        DEObjectData sent;
+        DEBattleSummary summary = RaidPlay.Play(battle, new Vector2(10.5f, 25.5f), out sent);
         Send(bob, "battle_commands", r => { r.SetString("battleId", battle.GetInt("battleId").ToString()); r.SetData("data", sent); });
 
         DEChatMessage ended = Messages(Send(alice, "get_group_messages", r => r.SetLong("lastId", -1)))

@@ -91,47 +91,6 @@ public class MafiaWarsTests
         return worldId;
     }
 
-    // The raid of a match as GameScreen_Town_Battle_Attack plays it: the crew deployed at one spot on the edge, the
-    // battle run to its end, the commands and the summary sent in battle_commands.
-    DEBattleSummary Raid(DEServerConnection connection, int worldId, DEObjectData raid)
-    {
-        List<DEObjectData> input = new List<DEObjectData>();
-        DEObjectData sent = new DEObjectData();
-        int sentCount = 0;
-        DEBattle battle = new DEBattle(raid.GetData("targetWorld"), raid.GetData("attackerWorld"),
-            (frame, index) => index < input.Count ? input[index] : null,
-            (frame, index, command) =>
-            {
-                DEObjectData message = new DEObjectData();
-                message.SetData(frame + "_" + index, command);
-                sent.SetData((sentCount++).ToString(), message);
-            });
-        foreach (HousedUnit unit in battle.gameState.attacker.ListAvailableUnits(false))
-        {
-            DEObjectData create = new DEObjectData();
-            create.SetString("id", "create");
-            create.SetString("objectTypeId", unit.objectTypeId);
-            create.SetInt("level", unit.level);
-            create.SetVector2("pos", new Vector2(10.5f, 25.5f));
-            create.SetInt("houseId", unit.houseId);
-            input.Add(create);
-        }
-        RenderObjectManager.enabled = false; // no map drawn here: hits place no effects
-        while (!battle.HasEnded())
-        {
-            battle.Update();
-            input.Clear();
-        }
-        RenderObjectManager.enabled = true;
-        int battleId = raid.GetInt("battleId");
-        DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
-        DEObjectData summaryMessage = new DEObjectData();
-        summaryMessage.SetData("battleSummary", summary.ToData());
-        sent.SetData((sentCount++).ToString(), summaryMessage);
-        Send(connection, worldId, "battle_commands", r => { r.SetString("battleId", battleId.ToString()); r.SetData("data", sent); });
-        return summary;
-    }
-
     [Fact]
     public void Two_mafias_enter_the_next_war_and_a_raided_match_scores_for_the_attackers_mafia()
     {
@@ -184,7 +143,9 @@ public class MafiaWarsTests
 
         DEObjectData raid = Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", first.matchId); });
         Assert.Equal(first.targetId, raid.GetData("targetWorld").GetInt("worldId"));
-        DEBattleSummary played = Raid(connection, alphaLeader, raid);
+        DEObjectData sent;
+        DEBattleSummary played = RaidPlay.Play(raid, new Vector2(10.5f, 25.5f), out sent);
+        Send(connection, alphaLeader, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", sent); });
         Assert.True(played.percentageDestroyed > 0);
 
         DEObjectData mafiaView = Send(connection, alphaMember, "mafia_wars_yourmafia", r => r.SetInt("warId", -1));

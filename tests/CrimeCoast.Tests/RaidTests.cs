@@ -64,45 +64,12 @@ public class RaidTests
         return worldId;
     }
 
-    // A raid as GameScreen_Town_Battle_Attack plays it: every unit deployed at one spot on the edge, the battle run
-    // to its end, the commands and the summary sent in battle_commands as its message queue does.
+    // A raid played as RaidPlay.Play does, its commands and summary sent in battle_commands.
     DEBattleSummary Raid(DEServerConnection connection, DEObjectData raid, Vector2 deployAt)
     {
-        List<DEObjectData> input = new List<DEObjectData>();
-        DEObjectData sent = new DEObjectData();
-        int sentCount = 0;
-        DEBattle battle = new DEBattle(raid.GetData("targetWorld"), raid.GetData("attackerWorld"),
-            (frame, index) => index < input.Count ? input[index] : null,
-            (frame, index, command) =>
-            {
-                DEObjectData message = new DEObjectData();
-                message.SetData(frame + "_" + index, command);
-                sent.SetData((sentCount++).ToString(), message);
-            });
-        foreach (HousedUnit unit in battle.gameState.attacker.ListAvailableUnits(false))
-        {
-            DEObjectData create = new DEObjectData();
-            create.SetString("id", "create");
-            create.SetString("objectTypeId", unit.objectTypeId);
-            create.SetInt("level", unit.level);
-            create.SetVector2("pos", deployAt);
-            create.SetInt("houseId", unit.houseId);
-            input.Add(create);
-        }
-        RenderObjectManager.enabled = false; // no map drawn here: hits place no effects
-        while (!battle.HasEnded())
-        {
-            battle.Update();
-            input.Clear();
-        }
-        RenderObjectManager.enabled = true;
-
-        int battleId = raid.GetInt("battleId");
-        DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, battleId, raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
-        DEObjectData summaryMessage = new DEObjectData();
-        summaryMessage.SetData("battleSummary", summary.ToData());
-        sent.SetData((sentCount++).ToString(), summaryMessage);
-        Send(connection, "battle_commands", r => { r.SetString("battleId", battleId.ToString()); r.SetData("data", sent); });
+        DEObjectData sent;
+        DEBattleSummary summary = RaidPlay.Play(raid, deployAt, out sent);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", sent); });
         return summary;
     }
 
@@ -217,5 +184,50 @@ public class RaidTests
         Assert.Equal(attackerId, revenge.GetData("targetWorld").GetInt("worldId"));
         Assert.True(DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).revengeTaken);
         Assert.True(Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); }).GetBool("noValidTarget"));
+    }
+}
+
+// A raid as GameScreen_Town_Battle_Attack plays it: every unit deployed at one spot on the edge, the battle run to its
+// end (no map drawn: hits place no effects); `sent` is what its message queue sends in battle_commands, the commands
+// and the summary.
+static class RaidPlay
+{
+    public static DEBattleSummary Play(DEObjectData raid, Vector2 deployAt, out DEObjectData sent)
+    {
+        List<DEObjectData> input = new List<DEObjectData>();
+        DEObjectData messages = new DEObjectData();
+        int sentCount = 0;
+        DEBattle battle = new DEBattle(raid.GetData("targetWorld"), raid.GetData("attackerWorld"),
+            (frame, index) => index < input.Count ? input[index] : null,
+            (frame, index, command) =>
+            {
+                DEObjectData message = new DEObjectData();
+                message.SetData(frame + "_" + index, command);
+                messages.SetData((sentCount++).ToString(), message);
+            });
+        foreach (HousedUnit unit in battle.gameState.attacker.ListAvailableUnits(false))
+        {
+            DEObjectData create = new DEObjectData();
+            create.SetString("id", "create");
+            create.SetString("objectTypeId", unit.objectTypeId);
+            create.SetInt("level", unit.level);
+            create.SetVector2("pos", deployAt);
+            create.SetInt("houseId", unit.houseId);
+            input.Add(create);
+        }
+        RenderObjectManager.enabled = false;
+        while (!battle.HasEnded())
+        {
+            battle.Update();
+            input.Clear();
+        }
+        RenderObjectManager.enabled = true;
+
+        DEBattleSummary summary = battle.gameState.GetFinalBattleSummary(battle.gameState.attacker, raid.GetInt("battleId"), raid.GetInt("minSkulls"), raid.GetInt("maxSkulls"));
+        DEObjectData summaryMessage = new DEObjectData();
+        summaryMessage.SetData("battleSummary", summary.ToData());
+        messages.SetData((sentCount++).ToString(), summaryMessage);
+        sent = messages;
+        return summary;
     }
 }
