@@ -627,7 +627,7 @@ public abstract class DEObject_Unit : DEObject {
 
 	public	virtual	float	CalcDamagePerAttack(DEObject target)
 	{
-		return 99999;
+		return spreadsheet.damagePerAttack;
 	}
 
 	public override bool ProcessMessage(DEObjectData message)
