@@ -32,22 +32,7 @@ public class ChatAndMafiaTests
             PlayerPrefs.SetInt("HomeTownID", player.worldId);
             PlayerPrefs.SetString("playerKey", player.playerKey);
         }
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fill != null)
-            fill(request);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
+        return ServerRequest.Send(connection, errors, action, fill);
     }
 
     DEServerConnection connection;
@@ -59,14 +44,9 @@ public class ChatAndMafiaTests
         connection.Start();
     }
 
-    string TownPath(int worldId)
-    {
-        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
-    }
-
     DEGameState StoredTown(Player player)
     {
-        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(player.worldId))[1]));
+        return server.StoredTown(player.worldId);
     }
 
     // A new player with a name and a night club, whose stored town gets the other changes asked for.
@@ -86,7 +66,7 @@ public class ChatAndMafiaTests
         if (change != null)
             change(town);
         town.Update();
-        File.WriteAllLines(TownPath(player.worldId), new[] { player.playerKey, town.ToData().ToString() });
+        File.WriteAllLines(server.TownPath(player.worldId), new[] { player.playerKey, town.ToData().ToString() });
         return player;
     }
 

@@ -21,22 +21,7 @@ public class CityPlannerTests
 
     DEObjectData Send(string action, Action<DEServerRequest> fields = null)
     {
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fields != null)
-            fields(request);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(60);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
+        return ServerRequest.Send(connection, errors, action, fields, 60);
     }
 
     // A new player's home town (a mansion, a house, a hutch and roads), imported into layout 0.

@@ -17,20 +17,7 @@ public class IntroBattleTests
 
     DEObjectData Send(DEServerConnection connection, string action)
     {
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
+        return ServerRequest.Send(connection, errors, action);
     }
 
     // A sniper's shot takes its sheet's damage from the intro's guard tower, which outlasts it: at 99999 a shot

@@ -27,37 +27,12 @@ public class LeaderboardTests
 
     DEObjectData Send(string action, Action<DEServerRequest> fill = null)
     {
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fill != null)
-            fill(request);
-        return Send(request);
+        return ServerRequest.Send(connection, errors, action, fill);
     }
 
     DEObjectData Send(DEServerRequest request)
     {
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
-    }
-
-    string TownPath(int worldId)
-    {
-        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
-    }
-
-    DEGameState StoredTown(int worldId)
-    {
-        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+        return ServerRequest.Send(connection, errors, request);
     }
 
     // A new player (its stored town changed as asked); the client then plays as that player.
@@ -68,9 +43,9 @@ public class LeaderboardTests
         keys[worldId] = newGame.GetString("playerKey");
         PlayAs(worldId);
         Send("retrieve_for_editing");
-        DEGameState town = StoredTown(worldId);
+        DEGameState town = server.StoredTown(worldId);
         change(town);
-        File.WriteAllLines(TownPath(worldId), new[] { keys[worldId], town.ToData().ToString() });
+        File.WriteAllLines(server.TownPath(worldId), new[] { keys[worldId], town.ToData().ToString() });
         return worldId;
     }
 
@@ -182,7 +157,7 @@ public class LeaderboardTests
         Assert.Equal(2, reward.first);
 
         // As PopupWindow_Referrals sends it (through the command queue), twice.
-        int goldBefore = StoredTown(referrer).gold;
+        int goldBefore = server.StoredTown(referrer).gold;
         for (int i = 0; i < 2; i++)
         {
             DEObjectData command = new DEObjectData();
@@ -193,7 +168,7 @@ public class LeaderboardTests
             batch.SetData("0", command);
             Send("edit_action", r => { r.SetString("worldId", referrer.ToString()); r.SetData("data", batch); });
         }
-        Assert.Equal(goldBefore + reward.second.amount, StoredTown(referrer).gold);
+        Assert.Equal(goldBefore + reward.second.amount, server.StoredTown(referrer).gold);
         Assert.Equal(2, DataItemList<PlayerSummary>.FromData(Send("player_referrals")).list.Single().referralLastClaimedMansionLevel);
     }
 
@@ -230,7 +205,7 @@ public class LeaderboardTests
         DEObjectData before = Send("tourney_top_players", r => { r.SetInt("hoodId", -1); r.SetInt("arenaId", -1); });
         DEShowdownArena arena = DEDeserializer.FromBytes<DEShowdownArena>(before.GetBytes("targetArena"));
         int cashBefore, storage;
-        StoredTown(strong).CalcTotalCurrency(DECurrencyType.Cash, out cashBefore, out storage);
+        server.StoredTown(strong).CalcTotalCurrency(DECurrencyType.Cash, out cashBefore, out storage);
 
         DEObjectData joined = Send("showdown_join");
         Assert.True(joined.GetBool("justJoined"));
@@ -238,7 +213,7 @@ public class LeaderboardTests
         Assert.Contains(DataItemList<PlayerSummary>.FromData(joined).list, p => p.id == strong);
         Assert.False(Send("showdown_join").GetBool("justJoined"));
         int cashAfter;
-        StoredTown(strong).CalcTotalCurrency(DECurrencyType.Cash, out cashAfter, out storage);
+        server.StoredTown(strong).CalcTotalCurrency(DECurrencyType.Cash, out cashAfter, out storage);
         Assert.Equal(cashBefore - arena.GetCostToJoin().amount, cashAfter);
 
         DEObjectData tourneyData = joined.GetData("tourneyData");

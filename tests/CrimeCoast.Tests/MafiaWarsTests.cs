@@ -24,27 +24,7 @@ public class MafiaWarsTests
     {
         PlayerPrefs.SetInt("HomeTownID", worldId);
         PlayerPrefs.SetString("playerKey", playerKeys[worldId]);
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fill != null)
-            fill(request);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
-    }
-
-    string TownPath(int worldId)
-    {
-        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
+        return ServerRequest.Send(connection, errors, action, fill);
     }
 
     // A new player with a club (mafias need one) and, for a leader, the mansion level and cash a mafia costs; a crew
@@ -65,7 +45,7 @@ public class MafiaWarsTests
         playerKeys[worldId] = newGame.GetString("playerKey");
         Send(connection, worldId, "retrieve_for_editing");
 
-        DEGameState town = DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+        DEGameState town = server.StoredTown(worldId);
         town.ProcessAddAndRemoveLists();
         town.playerName = name;
         DEObject_Structure club = DEObjectFactory.Create<DEObject_Structure>("embassy");
@@ -87,7 +67,7 @@ public class MafiaWarsTests
             thief.level = 1;
             house.HouseUnit(thief, true);
         }
-        File.WriteAllLines(TownPath(worldId), new[] { playerKeys[worldId], town.ToData().ToString() });
+        File.WriteAllLines(server.TownPath(worldId), new[] { playerKeys[worldId], town.ToData().ToString() });
         return worldId;
     }
 

@@ -21,32 +21,7 @@ public class RaidTests
 
     DEObjectData Send(DEServerConnection connection, string action, Action<DEServerRequest> fill = null)
     {
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fill != null)
-            fill(request);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
-    }
-
-    string TownPath(int worldId)
-    {
-        return Path.Combine(server.dataFolder, "town_" + worldId + ".txt");
-    }
-
-    DEGameState StoredTown(int worldId)
-    {
-        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+        return ServerRequest.Send(connection, errors, action, fill);
     }
 
     // A new player, played as the client (HomeTownID and playerKey), whose stored town gets the changes asked for.
@@ -57,10 +32,10 @@ public class RaidTests
         PlayerPrefs.SetInt("HomeTownID", worldId);
         PlayerPrefs.SetString("playerKey", newGame.GetString("playerKey"));
         Send(connection, "retrieve_for_editing");
-        DEGameState town = StoredTown(worldId);
+        DEGameState town = server.StoredTown(worldId);
         town.ProcessAddAndRemoveLists();
         change(town);
-        File.WriteAllLines(TownPath(worldId), new[] { newGame.GetString("playerKey"), town.ToData().ToString() });
+        File.WriteAllLines(server.TownPath(worldId), new[] { newGame.GetString("playerKey"), town.ToData().ToString() });
         return worldId;
     }
 
@@ -108,13 +83,13 @@ public class RaidTests
         Assert.Equal(defenderId, raid.GetData("targetWorld").GetInt("worldId"));
         Assert.True(raid.GetData("targetWorld").GetBool("battleMode"));
         Assert.True(raid.GetInt("maxSkulls") > 0 && raid.GetInt("minSkulls") < 0);
-        int defenderCash = Cash(StoredTown(defenderId));
+        int defenderCash = Cash(server.StoredTown(defenderId));
 
         DEBattleSummary played = Raid(connection, raid, new Vector2(10.5f, 25.5f));
 
         Assert.True(played.currencyATaken > 0);
-        DEGameState attacker = StoredTown(attackerId);
-        DEGameState defender = StoredTown(defenderId);
+        DEGameState attacker = server.StoredTown(attackerId);
+        DEGameState defender = server.StoredTown(defenderId);
         Assert.Equal(played.currencyATaken, Cash(attacker));
         Assert.Equal(defenderCash - played.currencyATaken, Cash(defender));
         Assert.Equal(100 + played.attackersPointChange, attacker.totalPoints);

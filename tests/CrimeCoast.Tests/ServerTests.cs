@@ -35,11 +35,52 @@ public class GameServerFixture : IDisposable
         Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the game server did not start");
     }
 
+    // A player's town as the server stand-in keeps it (town_<worldId>.txt: the player key, then the town).
+    public string TownPath(int worldId)
+    {
+        return Path.Combine(dataFolder, "town_" + worldId + ".txt");
+    }
+
+    public DEGameState StoredTown(int worldId)
+    {
+        return DEGameState.FromData(DEObjectData.FromString(File.ReadAllLines(TownPath(worldId))[1]));
+    }
+
     public void Dispose()
     {
         server.Kill();
         server.WaitForExit();
         Directory.Delete(dataFolder, true);
+    }
+}
+
+// A request sent through the client's connection as the game sends it, the connection pumped until the server's
+// answer comes: no error reported on the way, and an answer given.
+static class ServerRequest
+{
+    public static DEObjectData Send(DEServerConnection connection, List<string> errors, string action, Action<DEServerRequest> fill = null, int seconds = 120)
+    {
+        DEServerRequest request = new DEServerRequest();
+        request.SetString("action", action);
+        if (fill != null)
+            fill(request);
+        return Send(connection, errors, request, seconds);
+    }
+
+    public static DEObjectData Send(DEServerConnection connection, List<string> errors, DEServerRequest request, int seconds = 120)
+    {
+        DEObjectData response = null;
+        request.SetResponseCallback(r => response = r);
+        connection.Enqueue(request);
+        DateTime giveUp = DateTime.Now.AddSeconds(seconds);
+        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
+        {
+            connection.Update();
+            Thread.Sleep(5);
+        }
+        Assert.Empty(errors);
+        Assert.NotNull(response);
+        return response;
     }
 }
 

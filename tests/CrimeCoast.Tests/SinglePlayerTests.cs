@@ -29,22 +29,7 @@ public class SinglePlayerTests
 
     DEObjectData Send(DEServerConnection connection, string action, Action<DEServerRequest> fill = null)
     {
-        DEServerRequest request = new DEServerRequest();
-        request.SetString("action", action);
-        if (fill != null)
-            fill(request);
-        DEObjectData response = null;
-        request.SetResponseCallback(r => response = r);
-        connection.Enqueue(request);
-        DateTime giveUp = DateTime.Now.AddSeconds(120);
-        while (response == null && errors.Count == 0 && DateTime.Now < giveUp)
-        {
-            connection.Update();
-            Thread.Sleep(5);
-        }
-        Assert.Empty(errors);
-        Assert.NotNull(response);
-        return response;
+        return ServerRequest.Send(connection, errors, action, fill);
     }
 
     // A new player (HomeTownID and playerKey set as the client keeps them) with hammers in the house, no cash.
