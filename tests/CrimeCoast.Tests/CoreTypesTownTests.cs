@@ -87,9 +87,8 @@ public class CoreTypesTownTests
             town.Update();
             Assert.Equal(UnitStateId.IdleWithDelay, medic.stateMachine.currentStateId);
 
-            // Hit points to 0 (characters take no hits; the prison kills the inmates it turns this way): the next
-            // update switches it to dying, and the dead unit leaves the world.
-            medic.ForceDead();
+            // Hits take its hit points to 0: the next update switches it to dying, and the dead unit leaves the world.
+            medic.TakeHit(medic.hitPoints, medic.hitPoints, Vector2.zero, soldier, false, false, false);
             town.Update();
             Assert.Equal(UnitStateId.Die, medic.stateMachine.currentStateId);
             Assert.Equal("die", medic.animPlayer.currentAnimName);
@@ -102,5 +101,65 @@ public class CoreTypesTownTests
             RenderObjectManager.enabled = true;
             AudioManager.enabled = true;
         }
+    }
+
+    // The home tutorial's cop raid: the car drives from the map's edge toward the cannon (in reach of nothing, it
+    // does not unload where it spawned), the soldier it carries dies to hits, and a houseless crew member idling
+    // at home goes back to its post without a shelter to stand in.
+    [Fact]
+    public void CopCarDrivesToTheCannonItsSoldierDiesToHitsAndHomelessCrewIdles()
+    {
+        RenderObjectManager.enabled = false;
+        AudioManager.enabled = false;
+        try
+        {
+            var town = Town();
+            var mansion = (DEObject_Mansion)Structure(town, "highCommand", new Vector2(25, 25));
+            var cannon = Structure(town, "cannon", new Vector2(28.5f, 19.5f));
+            town.Update();
+            town.battleMode = true;
+            var car = mansion.DeployCopCar(1, new Vector2(25, 0));
+            car.Enter(DEObjectFactory.Create<DEObject_Unit_Soldier>("soldier"));
+            car.friendly = false;
+            (car.stateMachine.GetState((int)UnitState.AIState.Van_LookForStructures) as UnitState_Vehicle_PursuePosition).targetPosition = cannon.position2D + new Vector2(0, -2.5f);
+            car.SetState((int)UnitState.AIState.Van_LookForStructures);
+            for (int i = 0; i < 300; i++)
+                town.Update();
+
+            Assert.Equal((int)UnitState.AIState.Van_LookForStructures, car.stateMachine.currentStateId);
+            Assert.True(car.position2D.y > 5, "the car drove toward the cannon");
+            Assert.Single(car.carriedUnits);
+
+            var soldier = car.DeployUnit(false);
+            soldier.TakeHit(soldier.hitPoints, soldier.hitPoints, Vector2.zero, cannon, false, false, false);
+            Assert.Equal(0f, soldier.hitPoints);
+
+            // A houseless crew member's idle time runs out (300 to 650 frames): it goes back to its post, none here.
+            var home = Town();
+            home.battleMode = true;
+            var thief = DEObjectFactory.Create<DEObject_Unit>("thief");
+            thief.friendly = true;
+            home.AddObject(thief);
+            thief.SetPosition(new Vector2(10.5f, 40.5f));
+            for (int i = 0; i < 700; i++)
+                home.Update();
+            Assert.Null(thief.house);
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            AudioManager.enabled = true;
+        }
+    }
+
+    static DEObject_Structure Structure(DEGameState town, string objectTypeId, Vector2 position)
+    {
+        var structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
+        structure.level = 1;
+        structure.id = town.NextFixedObjectId();
+        town.AddObject(structure);
+        structure.SetPosition(position);
+        structure.SetHitpoints(structure.CalcMaxHitPoints());
+        return structure;
     }
 }

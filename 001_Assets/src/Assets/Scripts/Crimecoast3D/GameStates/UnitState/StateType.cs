@@ -5,7 +5,7 @@ public enum StateType
 {
 	StandIdle = StateId.Idle,
 	IdleSheltered = StateId.Idle_Sheltered,
-	ReturnToWork = StateId.Idle_Sheltered,
+	ReturnToWork = StateId.IdleMove,
 	StandDistanceAttackFormation = StateId.Attack,
 	StandDistanceAttack = StateId.EffectiveAttack,
 	MoveToAttack = StateId.Pursue,

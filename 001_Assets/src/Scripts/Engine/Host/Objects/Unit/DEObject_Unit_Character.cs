@@ -27,7 +27,7 @@ public abstract class DEObject_Unit_Character : DEObject_Unit
 
     public override void TakeHit(float points, float spreadsheetPoints, Vector2 hitDirection, DEObject attacker, bool createTakeHitEffect, bool isAreaDamage = false, bool forceTakeHitEffect = false)
     {
-        // characters don't take damage
+        base.TakeHit(points, spreadsheetPoints, hitDirection, attacker, createTakeHitEffect, isAreaDamage, forceTakeHitEffect);
     }
 
     public int GetPowerAuraLevel()

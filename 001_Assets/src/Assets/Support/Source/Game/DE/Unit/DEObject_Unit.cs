@@ -38,7 +38,7 @@ public abstract class DEObject_Unit : DEObject {
 	// ------------------------------------------------------------
 
 	public override bool ignoredByDeathRecorder				{ get { return false; }}
-	public virtual float GetAttackRange()					{ return 9999; }
+	public virtual float GetAttackRange()					{ return spreadsheet.attackRange; }
 
 	private			int	_animPlayerLevel		= -1;	// level set in construction, used to support SpriteAnimPlayer live re-creation on level-up.
 	
