@@ -439,7 +439,7 @@ public partial class GameServer
         return town.ToData();
     }
 
-    static DEObject_Structure AddStructure(DEGameState town, string objectTypeId, UnityEngine.Vector2 position)
+    public static DEObject_Structure AddStructure(DEGameState town, string objectTypeId, UnityEngine.Vector2 position)
     {
         DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
         structure.level = 1;

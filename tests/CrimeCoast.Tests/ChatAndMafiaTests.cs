@@ -60,9 +60,9 @@ public class ChatAndMafiaTests
         DEGameState town = StoredTown(player);
         town.ProcessAddAndRemoveLists();
         town.playerName = name;
-        Add(town, "embassy", 1, new Vector2(16.5f, 19.5f));
+        TestTown.AddStructure(town, "embassy", 1, new Vector2(16.5f, 19.5f));
         for (int x = 14; x <= 18; x++)
-            Add(town, "connection", 1, new Vector2(x + 0.5f, 21.5f)); // joined to the mansion's road, so it houses troops
+            TestTown.AddStructure(town, "connection", 1, new Vector2(x + 0.5f, 21.5f)); // joined to the mansion's road, so it houses troops
         if (change != null)
             change(town);
         town.Update();
@@ -70,22 +70,12 @@ public class ChatAndMafiaTests
         return player;
     }
 
-    static DEObject_Structure Add(DEGameState town, string objectTypeId, int level, Vector2 position)
-    {
-        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
-        structure.level = level;
-        structure.id = town.NextFixedObjectId();
-        town.AddObject(structure);
-        structure.SetPosition(position);
-        return structure;
-    }
-
     // Room for the mafia creation cost (the mansion and three banks at their top level), all of it in cash.
     static void Rich(DEGameState town)
     {
         town.RetrieveFirst<DEObject_Mansion>().level = 3;
         for (int i = 0; i < 3; i++)
-            Add(town, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
+            TestTown.AddStructure(town, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
         town.Update();
         town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Cash, 40000, false), "test", "test");
     }

@@ -114,8 +114,8 @@ public class CoreTypesTownTests
         try
         {
             var town = Town();
-            var mansion = (DEObject_Mansion)Structure(town, "highCommand", new Vector2(25, 25));
-            var cannon = Structure(town, "cannon", new Vector2(28.5f, 19.5f));
+            var mansion = (DEObject_Mansion)GameServer.AddStructure(town, "highCommand", new Vector2(25, 25));
+            var cannon = GameServer.AddStructure(town, "cannon", new Vector2(28.5f, 19.5f));
             town.Update();
             town.battleMode = true;
             var car = mansion.DeployCopCar(1, new Vector2(25, 0));
@@ -150,16 +150,5 @@ public class CoreTypesTownTests
             RenderObjectManager.enabled = true;
             AudioManager.enabled = true;
         }
-    }
-
-    static DEObject_Structure Structure(DEGameState town, string objectTypeId, Vector2 position)
-    {
-        var structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
-        structure.level = 1;
-        structure.id = town.NextFixedObjectId();
-        town.AddObject(structure);
-        structure.SetPosition(position);
-        structure.SetHitpoints(structure.CalcMaxHitPoints());
-        return structure;
     }
 }

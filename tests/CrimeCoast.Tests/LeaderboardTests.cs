@@ -83,15 +83,6 @@ public class LeaderboardTests
         Assert.Empty(DataItemList<PlayerSummary>.FromData(Send("player_search", r => r.SetString("searchTerm", "  "))).list);
     }
 
-    static void AddStructure(DEGameState town, string objectTypeId, int level, Vector2 position)
-    {
-        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
-        structure.level = level;
-        structure.id = town.NextFixedObjectId();
-        town.AddObject(structure);
-        structure.SetPosition(position);
-    }
-
     [Fact]
     public void The_top_mafias_list_the_kept_mafias_with_their_leader_and_the_big_heist_prizes()
     {
@@ -101,9 +92,9 @@ public class LeaderboardTests
         {
             t.playerName = leader;
             t.RetrieveFirst<DEObject_Mansion>().level = 3;
-            AddStructure(t, "club", 1, new Vector2(12, 10));
+            TestTown.AddStructure(t, "club", 1, new Vector2(12, 10));
             for (int i = 0; i < 3; i++)
-                AddStructure(t, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
+                TestTown.AddStructure(t, "storageSilver", 3, new Vector2(12, 30 + 4 * i));
             t.Update();
             t.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Cash, 40000, false), "test", "test");
         });

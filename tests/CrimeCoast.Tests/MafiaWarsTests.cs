@@ -48,11 +48,7 @@ public class MafiaWarsTests
         DEGameState town = server.StoredTown(worldId);
         town.ProcessAddAndRemoveLists();
         town.playerName = name;
-        DEObject_Structure club = DEObjectFactory.Create<DEObject_Structure>("embassy");
-        club.level = 1;
-        club.id = town.NextFixedObjectId();
-        town.AddObject(club);
-        club.SetPosition(new Vector2(30.5f, 30.5f));
+        TestTown.AddStructure(town, "embassy", 1, new Vector2(30.5f, 30.5f));
         town.Update();
         if (leader)
         {

@@ -56,6 +56,20 @@ public class GameServerFixture : IDisposable
 
 // A request sent through the client's connection as the game sends it, the connection pumped until the server's
 // answer comes: no error reported on the way, and an answer given.
+// A structure added to a test's town at a level, as a player's build leaves it.
+static class TestTown
+{
+    public static DEObject_Structure AddStructure(DEGameState town, string objectTypeId, int level, Vector2 position)
+    {
+        DEObject_Structure structure = DEObjectFactory.Create<DEObject_Structure>(objectTypeId);
+        structure.level = level;
+        structure.id = town.NextFixedObjectId();
+        town.AddObject(structure);
+        structure.SetPosition(position);
+        return structure;
+    }
+}
+
 static class ServerRequest
 {
     public static DEObjectData Send(DEServerConnection connection, List<string> errors, string action, Action<DEServerRequest> fill = null, int seconds = 120)
