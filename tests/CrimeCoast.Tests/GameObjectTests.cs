@@ -111,6 +111,33 @@ public class GameObjectTests
         Assert.Equal(0, town.inventory.Count());
     }
 
+    // Filling a bunker takes ranged crew from the houses, one a "populate" command: two commands, two in the bunker.
+    [Fact]
+    public void PopulateMovesOneRangedCrewMemberFromTheHouseIntoTheBunkerEachCommand()
+    {
+        var town = Town(ObjectData("house", 1, new Vector2(10.5f, 10.5f), 1), ObjectData("bunker", 2, new Vector2(30.5f, 30.5f), 1));
+        var house = town.RetrieveObject(1) as DEObject_UnitStorage;
+        var bunker = town.RetrieveObject(2) as DEObject_UnitStorage;
+        for (int i = 0; i < 2; i++)
+        {
+            var grenadier = DEObjectFactory.Create<DEObject_Unit>("grenadier");
+            grenadier.level = 1;
+            house.HouseUnit(grenadier);
+        }
+
+        for (int i = 0; i < 2; i++)
+        {
+            var message = new DEObjectData();
+            message.SetString("id", "populate");
+            message.SetInt("objectId", 2);
+            message.SetData("unitDescriptor", new DEObjectDescriptor { objectTypeId = "grenadier", level = 1 }.ToData());
+            Assert.True(town.ProcessMessage(message));
+        }
+
+        Assert.Equal(2, bunker.housedUnits.Size());
+        Assert.Equal(0, house.housedUnits.Size());
+    }
+
     [Fact]
     public void KeyTimerRunsOutThenTheKeyIsClaimedAndTimersRestartOnceUsed()
     {
