@@ -216,8 +216,9 @@ public partial class GameServer
     }
 
     // Plays the battle through from the towns as they were and the commands, and stores what it did: the loot moves
-    // from the defender's town to the attacker's, the attacker's killed units leave their houses, the skulls change
-    // hands, and a defender who lost gets the shortest shield of the Protection sheet.
+    // from the defender's town to the attacker's, the killed units (and missiles fired) leave their houses, the
+    // defender's structures keep the hit points the battle left them, the skulls change hands, and a defender who lost
+    // gets the shortest shield of the Protection sheet.
     void EndBattle(DEObjectData battle)
     {
         int battleId = battle.GetInt("battleId");
@@ -264,6 +265,14 @@ public partial class GameServer
             DEGameState defender = DEGameState.FromData(defenderTownData);
             defender.ProcessAddAndRemoveLists();
             defender.ExtractLoot(summary);
+            defender.ExtractKilledUnits(summary.killedDefendingHousedUnits);
+            for (int i = 0; i < defender.ObjectCount(); i++)
+            {
+                DEObject_Structure structure = defender.GetObjectByIndex(i) as DEObject_Structure;
+                DEObject_Structure fought = structure != null ? result.RetrieveObject(structure.id) as DEObject_Structure : null;
+                if (fought != null)
+                    structure.SetHitpoints(fought.hitPoints); // fired traps stay fired; the home screen restores the rest
+            }
             defender.totalPoints = Math.Max(0, defender.totalPoints + summary.defendersPointChange);
             if (summary.attackerWon && !summary.isShowdownRaid)
                 defender.AddShieldTime(TimeSpan.FromDays(DEProtectionTypes.Get(0).days));

@@ -143,6 +143,27 @@ public class RaidTests
     }
 
     [Fact]
+    public void A_trap_fired_in_a_raid_is_stored_fired_in_the_defenders_town()
+    {
+        DEServerConnection connection = Connect();
+        int trapId = -1;
+        int defenderId = NewPlayer(connection, town =>
+        {
+            trapId = GameServer.AddStructure(town, "trap_jaws", new Vector2(14.5f, 25.5f)).id;
+            town.Update();
+        });
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 5));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        Raid(connection, raid, new Vector2(10.5f, 25.5f));
+
+        DEGameState defender = server.StoredTown(defenderId);
+        defender.ProcessAddAndRemoveLists();
+        DEObject_Trap trap = defender.RetrieveObject(trapId) as DEObject_Trap;
+        Assert.True(trap.hitPoints <= 0);
+        Assert.True(trap.CalcCostToRearm() > 0);
+    }
+
+    [Fact]
     public void Revenge_raids_the_attacker_once_a_battle()
     {
         DEServerConnection connection = Connect();

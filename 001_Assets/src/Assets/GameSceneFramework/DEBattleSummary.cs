@@ -37,7 +37,7 @@ public class DEBattleSummary
 	public byte[] objectDeathData;
 
 	public HousedUnits killedAttackingHousedUnits = new HousedUnits();
-	private HousedUnits killedDefendingHousedUnits = new HousedUnits();
+	public HousedUnits killedDefendingHousedUnits = new HousedUnits();
 	private List<float> killedUnitPositions = new List<float>(); // x,y pairs
 	private Dictionary<int, float> structureHitpoints = new Dictionary<int, float>();
 
