@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Priralin;
 using UnityEngine;
@@ -325,5 +326,63 @@ public class ChatAndMafiaTests
             .Find(m => m.chatMessageType == DEChatMessage.ChatMessageType.Challenge);
         Assert.True(summary.percentageDestroyed > 0);
         Assert.Equal(summary.percentageDestroyed, DEObjectDataSerializable<DEChallengeInfo>.FromData(ended.messageData).totalDestruction);
+    }
+
+    // Bob's chat window as his game joins it: his public chat client fetches what the server keeps, UI_ChatPanel lists
+    // it in the chat's message area (newest first), and a tap on Alice's message where the list shows it opens the
+    // player menu on her in the game's UI.
+    [Fact]
+    public void A_tap_on_a_message_shown_in_the_chat_list_opens_the_player_menu()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice");
+        Player bob = NewPlayer("Bob");
+        for (int i = 1; i <= 8; i++)
+        {
+            string text = "Alice says " + i;
+            Send(alice, "post_public_message", r => r.SetData("message", Message(text)));
+        }
+        Send(bob, "retrieve_for_editing");
+        Game.SetLastKnownHomeTown(StoredTown(bob));
+        BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(Game).GetField("_serverConnection", statics).SetValue(null, connection);
+        foreach (string config in new[] { "UI/UIDefs", "UI/MainUI", "UI/HUDUI" }) // as Game.Start registers them
+            UISystem.RegisterConfig(config);
+        UI root = new UI();
+        typeof(Game).GetField("_safeArea", statics).SetValue(null, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
+        try
+        {
+            DEChatClient client = new DEChatClient(DEChatClient.DEChatClientType.Public);
+            UI_ChatPanel chat = new UI_ChatPanel(client);
+            Game.uiSafeArea.Add(UISystem.CreateControl<UIControl_Container>("chat_window")).FindControl<UIControl_Container>("active_chat_pane", true).Add(chat.panel);
+            DateTime giveUp = DateTime.Now.AddSeconds(60);
+            while ((client.lastMessage == null || client.lastMessage.messageText != "Alice says 8") && DateTime.Now < giveUp)
+            {
+                client.Update();
+                connection.Update();
+                Thread.Sleep(5);
+            }
+            chat.Update();
+            ScrollPaneTests.Frames(root, 2);
+
+            UIControl_ScrollPane list = chat.panel.FindControl<UIControl_ScrollPane>("chat_messages", true);
+            UIControl_Container newest = (UIControl_Container)chat.panel.FindControl<UIControl_Grid>(true).GetChildByIndex(0);
+            Assert.Equal("Alice says 8", newest.FindControl<UIControl_Label>("message", true).text);
+            Rect window = list.ComputeScreenRect(), shown = newest.ComputeScreenRect();
+            float top = Mathf.Max(shown.y, window.y);
+            shown = new Rect(shown.x, top, shown.width, Mathf.Min(shown.yMax, window.yMax) - top);
+            Assert.True(shown.height > 0, "message at " + newest.ComputeScreenRect() + ", list at " + window);
+            ScrollPaneTests.Tap(root, shown.center);
+            UIControl_Container menu = Game.uiSafeArea.FindControl<UIControl_Container>("popUpMenu", true);
+            Assert.NotNull(menu);
+            Assert.Contains(menu.FindControls<UIControl_Label>(), l => l.text == UIText.Get("block_verb"));
+        }
+        finally
+        {
+            PopUpMenuBuilder.CloseAllPopUpMenus();
+            typeof(Game).GetField("_safeArea", statics).SetValue(null, null);
+            typeof(Game).GetField("_serverConnection", statics).SetValue(null, null);
+            Game.SetLastKnownHomeTown(null);
+        }
     }
 }

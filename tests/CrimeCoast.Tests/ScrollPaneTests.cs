@@ -18,7 +18,7 @@ public class ScrollPaneTests
         Assert.True(UISystem.RegisterConfig("UI/MainUI"));
     }
 
-    static void Frames(UI root, int n)
+    internal static void Frames(UI root, int n)
     {
         for (int i = 0; i < n; i++)
         {
@@ -44,7 +44,7 @@ public class ScrollPaneTests
     }
 
     // a click; first waits out the buttons' guard against a second click within 0.25 s (real time)
-    static void Tap(UI root, Vector2 p)
+    internal static void Tap(UI root, Vector2 p)
     {
         System.Threading.Thread.Sleep(300);
         Input.SetMousePosition(p.x, Screen.height - p.y);
