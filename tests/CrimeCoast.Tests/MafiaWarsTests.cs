@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Priralin;
 using UnityEngine;
 using Xunit;
 
 // Mafia Wars through the client's connection and the server stand-in: two mafias of two players enter the next war
-// (a mafia below the minimum number of players is refused), the war starts, and a match raided changes the scores.
+// (a mafia below the minimum number of players is refused), the war starts (the popup's "You" page shows the player's
+// matches and the next raid's button), and a match raided changes the scores.
 [Collection("GameServer")]
 public class MafiaWarsTests
 {
@@ -115,6 +117,38 @@ public class MafiaWarsTests
         DEMafiaWarMatch second = DEMafiaWarMatch.FromData(raids.GetData("match_" + self.outgoingMatches[1]));
         Assert.Contains(first.targetId, new[] { betaLeader, betaMember });
         Assert.True(first.IsUnlocked(war) && !second.IsUnlocked(war));
+
+        // The popup's "You" page (the game's session, its UI and home town as Game holds them): the player's row with
+        // both matches, and the button to the next raid.
+        Assert.True(UISystem.RegisterConfig("UI/UIDefs") && UISystem.RegisterConfig("UI/MainUI") && UISystem.RegisterConfig("UI/MafiaWarsUI"));
+        FieldInfo session = typeof(Game).GetField("_serverConnection", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldInfo safeArea = typeof(Game).GetField("_safeArea", BindingFlags.NonPublic | BindingFlags.Static);
+        session.SetValue(null, connection);
+        safeArea.SetValue(null, UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall"));
+        Game.SetLastKnownHomeTown(server.StoredTown(alphaLeader));
+        try
+        {
+            PopupWindow_MafiaWars.Display();
+            for (int i = 0; i < 2; i++)
+            {
+                while (PopupWindow_MafiaWars.isRequestInProgress && errors.Count == 0)
+                {
+                    connection.Update();
+                    Thread.Sleep(5);
+                }
+                Assert.True(i > 0 || PopupWindow_MafiaWars.PushCommand_ShowYourRaids(-1));
+            }
+            UIControl_Container row = Game.uiSafeArea.FindControl<UIControl_Container>("mafiaWars_MafiaPlayer_RaidStatus", true);
+            Assert.NotNull(row.FindControl<UIControl_Container>("match_container_" + first.matchId, true));
+            Assert.NotNull(row.FindControl<UIControl_Container>("match_container_" + second.matchId, true));
+            Assert.NotNull(Game.uiSafeArea.FindControl<UIControl_Container>("mafiaWarsButtonLarge", true));
+        }
+        finally
+        {
+            Game.SetLastKnownHomeTown(null);
+            safeArea.SetValue(null, null);
+            session.SetValue(null, null);
+        }
         Assert.True(Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", second.matchId); }).GetBool("noValidTarget"));
 
         DEObjectData raid = Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", first.matchId); });
