@@ -2,7 +2,8 @@
 // starts: the data folder's copy if it has one, else the one shipped beside the program (the game's own defaults).
 // A line is "setting value" (a DEGameSettings field; a setting left out keeps the game's default) or
 // "abtest name value..." (an A/B test's variants 0, 1, ... as whole numbers; a player gets variant worldId modulo
-// their count); '#' starts a comment.
+// their count); "gameVersion N" (the newest client version) and "url_... address" (the store pages of the update popup)
+// are what server_status sends besides maintenanceMode and minimumSupportedClientVersion; '#' starts a comment.
 using System;
 using System.Globalization;
 using System.IO;
@@ -11,6 +12,8 @@ using System.Reflection;
 public partial class GameServer
 {
     DEObjectData abTests = new DEObjectData();
+    DEObjectData storeUrls = new DEObjectData();
+    int newestGameVersion;
 
     DEGameSettings LoadSettings()
     {
@@ -32,6 +35,16 @@ public partial class GameServer
                 if (words[0] == "abtest")
                 {
                     AddAbTest(value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+                    continue;
+                }
+                if (words[0] == "gameVersion")
+                {
+                    newestGameVersion = int.Parse(value, CultureInfo.InvariantCulture);
+                    continue;
+                }
+                if (words[0].StartsWith("url_"))
+                {
+                    storeUrls.SetString(words[0], value);
                     continue;
                 }
                 FieldInfo field = typeof(DEGameSettings).GetField(words[0]);

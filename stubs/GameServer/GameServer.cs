@@ -245,9 +245,11 @@ public partial class GameServer
 
     DEObjectData ServerStatus(DEObjectData request)
     {
-        DEObjectData response = new DEObjectData();
-        response.SetBool("maintenance", false);
-        response.SetInt("gameVersion", clientGameVersion);
+        DEObjectData response = storeUrls.GetCopy();
+        response.SetBool("maintenance", settings.maintenanceMode);
+        int newest = Math.Max(newestGameVersion, settings.minimumSupportedClientVersion);
+        response.SetInt("gameVersion", newest > 0 ? newest : clientGameVersion);
+        response.SetInt("minimumSupportedClientVersion", settings.minimumSupportedClientVersion);
         response.SetString("spreadsheet_android", "http://127.0.0.1:" + port + bundlePath);
         response.SetString("spreadsheet_crc_android", Crc32(spreadsheetBundle).ToString(CultureInfo.InvariantCulture));
         return response;

@@ -9,16 +9,25 @@ using UnityEngine;
 using Xunit;
 
 // Starts the game-server stand-in (stubs/GameServer) on the address the client's Config names, with its towns in a
-// fresh folder, and stops it after the tests.
+// fresh folder, and stops it after the tests; or, given a port and settings lines, another one on that port whose data
+// folder has them as its GameSettings.txt.
 public class GameServerFixture : IDisposable
 {
     readonly Process server;
     public readonly string dataFolder = Path.Combine(Path.GetTempPath(), "CrimeCoastServerTests_" + Guid.NewGuid().ToString("N"));
 
-    public GameServerFixture()
+    public GameServerFixture() : this(0) { }
+
+    internal GameServerFixture(int port, params string[] settings)
     {
         ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+        if (port > 0)
+        {
+            info.ArgumentList.Add(port.ToString());
+            Directory.CreateDirectory(dataFolder);
+            File.WriteAllLines(Path.Combine(dataFolder, "GameSettings.txt"), settings);
+        }
         info.Environment["CRIMECOAST_SERVER_DATA"] = dataFolder;
         info.UseShellExecute = false;
         info.RedirectStandardOutput = true;
@@ -162,6 +171,27 @@ public class ServerTests
         ServerTime.Update(); // as every frame of the game does
         Assert.True(Math.Abs((ServerTime.now - DateTime.UtcNow).TotalMinutes) < 1);
         Assert.NotNull(DE.settings);
+    }
+
+    // The boot's server_status from the settings the server read from its data folder: maintenance on.
+    [Fact]
+    public void Server_status_answers_maintenance_from_the_data_folders_settings_file()
+    {
+        Dictionary<string, string> config = Game.configFileContents.dictionary;
+        string configured = config["local_server_url"];
+        int port = new Uri(configured).Port + 1;
+        using (new GameServerFixture(port, "maintenanceMode true"))
+        {
+            config["local_server_url"] = "http://127.0.0.1:" + port;
+            try
+            {
+                Assert.True(Send(Connect(), Request("server_status")).GetBool("maintenance"));
+            }
+            finally
+            {
+                config["local_server_url"] = configured;
+            }
+        }
     }
 
     [Fact]
