@@ -256,7 +256,10 @@ public partial class GameServer
             attacker.DepositLoot(summary);
             attacker.ExtractKilledUnits(summary.killedAttackingHousedUnits);
             if (!summary.isShowdownRaid)
+            {
                 attacker.totalPoints = Math.Max(0, attacker.totalPoints + summary.attackersPointChange);
+                attacker.totalTrophies = Math.Max(0, attacker.totalTrophies + summary.attackersPointChange);
+            }
             SaveTown(attacker.worldId, attackerKey, attacker.ToData());
         }
         if (defenderTownData != null)
@@ -265,6 +268,7 @@ public partial class GameServer
             defender.ProcessAddAndRemoveLists();
             defender.ExtractLoot(summary);
             defender.totalPoints = Math.Max(0, defender.totalPoints + summary.defendersPointChange);
+            defender.totalTrophies = Math.Max(0, defender.totalTrophies + summary.defendersPointChange);
             if (summary.attackerWon && !summary.isShowdownRaid)
                 defender.AddShieldTime(TimeSpan.FromDays(DEProtectionTypes.Get(0).days));
             SaveTown(defender.worldId, defenderKey, defender.ToData());

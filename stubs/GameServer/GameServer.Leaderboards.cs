@@ -30,11 +30,11 @@ public partial class GameServer
         actions.Add("enter_link_code", EnterLinkCode);
     }
 
-    // The players ranked by points (then trophies), each with its place.
+    // The players ranked by trophies, the skulls their rows show (then points), each with its place.
     List<PlayerSummary> RankedPlayers(IEnumerable<DEObjectData> towns)
     {
         List<PlayerSummary> ranked = towns.Select(PlayerSummaryOf)
-            .OrderByDescending(p => p.totalPoints).ThenByDescending(p => p.totalTrophies).ThenBy(p => p.id).ToList();
+            .OrderByDescending(p => p.totalTrophies).ThenByDescending(p => p.totalPoints).ThenBy(p => p.id).ToList();
         for (int i = 0; i < ranked.Count; i++)
             ranked[i].leaderboardPosition = i;
         return ranked;

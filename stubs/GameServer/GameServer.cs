@@ -426,6 +426,7 @@ public partial class GameServer
     {
         DEGameState town = DEDefaultGameState.Create();
         town.worldId = worldId;
+        town.totalTrophies = town.totalPoints; // the skulls the client shows start as the game's points do
         DEObject_Storage mansion = AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25)) as DEObject_Storage;
         AddStructure(town, "house", new UnityEngine.Vector2(25.5f, 19.5f));
         AddStructure(town, "hutch", new UnityEngine.Vector2(20.5f, 19.5f));

@@ -61,12 +61,12 @@ public class LeaderboardTests
     }
 
     [Fact]
-    public void The_global_leaderboard_ranks_the_players_by_points_and_a_search_finds_a_name()
+    public void The_global_leaderboard_ranks_the_players_by_skulls_and_a_search_finds_a_name()
     {
         string bruno = Unique("Bruno"), carla = Unique("Carla");
-        int alice = NewPlayer(t => { t.playerName = Unique("Alice"); t.totalPoints = 900; });
-        int brunoId = NewPlayer(t => { t.playerName = bruno; t.totalPoints = 1500; });
-        int carlaId = NewPlayer(t => { t.playerName = carla; t.totalPoints = 1200; t.countryCode = "ZZ"; });
+        int alice = NewPlayer(t => { t.playerName = Unique("Alice"); t.totalTrophies = 900; });
+        int brunoId = NewPlayer(t => { t.playerName = bruno; t.totalTrophies = 1500; });
+        int carlaId = NewPlayer(t => { t.playerName = carla; t.totalTrophies = 1200; t.countryCode = "ZZ"; });
         PlayAs(alice);
 
         List<PlayerSummary> global = DataItemList<PlayerSummary>.FromData(Send("top_players_1")).list;

@@ -94,6 +94,8 @@ public class RaidTests
         Assert.Equal(defenderCash - played.currencyATaken, Cash(defender));
         Assert.Equal(100 + played.attackersPointChange, attacker.totalPoints);
         Assert.Equal(100 - played.attackersPointChange, defender.totalPoints);
+        Assert.Equal(100 + played.attackersPointChange, attacker.totalTrophies); // the skulls the client shows
+        Assert.Equal(100 - played.attackersPointChange, defender.totalTrophies);
         Assert.Equal(played.attackerWon, defender.shieldTimeLeft > TimeSpan.Zero);
 
         // The defender is not raided again while shielded; the attacker itself is never a target.
