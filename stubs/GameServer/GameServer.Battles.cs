@@ -257,7 +257,10 @@ public partial class GameServer
             attacker.DepositLoot(summary);
             attacker.ExtractKilledUnits(summary.killedAttackingHousedUnits);
             if (!summary.isShowdownRaid)
+            {
                 attacker.totalPoints = Math.Max(0, attacker.totalPoints + summary.attackersPointChange);
+                attacker.totalTrophies = Math.Max(0, attacker.totalTrophies + summary.attackersPointChange);
+            }
             SaveTown(attacker.worldId, attackerKey, attacker.ToData());
         }
         if (defenderTownData != null)
@@ -274,6 +277,7 @@ public partial class GameServer
                     structure.SetHitpoints(fought.hitPoints); // fired traps stay fired; the home screen restores the rest
             }
             defender.totalPoints = Math.Max(0, defender.totalPoints + summary.defendersPointChange);
+            defender.totalTrophies = Math.Max(0, defender.totalTrophies + summary.defendersPointChange);
             if (summary.attackerWon && !summary.isShowdownRaid)
                 defender.AddShieldTime(TimeSpan.FromDays(DEProtectionTypes.Get(0).days));
             SaveTown(defender.worldId, defenderKey, defender.ToData());

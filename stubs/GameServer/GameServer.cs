@@ -245,9 +245,11 @@ public partial class GameServer
 
     DEObjectData ServerStatus(DEObjectData request)
     {
-        DEObjectData response = new DEObjectData();
-        response.SetBool("maintenance", false);
-        response.SetInt("gameVersion", clientGameVersion);
+        DEObjectData response = storeUrls.GetCopy();
+        response.SetBool("maintenance", settings.maintenanceMode);
+        int newest = Math.Max(newestGameVersion, settings.minimumSupportedClientVersion);
+        response.SetInt("gameVersion", newest > 0 ? newest : clientGameVersion);
+        response.SetInt("minimumSupportedClientVersion", settings.minimumSupportedClientVersion);
         response.SetString("spreadsheet_android", "http://127.0.0.1:" + port + bundlePath);
         response.SetString("spreadsheet_crc_android", Crc32(spreadsheetBundle).ToString(CultureInfo.InvariantCulture));
         return response;
@@ -424,6 +426,7 @@ public partial class GameServer
     {
         DEGameState town = DEDefaultGameState.Create();
         town.worldId = worldId;
+        town.totalTrophies = town.totalPoints; // the skulls the client shows start as the game's points do
         DEObject_Storage mansion = AddStructure(town, "mansion", new UnityEngine.Vector2(25, 25)) as DEObject_Storage;
         AddStructure(town, "house", new UnityEngine.Vector2(25.5f, 19.5f));
         AddStructure(town, "hutch", new UnityEngine.Vector2(20.5f, 19.5f));
