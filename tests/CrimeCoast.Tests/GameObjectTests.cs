@@ -74,6 +74,42 @@ public class GameObjectTests
         Assert.False(obj.isSavedWithGameState);
     }
 
+    // A road built beside a building that no road reached joins the network at once, as a finished road: the
+    // building works in the same session (the garage, the newest storage, is the first object of the town).
+    [Fact]
+    public void BuiltRoadConnectsTheBuildingItReachesWithoutARestart()
+    {
+        RenderObjectManager.enabled = false;
+        AudioManager.enabled = false;
+        try
+        {
+            var town = Town();
+            var mansion = (DEObject_Storage)GameServer.AddStructure(town, "mansion", new Vector2(25, 25));
+            mansion.Deposit(DECurrencyType.Cash, 100);
+            GameServer.AddStructure(town, "connection", new Vector2(28.5f, 25.5f));
+            var garage = GameServer.AddStructure(town, "garage", new Vector2(32.5f, 25.5f));
+            for (int i = 0; i < 10; i++)
+                town.Update();
+            Assert.False(garage.IsConnectedToNetwork());
+
+            var create = new DEObjectData();
+            create.SetString("id", "create");
+            create.SetString("objectTypeId", "connection");
+            create.SetVector2("pos", new Vector2(29.5f, 25.5f));
+            Assert.True(town.ProcessMessage(create));
+            for (int i = 0; i < 10; i++)
+                town.Update();
+
+            Assert.True(garage.IsConnectedToNetwork());
+            Assert.Equal(1, town.GetObjectsAtPosition<DEObject_Road>(new Vector2(29.5f, 25.5f), 0.5f)[0].level);
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            AudioManager.enabled = true;
+        }
+    }
+
     static DEObjectData UseItem(DEItem item)
     {
         var message = new DEObjectData();

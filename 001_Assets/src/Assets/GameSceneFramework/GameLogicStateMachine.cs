@@ -2582,7 +2582,7 @@ public class DEGameState
 		for (int i = 0; i < ObjectCount (); i++) {
 			DEObject_Structure structure = GetObjectByIndex (i) as DEObject_Structure;
 			if (structure != null && !structure.isNavigable)
-				structure.InvalidateRoadConnectionCache (index++);
+				structure.InvalidateRoadConnectionCache (++index);
 		}
 	}
 

@@ -254,7 +254,8 @@ public class DEObject_Road : DEObject_Structure
 	{
 		CreateRenderObject();
 
-		_upgrading = false;		// no upgrade animation
+		if (upgrading)
+			FinishUpgrade();		// no upgrade animation
 
 		if (_markedAsRemoved)
 			return;
