@@ -994,6 +994,7 @@ public static class Input_StructureMovement
       
       s.CreateRenderObject();
       s.SetPosition(pos);
+      s.AlignToGrid();
       SelectStructure(s, true);
       return s;
     }
