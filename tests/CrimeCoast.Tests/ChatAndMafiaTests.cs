@@ -326,4 +326,27 @@ public class ChatAndMafiaTests
         Assert.True(summary.percentageDestroyed > 0);
         Assert.Equal(summary.percentageDestroyed, DEObjectDataSerializable<DEChallengeInfo>.FromData(ended.messageData).totalDestruction);
     }
+
+    [Fact]
+    public void A_raid_on_a_town_whose_club_holds_crew_ends_with_the_loot_and_skulls_moved()
+    {
+        // The crew come out of the club and fight; the battle's end plays it through and stores its result.
+        Connect();
+        Player alice = NewPlayer("Alice", town =>
+        {
+            town.ProcessAddAndRemoveLists();
+            for (int i = 0; i < 4; i++)
+                town.RetrieveFirst<DEObject_Club>().HouseUnit(DEObjectFactory.Create<DEObject_Unit>("derHammer"));
+        });
+        Player bob = NewPlayer("Bob", town => { town.EmptyCurrencyStorages(DECurrencyType.Cash); HouseThieves(town, 20); });
+        DEObjectData raid = Send(bob, "new_bigheist_raid", r => { r.SetInt("attackerId", bob.worldId); r.SetInt("targetId", alice.worldId); r.SetInt("battleId", -1); });
+
+        DEObjectData sent;
+        DEBattleSummary played = RaidPlay.Play(raid, new Vector2(16.5f, 23.5f), out sent);
+        Send(bob, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", sent); });
+
+        Assert.True(played.currencyATaken > 0);
+        Assert.Equal(played.currencyATaken, Cash(StoredTown(bob)));
+        Assert.Equal(100 - played.attackersPointChange, StoredTown(alice).totalPoints);
+    }
 }

@@ -66,6 +66,7 @@ static class TestTown
         structure.id = town.NextFixedObjectId();
         town.AddObject(structure);
         structure.SetPosition(position);
+        structure.SetHitpoints(structure.CalcMaxHitPoints());
         return structure;
     }
 }

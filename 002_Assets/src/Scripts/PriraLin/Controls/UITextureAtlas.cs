@@ -9,7 +9,8 @@ namespace Priralin
 	/// <summary>
 	/// A sprite sheet. JSON form: {"texturePath":"Assets/Resources/Atlases/XTexture.png","sprites":[{"id":"a","minx":0,"miny":0,"maxx":1,"maxy":1,"originalWidth":64,...}]}
 	/// where each sprite's keys are UISprite members. The art here is blank placeholders, so a sprite gives only its id
-	/// and what differs from the blank 64x64 sprite (BlankSprite), e.g. {"id":"a","relativeCentre":true}.
+	/// and what differs from the blank 64x64 sprite (BlankSprite), e.g. {"id":"a","relativeCentre":true}; a sprite's
+	/// points (geometryData) as {"points":[{"id":"deployPoint","x":0,"y":2.5,"z":0}]}.
 	/// </summary>
 	public class UITextureAtlas
 	{
@@ -175,6 +176,10 @@ namespace Priralin
 			else if (memberType == typeof(bool))
 			{
 				v = value.GetBoolean();
+			}
+			else if (memberType == typeof(UISpriteGeometryData))
+			{
+				v = JsonSerializer.Deserialize<UISpriteGeometryData>(value.GetRawText(), new JsonSerializerOptions { IncludeFields = true });
 			}
 			else if (memberType == typeof(string[]))
 			{
