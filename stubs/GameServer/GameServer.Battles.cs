@@ -52,6 +52,7 @@ public partial class GameServer
             return null;
         EndAbandonedBattles(request.GetInt("worldId")); // one battle at a time
         DEGameState attacker = DEGameState.FromData(LoadTown(request));
+        attacker.Update(); // as the client's home town runs: crew trained since its last command join their houses
         bool showdownRaid = request.GetString("action") == "new_multiplayer_raid";
 
         string targetKey;
