@@ -336,7 +336,7 @@ public class ChatAndMafiaTests
         {
             town.ProcessAddAndRemoveLists();
             for (int i = 0; i < 4; i++)
-                town.RetrieveFirst<DEObject_Club>().HouseUnit(DEObjectFactory.Create<DEObject_Unit>("derHammer"));
+                town.RetrieveFirst<DEObject_Club>().HouseUnit(new DEObjectDescriptor { objectTypeId = "derHammer", level = 1 }.InstantiateAsUnit());
         });
         Player bob = NewPlayer("Bob", town => { town.EmptyCurrencyStorages(DECurrencyType.Cash); HouseThieves(town, 20); });
         DEObjectData raid = Send(bob, "new_bigheist_raid", r => { r.SetInt("attackerId", bob.worldId); r.SetInt("targetId", alice.worldId); r.SetInt("battleId", -1); });
