@@ -75,6 +75,7 @@ static class TestTown
         structure.id = town.NextFixedObjectId();
         town.AddObject(structure);
         structure.SetPosition(position);
+        structure.SetHitpoints(structure.CalcMaxHitPoints());
         return structure;
     }
 }
