@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using Priralin;
 using UnityEngine;
@@ -344,12 +343,10 @@ public class ChatAndMafiaTests
         }
         Send(bob, "retrieve_for_editing");
         Game.SetLastKnownHomeTown(StoredTown(bob));
-        BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
-        typeof(Game).GetField("_serverConnection", statics).SetValue(null, connection);
         foreach (string config in new[] { "UI/UIDefs", "UI/MainUI", "UI/HUDUI" }) // as Game.Start registers them
             UISystem.RegisterConfig(config);
         UI root = new UI();
-        typeof(Game).GetField("_safeArea", statics).SetValue(null, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
+        GameBoot.SetSession(connection, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
         try
         {
             DEChatClient client = new DEChatClient(DEChatClient.DEChatClientType.Public);
@@ -380,8 +377,7 @@ public class ChatAndMafiaTests
         finally
         {
             PopUpMenuBuilder.CloseAllPopUpMenus();
-            typeof(Game).GetField("_safeArea", statics).SetValue(null, null);
-            typeof(Game).GetField("_serverConnection", statics).SetValue(null, null);
+            GameBoot.SetSession(null, null);
             Game.SetLastKnownHomeTown(null);
         }
     }

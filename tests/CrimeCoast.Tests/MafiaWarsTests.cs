@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using Priralin;
 using UnityEngine;
@@ -121,10 +120,7 @@ public class MafiaWarsTests
         // The popup's "You" page (the game's session, its UI and home town as Game holds them): the player's row with
         // both matches, and the button to the next raid.
         Assert.True(UISystem.RegisterConfig("UI/UIDefs") && UISystem.RegisterConfig("UI/MainUI") && UISystem.RegisterConfig("UI/MafiaWarsUI"));
-        FieldInfo session = typeof(Game).GetField("_serverConnection", BindingFlags.NonPublic | BindingFlags.Static);
-        FieldInfo safeArea = typeof(Game).GetField("_safeArea", BindingFlags.NonPublic | BindingFlags.Static);
-        session.SetValue(null, connection);
-        safeArea.SetValue(null, UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall"));
+        GameBoot.SetSession(connection, UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall"));
         Game.SetLastKnownHomeTown(server.StoredTown(alphaLeader));
         try
         {
@@ -146,8 +142,7 @@ public class MafiaWarsTests
         finally
         {
             Game.SetLastKnownHomeTown(null);
-            safeArea.SetValue(null, null);
-            session.SetValue(null, null);
+            GameBoot.SetSession(null, null);
         }
         Assert.True(Send(connection, alphaLeader, "battle_mafia_wars_match", r => { r.SetInt("warId", war.id); r.SetInt("matchId", second.matchId); }).GetBool("noValidTarget"));
 
