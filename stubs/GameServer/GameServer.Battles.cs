@@ -12,8 +12,10 @@ using Priralin;
 
 public partial class GameServer
 {
-    // A battle not ended this long after it began (countdown and battle) is over: its attacker left.
-    static readonly TimeSpan battleTimeout = TimeSpan.FromSeconds(DEBattleSimulator.maxSimulationCycles / 60 + 60);
+    // A battle from whose attacker nothing has come for this long is over: its attacker left. The client sends nothing
+    // during the countdown and then its commands every 4 s of battle, however slowly it runs (a battle's frames are the
+    // client's, not wall-clock time).
+    static readonly TimeSpan battleTimeout = TimeSpan.FromSeconds(DEBattleSimulator.maxPreWaitCycles / 60 + 60);
     const int battleLogLength = 30;
     const int skullsAtStake = 20;
     const int maxSkullsAtStake = 40;
@@ -293,12 +295,12 @@ public partial class GameServer
     }
 
     // Ends the battles whose attacker left without sending their end (those of newAttackerId, who starts another now,
-    // and any gone on too long): played through with the commands they sent.
+    // and any whose client has gone silent): played through with the commands they sent.
     void EndAbandonedBattles(int newAttackerId = -1)
     {
         foreach (DEObjectData entry in BattleIndexEntries())
         {
-            if (entry.GetBool("ended") || (entry.GetInt("attackerId") != newAttackerId && ServerTime.now - entry.GetDate("startTime") < battleTimeout))
+            if (entry.GetBool("ended") || (entry.GetInt("attackerId") != newAttackerId && ServerTime.now - entry.GetDate("lastMessageTime") < battleTimeout))
                 continue;
             DEObjectData battle = LoadBattle(entry.GetInt("battleId"));
             if (battle.GetData("battleData").GetInt("liveBattleFrame") > 0)
@@ -434,7 +436,7 @@ public partial class GameServer
         return battle != null && battle.GetInt("battleId") == battleId ? battle : null;
     }
 
-    // Keeps the battle and its line in the index.
+    // Keeps the battle and its line in the index, with when its attacker's client was last heard from.
     void SaveBattle(DEObjectData battle)
     {
         int battleId = battle.GetInt("battleId");
@@ -445,6 +447,7 @@ public partial class GameServer
         entry.SetInt("attackerId", battle.GetInt("attackerId"));
         entry.SetInt("targetId", battle.GetInt("targetId"));
         entry.SetDate("startTime", battle.GetDate("startTime"));
+        entry.SetDate("lastMessageTime", ServerTime.now);
         entry.SetBool("started", battle.GetData("battleData").GetInt("liveBattleFrame") > 0);
         entry.SetBool("ended", battle.GetBool("ended"));
         entry.SetBool("hasSummary", battle.ContainsKey("summary"));

@@ -166,6 +166,42 @@ public class RaidTests
     }
 
     [Fact]
+    public void A_raid_its_slow_client_ends_after_five_minutes_is_stored_as_the_loss_it_showed()
+    {
+        // The client's frames ran slower than the wall clock: the battle began five minutes ago, its deployment came in
+        // an earlier batch, another player's request comes before its last batch (End, End now: the crew all die).
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => town.playerName = "Defender");
+        string defenderKey = PlayerPrefs.GetString("playerKey");
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 8));
+        string attackerKey = PlayerPrefs.GetString("playerKey");
+        int defenderCash = Cash(server.StoredTown(defenderId));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        string battlePath = Path.Combine(server.dataFolder, "battle_" + raid.GetInt("battleId") + ".txt");
+        DEObjectData kept = DEObjectData.FromString(File.ReadAllText(battlePath));
+        kept.SetDate("startTime", kept.GetDate("startTime").AddMinutes(-5));
+        File.WriteAllText(battlePath, kept.ToString());
+
+        DEObjectData sent, deployed = new DEObjectData(), live = new DEObjectData();
+        DEBattleSummary played = RaidPlay.Play(raid, new Vector2(10.5f, 25.5f), out sent, 60);
+        for (int i = 0; i < 8; i++)
+            deployed.SetData(i.ToString(), sent.GetData(i.ToString()));
+        live.SetInt("liveBattleFrame", 30);
+        deployed.SetData("8", live);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", deployed); });
+        PlayerPrefs.SetInt("HomeTownID", defenderId);
+        PlayerPrefs.SetString("playerKey", defenderKey);
+        Send(connection, "battle_log");
+        PlayerPrefs.SetInt("HomeTownID", attackerId);
+        PlayerPrefs.SetString("playerKey", attackerKey);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", sent); });
+
+        Assert.False(played.attackerWon);
+        Assert.Equal(defenderCash - played.currencyATaken, Cash(server.StoredTown(defenderId)));
+        Assert.Equal(100 - played.attackersPointChange, server.StoredTown(defenderId).totalPoints);
+    }
+
+    [Fact]
     public void Revenge_raids_the_attacker_once_a_battle()
     {
         DEServerConnection connection = Connect();
@@ -186,11 +222,11 @@ public class RaidTests
 }
 
 // A raid as GameScreen_Town_Battle_Attack plays it: every unit deployed at one spot on the edge, the battle run to its
-// end (no map drawn: hits place no effects); `sent` is what its message queue sends in battle_commands, the commands
-// and the summary.
+// end (no map drawn: hits place no effects), or ended by the attacker endAfter frames after the deployment (End, then
+// End now: the crew all die); `sent` is what its message queue sends in battle_commands, the commands and the summary.
 static class RaidPlay
 {
-    public static DEBattleSummary Play(DEObjectData raid, Vector2 deployAt, out DEObjectData sent)
+    public static DEBattleSummary Play(DEObjectData raid, Vector2 deployAt, out DEObjectData sent, int endAfter = -1)
     {
         List<DEObjectData> input = new List<DEObjectData>();
         DEObjectData messages = new DEObjectData();
@@ -214,8 +250,17 @@ static class RaidPlay
             input.Add(create);
         }
         RenderObjectManager.enabled = false;
-        while (!battle.HasEnded())
+        for (int frame = 0; !battle.HasEnded(); frame++)
         {
+            if (frame == endAfter)
+            {
+                foreach (string id in new[] { "retreat", "endBattleForcefully" })
+                {
+                    DEObjectData end = new DEObjectData();
+                    end.SetString("id", id);
+                    input.Add(end);
+                }
+            }
             battle.Update();
             input.Clear();
         }
