@@ -19,6 +19,7 @@
 // Screen pixels have their origin at the top left, y down, as dump prints them. The game's data folder (its
 // PlayerPrefs) is $UNITY_DATA_DIR, else ./data.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -211,7 +212,7 @@ public static class Player
                 // the map's draw calls are the town, listed below as objects
                 if (!c.visible || c == Map.mapRoot) return VisitResult.SkipBranch;
                 UIControl_Label label = c as UIControl_Label;
-                string text = label != null ? UIColorCoding.StripColorCodes(label.text) : ""; // as drawn: colour codes are not shown
+                string text = label != null ? UIColorCoding.Parse(label.text, new List<UIColorCode>()) : ""; // as drawn: colour codes are not shown
                 if (c.id == null && text.Length == 0) return VisitResult.Continue;
                 Rect r = c.ComputeScreenRect();
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "control {0} {1} {2:0} {3:0} {4:0} {5:0} \"{6}\"",

@@ -328,7 +328,7 @@ public class ChatAndMafiaTests
     }
 
     // Bob's chat window as his game joins it: his public chat client fetches what the server keeps, UI_ChatPanel lists
-    // it in the chat's message area (newest first), and a tap on Alice's message where the list shows it opens the
+    // it in the chat's message area (newest first) under the sender's name, and a tap on Alice's message where the list shows it opens the
     // player menu on her in the game's UI.
     [Fact]
     public void A_tap_on_a_message_shown_in_the_chat_list_opens_the_player_menu()
@@ -365,6 +365,7 @@ public class ChatAndMafiaTests
             UIControl_ScrollPane list = chat.panel.FindControl<UIControl_ScrollPane>("chat_messages", true);
             UIControl_Container newest = (UIControl_Container)chat.panel.FindControl<UIControl_Grid>(true).GetChildByIndex(0);
             Assert.Equal("Alice says 8", newest.FindControl<UIControl_Label>("message", true).text);
+            Assert.StartsWith("Alice", UIColorCoding.Parse(newest.FindControl<UIControl_Label>("userName", true).text, new List<UIColorCode>())); // the name as drawn
             Rect window = list.ComputeScreenRect(), shown = newest.ComputeScreenRect();
             float top = Mathf.Max(shown.y, window.y);
             shown = new Rect(shown.x, top, shown.width, Mathf.Min(shown.yMax, window.yMax) - top);

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Priralin
 {
 	/// <summary>
-	/// Inline colour codes in texts: #RRGGBBAA sets the colour, #PUSH saves it and #POP restores it.
+	/// Inline colour codes in texts: #RRGGBBAA sets the colour, #PUSH saves it and #POP restores it; #WFIRST (chat names) is left out.
 	/// </summary>
 	public static class UIColorCoding
 	{
@@ -179,6 +179,10 @@ namespace Priralin
 				{
 					codes.Add(new UIColorCode { position = sb.Length, type = UIColorCode.ColorCodeType.PopColor });
 					i += 3;
+				}
+				else if (string.CompareOrdinal(s, i, "#WFIRST", 0, 7) == 0)
+				{
+					i += 6; // a code, not text; it sets no colour (the codes after it do)
 				}
 				else
 				{
