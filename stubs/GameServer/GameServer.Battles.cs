@@ -157,6 +157,9 @@ public partial class GameServer
             battle = LoadBattle(battle.GetInt("battleId"));
             battle.SetBool("revengeTaken", true);
             SaveBattle(battle);
+            DEObjectData revenge = LoadBattle(response.GetInt("battleId"));
+            revenge.SetBool("isRevenge", true);
+            SaveBattle(revenge);
         }
         return response;
     }
@@ -258,6 +261,8 @@ public partial class GameServer
             DEGameState attacker = DEGameState.FromData(attackerTownData);
             attacker.ProcessAddAndRemoveLists();
             attacker.DepositLoot(summary);
+            if (summary.attackerWon)
+                CountWin(battle, attacker, true);
             attacker.ExtractKilledUnits(summary.killedAttackingHousedUnits);
             if (!summary.isShowdownRaid)
             {
@@ -271,6 +276,8 @@ public partial class GameServer
             DEGameState defender = DEGameState.FromData(defenderTownData);
             defender.ProcessAddAndRemoveLists();
             defender.ExtractLoot(summary);
+            if (!summary.attackerWon)
+                CountWin(battle, defender, false);
             defender.ExtractKilledUnits(summary.killedDefendingHousedUnits);
             for (int i = 0; i < defender.ObjectCount(); i++)
             {
@@ -292,6 +299,29 @@ public partial class GameServer
             + " cash and " + summary.currencyBTaken + " bad blue taken, " + summary.attackersPointChange + " skulls");
         MafiaWarsBattleEnded(battle);
         ChallengeBattleEnded(battle);
+    }
+
+    // A won battle in its winner's stats, by the kind of battle it is: a Mafia Wars match, a showdown raid or a raid
+    // (a revenge or not for its attacker).
+    static void CountWin(DEObjectData battle, DEGameState winner, bool asAttacker)
+    {
+        bool mafiaWars = battle.GetInt("mafiaWarsMatchId", 0) > 0, showdown = battle.GetBool("isShowdownRaid"), revenge = battle.GetBool("isRevenge");
+        if (mafiaWars && asAttacker)
+            winner.gameStats1.mafiaWarsAttacksWon++;
+        else if (mafiaWars)
+            winner.gameStats1.mafiaWarsDefensesWon++;
+        else if (showdown && !asAttacker)
+            winner.gameStats1.showdownDefensesWon++;
+        else if (showdown && revenge)
+            winner.gameStats1.showdownRevengesWon++;
+        else if (showdown)
+            winner.gameStats1.showdownRaidsWon++;
+        else if (!asAttacker)
+            winner.gameStats.defensesWon++;
+        else if (revenge)
+            winner.gameStats.revengesWon++;
+        else
+            winner.gameStats.attacksWon++;
     }
 
     // Ends the battles whose attacker left without sending their end (those of newAttackerId, who starts another now,

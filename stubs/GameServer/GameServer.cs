@@ -307,7 +307,7 @@ public partial class GameServer
         {
             DEObject_UnitStorage building = target.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
             return building != null && !building.isThereAPartyGoingOn && !building.upgrading ? building.costToThrowParty : null;
-        });
+        }, stats => stats.partiesThrownForOthers++);
     }
 
     // The visitor pays one structure's cloaking; that structure of the visited town is cloaked.
@@ -318,15 +318,15 @@ public partial class GameServer
             DEObject_Structure structure = target.RetrieveObject(request.GetInt("objectId")) as DEObject_Structure;
             return structure != null && structure.isCloakable && !structure.isCloaked && structure.hitPoints > 0f
                 ? DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost) : null;
-        });
+        }, stats => stats.structuresCloakedForOthers++);
     }
 
     // The visitor pays one structure's cloaking for each cloakable structure not yet cloaked; all get cloaked.
     DEObjectData CloakAllRemoteStructures(DEObjectData request)
     {
+        int cloakableCount = 0;
         return RemoteAction(request, target =>
         {
-            int cloakableCount = 0;
             for (int i = 0; i < target.ObjectCount(); i++)
             {
                 DEObject_Structure structure = target.GetObjectByIndex(i) as DEObject_Structure;
@@ -335,12 +335,13 @@ public partial class GameServer
             }
             DECurrencyAmount single = DECurrencyAmount.FromString(DE.settings.cloaking_SingleStructureCost);
             return cloakableCount > 0 ? DECurrencyAmount.Create(single.currencyType, single.amount * cloakableCount) : null;
-        });
+        }, stats => stats.structuresCloakedForOthers += cloakableCount);
     }
 
     // The visitor pays what the action costs in the town targetGameStateId (null: it can't be done there), then the
-    // request is processed by that town as the message it is (its id names the change); both towns are stored.
-    DEObjectData RemoteAction(DEObjectData request, Func<DEGameState, DECurrencyAmount> cost)
+    // request is processed by that town as the message it is (its id names the change) and counted in the visitor's
+    // stats; both towns are stored.
+    DEObjectData RemoteAction(DEObjectData request, Func<DEGameState, DECurrencyAmount> cost, Action<DEGameStats1> count)
     {
         DEObjectData visitorData = LoadTown(request);
         if (visitorData == null)
@@ -356,6 +357,7 @@ public partial class GameServer
         DEObjectData response = new DEObjectData();
         if (price != null && visitor.DeductCurrency(price, request.GetString("action"), "another_city") && target.ProcessMessage(request))
         {
+            count(visitor.gameStats1);
             SaveTown(visitor.worldId, request.GetString("playerKey"), visitor.ToData());
             SaveTown(target.worldId, targetKey, target.ToData());
             Console.WriteLine(request.GetString("action") + ": " + request.GetString("actorName") + " in world " + target.worldId);

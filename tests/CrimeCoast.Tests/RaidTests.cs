@@ -219,6 +219,32 @@ public class RaidTests
         Assert.True(DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).revengeTaken);
         Assert.True(Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", battleId); }).GetBool("noValidTarget"));
     }
+
+    [Fact]
+    public void Won_raids_revenges_and_defences_are_counted_in_both_players_stats()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => HouseThieves(town, 8));
+        string defenderKey = PlayerPrefs.GetString("playerKey");
+        int loserId = NewPlayer(connection, town => HouseThieves(town, 1)); // a raid its attacker ends at once: a defence won
+        DEObjectData lost = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", loserId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        DEObjectData sent;
+        Assert.False(RaidPlay.Play(lost, new Vector2(10.5f, 25.5f), out sent, 1).attackerWon);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", lost.GetInt("battleId").ToString()); r.SetData("data", sent); });
+
+        int attackerId = NewPlayer(connection, town => HouseThieves(town, 8));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        Assert.True(Raid(connection, raid, new Vector2(10.5f, 25.5f)).attackerWon);
+
+        PlayerPrefs.SetInt("HomeTownID", defenderId);
+        PlayerPrefs.SetString("playerKey", defenderKey);
+        DEObjectData revenge = Send(connection, "battle_revenge", r => { r.SetInt("attackerId", defenderId); r.SetInt("targetId", attackerId); r.SetInt("battleId", raid.GetInt("battleId")); });
+        Assert.True(Raid(connection, revenge, new Vector2(10.5f, 25.5f)).attackerWon);
+
+        DEGameStats attacker = server.StoredTown(attackerId).gameStats, defender = server.StoredTown(defenderId).gameStats;
+        Assert.Equal(new[] { 1, 0, 0 }, new[] { attacker.attacksWon, attacker.defensesWon, attacker.revengesWon });
+        Assert.Equal(new[] { 0, 1, 1 }, new[] { defender.attacksWon, defender.defensesWon, defender.revengesWon });
+    }
 }
 
 // A raid as GameScreen_Town_Battle_Attack plays it: every unit deployed at one spot on the edge, the battle run to its
