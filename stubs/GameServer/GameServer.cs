@@ -267,6 +267,8 @@ public partial class GameServer
 
     DEObjectData RetrieveForEditing(DEObjectData request)
     {
+        if (LoadTown(request) != null)
+            EndAbandonedBattles(request.GetInt("worldId")); // a battle the player left ends first: home comes after it
         GiveOfferAndRemovable(request);
         return LoadTown(request);
     }

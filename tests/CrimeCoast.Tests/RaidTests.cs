@@ -202,6 +202,27 @@ public class RaidTests
     }
 
     [Fact]
+    public void A_raid_its_attacker_left_ends_before_the_attackers_home_town_loads()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => town.playerName = "Defender");
+        int attackerId = NewPlayer(connection, town => { town.EmptyCurrencyStorages(DECurrencyType.Cash); HouseThieves(town, 8); });
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+        DEObjectData sent, deployed = new DEObjectData(), live = new DEObjectData();
+        DEBattleSummary played = RaidPlay.Play(raid, new Vector2(10.5f, 25.5f), out sent);
+        for (int i = 0; i < 8; i++)
+            deployed.SetData(i.ToString(), sent.GetData(i.ToString()));
+        live.SetInt("liveBattleFrame", 30);
+        deployed.SetData("8", live);
+        Send(connection, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", deployed); });
+
+        // The attacker quits the game and starts it again: the home town comes after the battle.
+        Assert.True(played.currencyATaken > 0);
+        Assert.Equal(played.currencyATaken, Cash(DEGameState.FromData(Send(connection, "retrieve_for_editing"))));
+        Assert.Equal(raid.GetInt("battleId"), DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).id);
+    }
+
+    [Fact]
     public void Revenge_raids_the_attacker_once_a_battle()
     {
         DEServerConnection connection = Connect();

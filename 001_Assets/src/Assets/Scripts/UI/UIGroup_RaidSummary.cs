@@ -35,7 +35,8 @@ public class UIGroup_RaidSummary : UIGroup
 	{
 		GameScreen_Town_Battle_Attack attackScreen = battleScreen as GameScreen_Town_Battle_Attack;
 		return battleScreen.battle.gameState.GetFinalBattleSummary(battleScreen.battle.gameState.attacker, battleScreen.battleId,
-			attackScreen != null ? attackScreen.minSkulls : 0, attackScreen != null ? attackScreen.maxSkulls : 0);
+			attackScreen != null ? attackScreen.minSkulls : battleScreen.battle.gameState.battleMinPoints,
+			attackScreen != null ? attackScreen.maxSkulls : battleScreen.battle.gameState.battleMaxPoints);
 	}
 
 	public override void Show()
