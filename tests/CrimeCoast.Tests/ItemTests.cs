@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Priralin;
+using UnityEngine;
 using Xunit;
 
 // Items against the server stand-in: a claimed key opens a safe (use_crew_cards) into an item kept in the town; the
 // special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
-// their reward when removed.
+// their reward when removed; a card of the scrolled forge list opens its own recipe.
 [Collection("GameServer")]
 public class ItemTests
 {
@@ -173,5 +175,51 @@ public class ItemTests
         Assert.Null(town.RetrieveObject(removable.id));
         Assert.Equal(cash - cost.amount, cashAfter);
         Assert.Equal(gold + removable.reward.amount, town.gold);
+    }
+
+    // The forge tab as the Mansion's Inventory button opens it on the home screen: the list of what the town's items
+    // make is dragged up, and a tap on the silver key's card (forged from two iron keys) opens the silver key's recipe.
+    [Fact]
+    public void A_tap_on_a_card_of_the_scrolled_forge_list_opens_its_own_recipe()
+    {
+        DEGameState town = Retrieve();
+        town.RetrieveFirst<DEObject_Mansion>().level = 4;
+        foreach (string id in new[] { "key_iron", "key_iron", "speedup_5m", "speedup_10m", "speedup_30m" })
+            town.inventory.AddItem(DEItem.FromItemTypeId(id));
+        Store(town);
+        town = Retrieve();
+        foreach (string config in new[] { "UI/UIDefs", "UI/MainUI", "UI/GCUIDefs" }) // as Game.Start registers them
+            UISystem.RegisterConfig(config);
+        UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), DELanguageSetting.CurrentLanguageId);
+        UI root = new UI();
+        GameBoot.SetSession(connection, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
+        // the home screen showing the town, under the UI root (as Game.Start and the screen's activation leave them)
+        FieldInfo screen = typeof(Game).GetField("_currentScreen", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldInfo uiRoot = typeof(Game).GetField("uiRoot", BindingFlags.NonPublic | BindingFlags.Static);
+        screen.SetValue(null, new GameScreen_Town_Home { world = town });
+        uiRoot.SetValue(null, root);
+        Game.SetLastKnownHomeTown(town);
+        try
+        {
+            PopupWindow_Inventory.Display();
+            ScrollPaneTests.Frames(root, 2);
+            ScrollPaneTests.Tap(root, Game.uiSafeArea.FindControls<UIControl_Container>().FindAll(c => c.id == "tabButton")[2].ComputeScreenRect().center);
+            UIControl_Grid grid = Game.uiSafeArea.FindControl<UIControl_Grid>("items", true);
+            UIControl_Container silver = grid.FindControls<UIControl_Label>().Find(l => l.text == "Silver").FindParent<UIControl_Container>("item_button");
+            for (int i = 0; i < 2; i++)
+                ScrollPaneTests.Drag(root, new Vector2(640, 690), new Vector2(640, 250));
+            ScrollPaneTests.Frames(root, 120);
+            ScrollPaneTests.Tap(root, silver.ComputeScreenRect().center);
+            List<UIControl_Label> shown = Game.uiSafeArea.FindControls<UIControl_Label>().FindAll(l => l.id == "itemName");
+            Assert.Equal(new[] { DEItem.FromItemTypeId("key_silver").titleText }, shown.ConvertAll(l => l.text));
+        }
+        finally
+        {
+            PopupWindows.CloseAllPopUpWindows();
+            screen.SetValue(null, null);
+            uiRoot.SetValue(null, null);
+            GameBoot.SetSession(null, null);
+            Game.SetLastKnownHomeTown(null);
+        }
     }
 }

@@ -28,7 +28,7 @@ public class ScrollPaneTests
     }
 
     // the mouse pressed at one point, moved to another over ten frames, released (UI pixels, y down)
-    static void Drag(UI root, Vector2 from, Vector2 to)
+    internal static void Drag(UI root, Vector2 from, Vector2 to)
     {
         Input.SetMousePosition(from.x, Screen.height - from.y);
         Input.SetMouseButton(0, true);
