@@ -7,7 +7,7 @@ using Xunit;
 
 // Items against the server stand-in: a claimed key opens a safe (use_crew_cards) into an item kept in the town; the
 // special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
-// their reward when removed.
+// their reward when removed; items from the inventory are equipped into a structure's slots.
 [Collection("GameServer")]
 public class ItemTests
 {
@@ -173,5 +173,32 @@ public class ItemTests
         Assert.Null(town.RetrieveObject(removable.id));
         Assert.Equal(cash - cost.amount, cashAfter);
         Assert.Equal(gold + removable.reward.amount, town.gold);
+    }
+
+    [Fact]
+    public void Two_fortifies_from_the_inventory_are_equipped_into_the_mansion()
+    {
+        DEGameState town = Retrieve();
+        town.inventory.AddItem(DEItem.FromItemTypeId("fortify_1"));
+        town.inventory.AddItem(DEItem.FromItemTypeId("fortify_2"));
+        Store(town);
+        town = Retrieve();
+        DEObject_Mansion mansion = town.GetObjects<DEObject_Mansion>()[0];
+        // As an empty slot of the mansion's info popup sends it (PopupWindows.ConfigureSlotsIfNecessary), for each item.
+        town = Edit(town, () =>
+        {
+            while (town.inventory.Count() > 0)
+            {
+                DEObjectData equip = new DEObjectData();
+                equip.SetString("id", "equip_item");
+                equip.SetInt("objectId", mansion.id);
+                equip.SetLong("inventoryId", town.inventory.GetByIndex(0).inventoryId);
+                equip.SetString("itemTypeId", town.inventory.GetByIndex(0).itemTypeId);
+                Assert.True(GameScreen_Town_Home.sendMessageFunc(equip, false));
+            }
+        });
+
+        Assert.Equal(0, town.inventory.Count());
+        Assert.Equal(2, ((DEObject_Structure)town.RetrieveObject(mansion.id)).CountEquippedItems());
     }
 }
