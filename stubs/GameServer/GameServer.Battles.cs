@@ -47,8 +47,9 @@ public partial class GameServer
 
     // A new battle of the requesting player against targetWorldId (-1: any town that may be raided): the attacker's
     // shield drops (a showdown raid keeps it) and the raid's cost is paid; both towns are answered and kept as they
-    // are now. noValidTarget when no town may be raided.
-    DEObjectData StartBattle(DEObjectData request, int targetWorldId)
+    // are now. noValidTarget when no town may be raided. anyShield: the named target is fought whatever its shield (a
+    // challenge, a bully card for one player, a teach-a-lesson, a Mafia Wars match).
+    DEObjectData StartBattle(DEObjectData request, int targetWorldId, bool anyShield = false)
     {
         if (LoadTown(request) == null)
             return null;
@@ -56,9 +57,10 @@ public partial class GameServer
         DEGameState attacker = DEGameState.FromData(LoadTown(request));
         attacker.Update(); // as the client's home town runs: crew trained since its last command join their houses
         bool showdownRaid = request.GetString("action") == "new_multiplayer_raid";
+        bool mafiaWarsMatch = request.GetString("action") == "battle_mafia_wars_match";
 
         string targetKey;
-        DEObjectData targetData = PickTarget(attacker.worldId, targetWorldId, out targetKey);
+        DEObjectData targetData = PickTarget(attacker.worldId, targetWorldId, anyShield, out targetKey);
         DEObjectData response = new DEObjectData();
         if (targetData == null)
         {
@@ -74,11 +76,11 @@ public partial class GameServer
         SaveTown(attacker.worldId, request.GetString("playerKey"), attackerData);
 
         // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose;
-        // a showdown raid's crowns go from none to the most.
+        // a showdown raid's crowns go from none to the most; a Mafia Wars match has none at stake.
         DEGameState target = DEGameState.FromData(targetData);
         int difference = (target.totalPoints - attacker.totalPoints) / 10;
-        int maxSkulls = Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
-        int minSkulls = showdownRaid ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
+        int maxSkulls = mafiaWarsMatch ? 0 : Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
+        int minSkulls = showdownRaid || mafiaWarsMatch ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
         target.battleMode = true;
         target.battleDateTime = ServerTime.now;
         target.battleMinPoints = minSkulls;
@@ -115,8 +117,8 @@ public partial class GameServer
     }
 
     // Another player's stored town that may be raided now: not shielded and not in a battle already; targetWorldId
-    // names it, or -1 picks any.
-    DEObjectData PickTarget(int attackerId, int targetWorldId, out string targetKey)
+    // names it, or -1 picks any; anyShield takes a shielded one too.
+    DEObjectData PickTarget(int attackerId, int targetWorldId, bool anyShield, out string targetKey)
     {
         HashSet<int> underAttack = new HashSet<int>();
         foreach (DEObjectData entry in BattleIndexEntries())
@@ -130,7 +132,7 @@ public partial class GameServer
         {
             int worldId = town.GetInt("worldId");
             if (worldId != attackerId && (targetWorldId < 0 || worldId == targetWorldId) && !underAttack.Contains(worldId)
-                && DEGameState.FromData(town).shieldTimeLeft <= TimeSpan.Zero)
+                && (anyShield || DEGameState.FromData(town).shieldTimeLeft <= TimeSpan.Zero))
                 candidates.Add(worldId);
         }
 

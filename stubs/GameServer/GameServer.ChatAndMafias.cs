@@ -911,7 +911,7 @@ public partial class GameServer
     }
 
     // A mafia mate of a caught snitch may teach them a lesson once, within the snitch interval, one at a time: the
-    // answer's revenge_key starts that battle (battle_teachlesson).
+    // answer's revenge_key starts that battle (battle_teachlesson), which takes the lesson.
     DEObjectData GroupSnitchRevenge(DEObjectData request)
     {
         DEGameState town = RequesterTown(request);
@@ -939,7 +939,6 @@ public partial class GameServer
         }
 
         string revengeKey = RC4.CreateSecret(16);
-        record.SetBool("taken_" + town.worldId, true);
         record.SetInt("inProgressBy", town.worldId);
         record.SetString("inProgressName", town.playerName);
         record.SetDate("inProgressSince", ServerTime.now);
@@ -1083,7 +1082,7 @@ public partial class GameServer
             }
             if (card == null)
                 return refused;
-            DEObjectData battle = StartBattle(request, targetId);
+            DEObjectData battle = StartBattle(request, targetId, true);
             if (battle.ContainsKey("battleId"))
             {
                 attacker = RequesterTown(request);
@@ -1106,7 +1105,7 @@ public partial class GameServer
             if (challenge.battleId >= 0 || message.gameStateId != targetId || targetId == attacker.worldId)
                 break;
 
-            DEObjectData battle = StartBattle(request, targetId);
+            DEObjectData battle = StartBattle(request, targetId, true);
             if (battle.ContainsKey("battleId"))
             {
                 challenge.battleId = battle.GetInt("battleId");
@@ -1144,7 +1143,8 @@ public partial class GameServer
         }
     }
 
-    // The battle a revenge_key from group_snitch_revenge was given for, once.
+    // The battle a revenge_key from group_snitch_revenge was given for, once: the key and the lesson are used when the
+    // battle starts.
     DEObjectData BattleTeachLesson(DEObjectData request)
     {
         DEGameState attacker = RequesterTown(request);
@@ -1159,8 +1159,17 @@ public partial class GameServer
             refused.SetBool("noValidTarget", true);
             return refused;
         }
-        revenges.RemoveKey(revengeKey);
-        SaveKept("revenges", revenges);
-        return StartBattle(request, revenge.GetInt("targetId"));
+        DEObjectData battle = StartBattle(request, revenge.GetInt("targetId"), true);
+        if (battle.ContainsKey("battleId"))
+        {
+            revenges.RemoveKey(revengeKey);
+            SaveKept("revenges", revenges);
+            DEObjectData snitches = LoadKept("snitches");
+            DEObjectData record = snitches.GetData(revenge.GetInt("targetId").ToString());
+            record.SetBool("taken_" + attacker.worldId, true);
+            snitches.SetData(revenge.GetInt("targetId").ToString(), record);
+            SaveKept("snitches", snitches);
+        }
+        return battle;
     }
 }

@@ -421,7 +421,7 @@ public partial class GameServer
             return refused;
         }
 
-        DEObjectData response = StartBattle(request, match.targetId);
+        DEObjectData response = StartBattle(request, match.targetId, true);
         if (response != null && response.ContainsKey("battleId"))
         {
             match.battleId = response.GetInt("battleId");

@@ -327,6 +327,23 @@ public class ChatAndMafiaTests
         Assert.Equal(summary.percentageDestroyed, DEObjectDataSerializable<DEChallengeInfo>.FromData(ended.messageData).totalDestruction);
     }
 
+    // Alice is shielded (a raid she lost): her challenge is fought all the same, as the client takes it without a shield check.
+    [Fact]
+    public void A_challenge_from_a_shielded_player_is_taken_as_a_raid_on_her()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice", town => { Rich(town); town.shieldExpiresOn = DateTime.UtcNow.AddDays(1); });
+        Player bob = NewPlayer("Bob", town => HouseThieves(town, 5));
+        int groupId = Send(alice, "group_create", r => r.SetString("groupName", "Echo" + Guid.NewGuid().ToString("N").Substring(0, 6))).GetInt("groupId");
+        Send(bob, "group_join", r => r.SetInt("groupId", groupId));
+        DEChallengeInfo challenge = new DEChallengeInfo(4343, "Alice", alice.worldId, "Bob", bob.worldId);
+        Send(alice, "post_group_message", r => r.SetData("message", Message("Alice challenges Bob", DEChatMessage.ChatMessageType.Challenge, challenge.ToData())));
+
+        DEObjectData battle = Send(bob, "battle_direct", r => { r.SetInt("targetId", alice.worldId); r.SetInt("challengeId", 4343); });
+        Assert.True(battle.GetInt("battleId") > 0);
+        Assert.Equal(alice.worldId, battle.GetData("targetWorld").GetInt("worldId"));
+    }
+
     // Bob's chat window as his game joins it: his public chat client fetches what the server keeps, UI_ChatPanel lists
     // it in the chat's message area (newest first), and a tap on Alice's message where the list shows it opens the
     // player menu on her in the game's UI.

@@ -165,4 +165,44 @@ public class MafiaWarsTests
         Assert.Contains(alpha, ranked);
         Assert.Contains(beta, ranked);
     }
+
+    // A match, fought like a raid, has no skulls at stake and moves none (the client hides them for these battles).
+    [Fact]
+    public void A_mafia_wars_match_neither_offers_nor_moves_skulls()
+    {
+        // War 11 of this run's schedule (a mafia may be one player) starts in a few seconds; the other test's is war 1.
+        string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MafiaWars.txt"));
+        DateTime startTime = DateTime.UtcNow.AddSeconds(6);
+        string start = startTime.AddDays(-70).ToString("yyyy-MM-ddTHH:mm:ssZ");
+        File.WriteAllText(Path.Combine(server.dataFolder, "MafiaWars.txt"), System.Text.RegularExpressions.Regex.Replace(shipped,
+            "firstWarStart\t\\S+", "firstWarStart\t" + start).Replace("minNumberOfPlayers\t2", "minNumberOfPlayers\t1"));
+
+        DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
+        connection.Reset();
+        connection.Start();
+        new DEBootProcess(connection).RequestTimeFromServer();
+        int alpha = NewPlayer(connection, "Al", true), bravo = NewPlayer(connection, "Bo", true);
+        foreach (int leader in new[] { alpha, bravo })
+        {
+            Send(connection, leader, "group_create", r => r.SetString("groupName", "War" + Guid.NewGuid().ToString("N").Substring(0, 6)));
+            Assert.True(Send(connection, leader, "mafia_wars_joinnextglobalwar").GetBool("success"));
+        }
+        DEObjectData raids = Send(connection, alpha, "mafia_wars_yourraids");
+        while (!raids.ContainsKey("self_0") && DateTime.UtcNow < startTime.AddSeconds(30))
+        {
+            Thread.Sleep(500);
+            raids = Send(connection, alpha, "mafia_wars_yourraids");
+        }
+        DEMafiaWarMatch match = DEMafiaWarMatch.FromData(raids.GetData("match_" + DEMafiaWarPlayer.FromData(raids.GetData("self_0")).outgoingMatches[0]));
+        int alphaSkulls = server.StoredTown(alpha).totalPoints, bravoSkulls = server.StoredTown(bravo).totalPoints;
+
+        DEObjectData raid = Send(connection, alpha, "battle_mafia_wars_match", r => { r.SetInt("warId", match.warId); r.SetInt("matchId", match.matchId); });
+        Assert.Equal(0, raid.GetInt("minSkulls"));
+        Assert.Equal(0, raid.GetInt("maxSkulls"));
+        DEObjectData sent;
+        RaidPlay.Play(raid, new Vector2(10.5f, 25.5f), out sent);
+        Send(connection, alpha, "battle_commands", r => { r.SetString("battleId", raid.GetInt("battleId").ToString()); r.SetData("data", sent); });
+        Assert.Equal(alphaSkulls, server.StoredTown(alpha).totalPoints);
+        Assert.Equal(bravoSkulls, server.StoredTown(bravo).totalPoints);
+    }
 }
