@@ -100,6 +100,7 @@ public partial class GameServer
         battle.SetInt("minSkulls", minSkulls);
         battle.SetInt("maxSkulls", maxSkulls);
         battle.SetBool("isShowdownRaid", showdownRaid);
+        battle.SetBool("isRevenge", request.GetString("action") == "battle_revenge");
         battle.SetDate("startTime", ServerTime.now);
         battle.SetData("targetData", targetData);
         battle.SetData("attackerData", attackerData);
@@ -159,9 +160,6 @@ public partial class GameServer
             battle = LoadBattle(battle.GetInt("battleId"));
             battle.SetBool("revengeTaken", true);
             SaveBattle(battle);
-            DEObjectData revenge = LoadBattle(response.GetInt("battleId"));
-            revenge.SetBool("isRevenge", true);
-            SaveBattle(revenge);
         }
         return response;
     }

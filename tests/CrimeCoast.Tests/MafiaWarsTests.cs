@@ -68,21 +68,39 @@ public class MafiaWarsTests
         return worldId;
     }
 
-    [Fact]
-    public void Two_mafias_enter_the_next_war_and_a_raided_match_scores_for_the_attackers_mafia()
+    // The stand-in's schedule for this run (the shipped one with its first war at firstWarStart, and edited) and the
+    // client's connection, its clock set from the server's.
+    DEServerConnection ConnectWithWarSchedule(DateTime firstWarStart, Func<string, string> edit)
     {
-        // The stand-in's schedule for this run: the first war starts in a few seconds and lasts two rounds of an hour.
         string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MafiaWars.txt"));
-        DateTime startTime = DateTime.UtcNow.AddSeconds(8);
-        string start = startTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
-        File.WriteAllText(Path.Combine(server.dataFolder, "MafiaWars.txt"),
-            System.Text.RegularExpressions.Regex.Replace(shipped, "firstWarStart\t\\S+", "firstWarStart\t" + start)
-                .Replace("roundDuration\t1.00:00:00", "roundDuration\t01:00:00").Replace("rounds\t3", "rounds\t2"));
-
+        File.WriteAllText(Path.Combine(server.dataFolder, "MafiaWars.txt"), edit(System.Text.RegularExpressions.Regex.Replace(
+            shipped, "firstWarStart\t\\S+", "firstWarStart\t" + firstWarStart.ToString("yyyy-MM-ddTHH:mm:ssZ"))));
         DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
         connection.Reset();
         connection.Start();
         new DEBootProcess(connection).RequestTimeFromServer();
+        return connection;
+    }
+
+    // The player's mafia_wars_yourraids once the war that starts at startTime has begun (its self_0 row).
+    DEObjectData YourRaidsOnceStarted(DEServerConnection connection, int worldId, DateTime startTime)
+    {
+        DEObjectData raids = Send(connection, worldId, "mafia_wars_yourraids");
+        while (!raids.ContainsKey("self_0") && DateTime.UtcNow < startTime.AddSeconds(30))
+        {
+            Thread.Sleep(500);
+            raids = Send(connection, worldId, "mafia_wars_yourraids");
+        }
+        return raids;
+    }
+
+    [Fact]
+    public void Two_mafias_enter_the_next_war_and_a_raided_match_scores_for_the_attackers_mafia()
+    {
+        // The stand-in's schedule for this run: the first war starts in a few seconds and lasts two rounds of an hour.
+        DateTime startTime = DateTime.UtcNow.AddSeconds(8);
+        DEServerConnection connection = ConnectWithWarSchedule(startTime,
+            schedule => schedule.Replace("roundDuration\t1.00:00:00", "roundDuration\t01:00:00").Replace("rounds\t3", "rounds\t2"));
         int alphaLeader = NewPlayer(connection, "Al", true), alphaMember = NewPlayer(connection, "Ann", false);
         int betaLeader = NewPlayer(connection, "Bo", true), betaMember = NewPlayer(connection, "Ben", false);
         int alpha = Send(connection, alphaLeader, "group_create", r => r.SetString("groupName", "Alpha")).GetInt("groupId");
@@ -100,12 +118,7 @@ public class MafiaWarsTests
         Assert.True(Send(connection, alphaMember, "mafia_wars_overview").GetBool("nextWarPlayerMafiaEnrolled"));
 
         // Once the war starts, each player has a match a round against a player of the other mafia.
-        DEObjectData raids = Send(connection, alphaLeader, "mafia_wars_yourraids");
-        while (!raids.ContainsKey("self_0") && DateTime.UtcNow < startTime.AddSeconds(30))
-        {
-            Thread.Sleep(500);
-            raids = Send(connection, alphaLeader, "mafia_wars_yourraids");
-        }
+        DEObjectData raids = YourRaidsOnceStarted(connection, alphaLeader, startTime);
         DEMafiaWar war = DEMafiaWar.FromData(raids.GetData("currentWar"));
         DEMafiaWarPlayer self = DEMafiaWarPlayer.FromData(raids.GetData("self_0"));
         ServerTime.InitServerDateTime(Send(connection, alphaLeader, "timecheck").GetDate("serverDateTime"));
@@ -171,28 +184,15 @@ public class MafiaWarsTests
     public void A_mafia_wars_match_neither_offers_nor_moves_skulls()
     {
         // War 11 of this run's schedule (a mafia may be one player) starts in a few seconds; the other test's is war 1.
-        string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MafiaWars.txt"));
         DateTime startTime = DateTime.UtcNow.AddSeconds(6);
-        string start = startTime.AddDays(-70).ToString("yyyy-MM-ddTHH:mm:ssZ");
-        File.WriteAllText(Path.Combine(server.dataFolder, "MafiaWars.txt"), System.Text.RegularExpressions.Regex.Replace(shipped,
-            "firstWarStart\t\\S+", "firstWarStart\t" + start).Replace("minNumberOfPlayers\t2", "minNumberOfPlayers\t1"));
-
-        DEServerConnection connection = new DEServerConnection(new ClientSession((title, message) => errors.Add(message)));
-        connection.Reset();
-        connection.Start();
-        new DEBootProcess(connection).RequestTimeFromServer();
+        DEServerConnection connection = ConnectWithWarSchedule(startTime.AddDays(-70), schedule => schedule.Replace("minNumberOfPlayers\t2", "minNumberOfPlayers\t1"));
         int alpha = NewPlayer(connection, "Al", true), bravo = NewPlayer(connection, "Bo", true);
         foreach (int leader in new[] { alpha, bravo })
         {
             Send(connection, leader, "group_create", r => r.SetString("groupName", "War" + Guid.NewGuid().ToString("N").Substring(0, 6)));
             Assert.True(Send(connection, leader, "mafia_wars_joinnextglobalwar").GetBool("success"));
         }
-        DEObjectData raids = Send(connection, alpha, "mafia_wars_yourraids");
-        while (!raids.ContainsKey("self_0") && DateTime.UtcNow < startTime.AddSeconds(30))
-        {
-            Thread.Sleep(500);
-            raids = Send(connection, alpha, "mafia_wars_yourraids");
-        }
+        DEObjectData raids = YourRaidsOnceStarted(connection, alpha, startTime);
         DEMafiaWarMatch match = DEMafiaWarMatch.FromData(raids.GetData("match_" + DEMafiaWarPlayer.FromData(raids.GetData("self_0")).outgoingMatches[0]));
         int alphaSkulls = server.StoredTown(alpha).totalPoints, bravoSkulls = server.StoredTown(bravo).totalPoints;
 
