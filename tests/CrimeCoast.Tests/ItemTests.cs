@@ -10,7 +10,7 @@ using Xunit;
 // Items against the server stand-in: a claimed key opens a safe (use_crew_cards) into an item kept in the town; the
 // special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
 // their reward when removed; items from the inventory are equipped into a structure's slots; a card of the scrolled
-// forge list opens its own recipe.
+// forge list opens its own recipe; a tap on an item of the "Use" popup reaches the item, not the info popup's slot beneath.
 [Collection("GameServer")]
 public class ItemTests
 {
@@ -189,18 +189,7 @@ public class ItemTests
             town.inventory.AddItem(DEItem.FromItemTypeId(id));
         Store(town);
         town = Retrieve();
-        foreach (string config in new[] { "UI/UIDefs", "UI/MainUI", "UI/GCUIDefs" }) // as Game.Start registers them
-            UISystem.RegisterConfig(config);
-        UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), DELanguageSetting.CurrentLanguageId);
-        UI root = new UI();
-        GameBoot.SetSession(connection, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
-        // the home screen showing the town, under the UI root (as Game.Start and the screen's activation leave them)
-        FieldInfo screen = typeof(Game).GetField("_currentScreen", BindingFlags.NonPublic | BindingFlags.Static);
-        FieldInfo uiRoot = typeof(Game).GetField("uiRoot", BindingFlags.NonPublic | BindingFlags.Static);
-        screen.SetValue(null, new GameScreen_Town_Home { world = town });
-        uiRoot.SetValue(null, root);
-        Game.SetLastKnownHomeTown(town);
-        try
+        OnHomeScreen(town, root =>
         {
             PopupWindow_Inventory.Display();
             ScrollPaneTests.Frames(root, 2);
@@ -213,15 +202,64 @@ public class ItemTests
             ScrollPaneTests.Tap(root, silver.ComputeScreenRect().center);
             List<UIControl_Label> shown = Game.uiSafeArea.FindControls<UIControl_Label>().FindAll(l => l.id == "itemName");
             Assert.Equal(new[] { DEItem.FromItemTypeId("key_silver").titleText }, shown.ConvertAll(l => l.text));
+        });
+    }
+
+    // The home screen showing the town, under the UI root (as Game.Start and the screen's activation leave them), while play runs.
+    void OnHomeScreen(DEGameState town, Action<UI> play)
+    {
+        foreach (string config in new[] { "UI/UIDefs", "UI/MainUI", "UI/GCUIDefs" }) // as Game.Start registers them
+            UISystem.RegisterConfig(config);
+        UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), DELanguageSetting.CurrentLanguageId);
+        UI root = new UI();
+        GameBoot.SetSession(connection, root.Add(UISystem.CreateControl<UIControl_DrawCall>("ui0DrawCall")));
+        FieldInfo screen = typeof(Game).GetField("_currentScreen", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldInfo screenId = typeof(Game).GetField("_currentScreenId", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldInfo uiRoot = typeof(Game).GetField("uiRoot", BindingFlags.NonPublic | BindingFlags.Static);
+        screen.SetValue(null, new GameScreen_Town_Home { world = town });
+        screenId.SetValue(null, GameScreenId.Town_Home);
+        uiRoot.SetValue(null, root);
+        Game.SetLastKnownHomeTown(town);
+        try
+        {
+            play(root);
         }
         finally
         {
             PopupWindows.CloseAllPopUpWindows();
+            PopUpMenuBuilder.CloseAllPopUpMenus();
             screen.SetValue(null, null);
+            screenId.SetValue(null, GameScreenId.INVALID);
             uiRoot.SetValue(null, null);
             GameBoot.SetSession(null, null);
             Game.SetLastKnownHomeTown(null);
         }
+    }
+
+    // The mansion's info popup as its Options button opens it on the home screen: a tap on an empty slot opens the "Use"
+    // popup over it, and a tap at the centre of the fortify's icon, which lies over that slot, opens the fortify's menu
+    // (Info | Use) and not a second "Use" popup from the slot beneath.
+    [Fact]
+    public void A_tap_on_an_item_of_the_use_popup_over_the_info_popup_reaches_the_item_not_the_slot_beneath()
+    {
+        DEGameState town = Retrieve();
+        town.inventory.AddItem(DEItem.FromItemTypeId("fortify_1"));
+        Store(town);
+        town = Retrieve();
+        OnHomeScreen(town, root =>
+        {
+            PopupWindows.DisplayInfoPopUp(town.RetrieveFirst<DEObject_Mansion>(), true);
+            ScrollPaneTests.Frames(root, 2);
+            UIControl_Container slot = Game.uiSafeArea.FindControl<UIControl_Container>("item_slot", true);
+            ScrollPaneTests.Tap(root, slot.ComputeScreenRect().center);
+            Rect fortify = Game.uiSafeArea.FindControl<UIControl_Grid>("items", true).FindControl<UIControl_Container>("item_button", true).ComputeScreenRect();
+            Assert.True(slot.ComputeScreenRect().Contains(fortify.center));
+            ScrollPaneTests.Tap(root, fortify.center);
+            Assert.Single(Game.uiSafeArea.FindControls<UIControl_Label>().FindAll(l => l.id == "popup_title" && l.text == UIText.Get("use")));
+            UIControl_Container menu = Game.uiSafeArea.FindControl<UIControl_Container>("popUpMenu", true);
+            Assert.NotNull(menu);
+            Assert.Contains(menu.FindControls<UIControl_Label>(), l => l.text == UIText.Get("use"));
+        });
     }
 
     [Fact]

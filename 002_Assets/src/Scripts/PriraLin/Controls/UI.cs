@@ -11,6 +11,11 @@ namespace Priralin
 
 		public int currentInteractionPriority { get; private set; }
 
+		/// <summary>
+		/// The last shown control that raises the priority to the highest one (of popups at that priority, the one on top): only its branch interacts.
+		/// </summary>
+		public UIControl currentInteractionOwner { get; private set; }
+
 		public UI()
 		{
 			SetInfo(new UIControlInfo());
@@ -25,19 +30,22 @@ namespace Priralin
 				dimensions = new Rect(0, 0, Screen.width, Screen.height);
 			}
 			int highest = 0;
+			UIControl owner = null;
 			Accept((UIControl c, int depth) =>
 			{
 				if (!c.visible)
 				{
 					return VisitResult.SkipBranch;
 				}
-				if (c.info != null && c.info.interactionPriority > highest)
+				if (c.info != null && c.info.interactionPriority >= highest && c.info.interactionPriority > (c.parent != null ? c.parent.CalcInteractionPriority() : 0))
 				{
 					highest = c.info.interactionPriority;
+					owner = c;
 				}
 				return VisitResult.Continue;
 			});
 			currentInteractionPriority = highest;
+			currentInteractionOwner = owner;
 			if (Input.touchCount == 0 && !Input.GetMouseButton(0) && !Input.GetMouseButton(1))
 			{
 				UIControl_Button.buttonDown = null;

@@ -782,7 +782,8 @@ namespace Priralin
 		}
 
 		/// <summary>
-		/// A visible control may interact when its priority is not below the highest one shown (a modal popup blocks what is under it).
+		/// A visible control may interact when its priority is above the highest one shown, or it lies in the branch that shows that one
+		/// (a modal popup blocks what is under it, the top-most of popups at the same priority those beneath it).
 		/// </summary>
 		public bool CanInteract()
 		{
@@ -793,7 +794,13 @@ namespace Priralin
 			}
 			UI root = top as UI ?? UI.current;
 			int current = root != null ? root.currentInteractionPriority : 0;
-			return BranchVisible() && CalcInteractionPriority() >= current;
+			UIControl owner = root != null ? root.currentInteractionOwner : null;
+			UIControl c = this;
+			while (c != null && c != owner)
+			{
+				c = c.parent;
+			}
+			return BranchVisible() && (CalcInteractionPriority() > current || c == owner);
 		}
 
 		#endregion
