@@ -47,8 +47,10 @@ public partial class GameServer
 
     // A new battle of the requesting player against targetWorldId (-1: any town that may be raided): the attacker's
     // shield drops (a showdown raid keeps it) and the raid's cost is paid; both towns are answered and kept as they
-    // are now. noValidTarget when no town may be raided. anyShield: the named target is fought whatever its shield (a
-    // challenge, a bully card for one player, a teach-a-lesson, a Mafia Wars match).
+    // are now, the target's structures whole (as its owner's home screen makes them). noValidTarget when no town may
+    // be raided. anyShield: the named target is fought whatever its shield, and the attacker keeps their own (a
+    // challenge, a bully card for one player, a teach-a-lesson, a Mafia Wars match: the client asks before dropping it
+    // only for a raid, a revenge and a plain bully card).
     DEObjectData StartBattle(DEObjectData request, int targetWorldId, bool anyShield = false)
     {
         if (LoadTown(request) == null)
@@ -57,7 +59,7 @@ public partial class GameServer
         DEGameState attacker = DEGameState.FromData(LoadTown(request));
         attacker.Update(); // as the client's home town runs: crew trained since its last command join their houses
         bool showdownRaid = request.GetString("action") == "new_multiplayer_raid";
-        bool mafiaWarsMatch = request.GetString("action") == "battle_mafia_wars_match";
+        bool noSkulls = request.GetString("action") == "battle_mafia_wars_match" || request.GetString("action") == "battle_teachlesson";
 
         string targetKey;
         DEObjectData targetData = PickTarget(attacker.worldId, targetWorldId, anyShield, out targetKey);
@@ -68,7 +70,7 @@ public partial class GameServer
             return response;
         }
 
-        if (!showdownRaid)
+        if (!showdownRaid && !anyShield)
             attacker.shieldExpiresOn = DateTime.MinValue;
         if (!attacker.DeductCurrencyForAttack())
             Console.WriteLine("Battle: world " + attacker.worldId + " can't pay the raid cost " + attacker.raidCost);
@@ -76,11 +78,12 @@ public partial class GameServer
         SaveTown(attacker.worldId, request.GetString("playerKey"), attackerData);
 
         // The skulls at stake: the more points the target has than the attacker, the more to win and the less to lose;
-        // a showdown raid's crowns go from none to the most; a Mafia Wars match has none at stake.
+        // a showdown raid's crowns go from none to the most; a Mafia Wars match and a teach-a-lesson have none at stake.
         DEGameState target = DEGameState.FromData(targetData);
+        target.RestoreStructureHitpoints(); // fired traps stay fired
         int difference = (target.totalPoints - attacker.totalPoints) / 10;
-        int maxSkulls = mafiaWarsMatch ? 0 : Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
-        int minSkulls = showdownRaid || mafiaWarsMatch ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
+        int maxSkulls = noSkulls ? 0 : Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake + difference));
+        int minSkulls = showdownRaid || noSkulls ? 0 : -Math.Max(1, Math.Min(maxSkullsAtStake, skullsAtStake - difference));
         target.battleMode = true;
         target.battleDateTime = ServerTime.now;
         target.battleMinPoints = minSkulls;

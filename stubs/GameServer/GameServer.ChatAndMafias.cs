@@ -1061,7 +1061,8 @@ public partial class GameServer
     // Direct battles (answered as a raid on the named player)
 
     // A challenge taken up from the mafia chat (the challenger's town is attacked; the challenge shows it is taken),
-    // or a bully card naming its target (the card is used up). Anything else finds no target.
+    // or a bully card (used up): one for one player on that player whatever their shield, a plain one on the named
+    // player unless shielded. Anything else finds no target.
     DEObjectData BattleDirect(DEObjectData request)
     {
         DEGameState attacker = RequesterTown(request);
@@ -1071,18 +1072,19 @@ public partial class GameServer
         DEObjectData refused = new DEObjectData();
         refused.SetBool("noValidTarget", true);
 
-        if (request.GetBool("isBullySpecific"))
+        bool specific = request.GetBool("isBullySpecific");
+        if (specific || request.GetBool("useBullyCard"))
         {
-            DEItem_Bully_Specific card = null;
+            DEItem_Bully card = null;
             foreach (DEItem item in attacker.inventory != null ? attacker.inventory.GetItemList() : new List<DEItem>())
             {
-                DEItem_Bully_Specific bully = item as DEItem_Bully_Specific;
-                if (bully != null && bully.targetId == targetId && ServerTime.now < bully.expiryDate)
+                DEItem_Bully bully = item as DEItem_Bully;
+                if (bully != null && bully is DEItem_Bully_Specific == specific && (!specific || bully.targetId == targetId && ServerTime.now < bully.expiryDate))
                     card = bully;
             }
             if (card == null)
                 return refused;
-            DEObjectData battle = StartBattle(request, targetId, true);
+            DEObjectData battle = StartBattle(request, targetId, specific);
             if (battle.ContainsKey("battleId"))
             {
                 attacker = RequesterTown(request);

@@ -344,6 +344,51 @@ public class ChatAndMafiaTests
         Assert.Equal(alice.worldId, battle.GetData("targetWorld").GetInt("worldId"));
     }
 
+    // A bully card from the inventory, used from the player menu (GoTo_BullyAttack): a battle on the named player, and the card is gone.
+    [Fact]
+    public void A_bully_card_attacks_the_named_player_and_is_used_up()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice");
+        Player bob = NewPlayer("Bob", town => { HouseThieves(town, 5); town.inventory.AddItem(new DEItem_Bully()); });
+
+        DEObjectData battle = Send(bob, "battle_direct", r => { r.SetInt("targetId", alice.worldId); r.SetBool("useBullyCard", true); r.SetInt("challengeId", -1); });
+        Assert.True(battle.GetInt("battleId") > 0);
+        Assert.Equal(alice.worldId, battle.GetData("targetWorld").GetInt("worldId"));
+        Assert.Equal(0, StoredTown(bob).inventory.CountItemsOfTypeId(new DEItem_Bully().itemTypeId));
+    }
+
+    // Alice teaches Bob, a caught snitch (kept as group_snitch_on_player keeps him), a lesson: no skulls at stake or
+    // moved (the client hides them), and her shield stays (the client asks nothing about it).
+    [Fact]
+    public void A_teach_a_lesson_moves_no_skulls_and_keeps_the_attackers_shield()
+    {
+        Connect();
+        Player alice = NewPlayer("Alice", town => { Rich(town); HouseThieves(town, 5); town.shieldExpiresOn = DateTime.UtcNow.AddDays(1); });
+        Player bob = NewPlayer("Bob");
+        int groupId = Send(alice, "group_create", r => r.SetString("groupName", "Fox" + Guid.NewGuid().ToString("N").Substring(0, 6))).GetInt("groupId");
+        Send(bob, "group_join", r => r.SetInt("groupId", groupId));
+        string snitchesPath = Path.Combine(server.dataFolder, "snitches.txt");
+        DEObjectData snitches = File.Exists(snitchesPath) ? DEObjectData.FromString(File.ReadAllText(snitchesPath)) : new DEObjectData();
+        DEObjectData caught = new DEObjectData();
+        caught.SetInt("groupId", groupId);
+        caught.SetDate("whenSnitched", DateTime.UtcNow);
+        snitches.SetData(bob.worldId.ToString(), caught);
+        File.WriteAllText(snitchesPath, snitches.ToString());
+        string revengeKey = Send(alice, "group_snitch_revenge", r => r.SetInt("gameStateIdToTakeRevengeOn", bob.worldId)).GetString("revenge_key");
+        int aliceSkulls = StoredTown(alice).totalPoints, bobSkulls = StoredTown(bob).totalPoints;
+
+        DEObjectData battle = Send(alice, "battle_teachlesson", r => r.SetString("revenge_key", revengeKey));
+        Assert.Equal(0, battle.GetInt("minSkulls"));
+        Assert.Equal(0, battle.GetInt("maxSkulls"));
+        DEObjectData sent;
+        RaidPlay.Play(battle, new Vector2(10.5f, 25.5f), out sent);
+        Send(alice, "battle_commands", r => { r.SetString("battleId", battle.GetInt("battleId").ToString()); r.SetData("data", sent); });
+        Assert.Equal(aliceSkulls, StoredTown(alice).totalPoints);
+        Assert.Equal(bobSkulls, StoredTown(bob).totalPoints);
+        Assert.True(StoredTown(alice).shieldExpiresOn > DateTime.UtcNow);
+    }
+
     // Bob's chat window as his game joins it: his public chat client fetches what the server keeps, UI_ChatPanel lists
     // it in the chat's message area (newest first) under the sender's name, and a tap on Alice's message where the list shows it opens the
     // player menu on her in the game's UI.

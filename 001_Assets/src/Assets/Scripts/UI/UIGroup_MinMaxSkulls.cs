@@ -1,7 +1,7 @@
 using UnityEngine;
 using Priralin;
 
-/// <summary>Before a raid starts: the skulls at stake ("minMaxSkulls": labels "maxSkulls" to win, "minSkulls" to lose).</summary>
+/// <summary>Before a raid starts: the skulls at stake ("minMaxSkulls": labels "maxSkulls" to win, "minSkulls" to lose), unless the battle hides them (removeHonourIndicator).</summary>
 public class UIGroup_MinMaxSkulls : UIGroup
 {
 	UIControl_Container container;
@@ -23,7 +23,8 @@ public class UIGroup_MinMaxSkulls : UIGroup
 	public override bool ShouldBeVisible()
 	{
 		GameScreen_Town_Battle_Attack battleScreen = Game.currentScreen as GameScreen_Town_Battle_Attack;
-		return battleScreen != null && battleScreen.battle != null && !battleScreen.HasBattleStarted() && !UIGroupState.fullScreenUIOpen;
+		return battleScreen != null && battleScreen.battle != null && !battleScreen.HasBattleStarted() && !UIGroupState.fullScreenUIOpen
+			&& !GameScreen_Town_Battle_Attack.removeHonourIndicator;
 	}
 
 	public override void Hide()
