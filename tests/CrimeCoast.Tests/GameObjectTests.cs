@@ -110,6 +110,34 @@ public class GameObjectTests
         }
     }
 
+    // A guard tower that a road joins to the mansion fires its anti-air gun's missiles at a raider's chopper in range.
+    [Fact]
+    public void GuardTowerHitsAChopperInRange()
+    {
+        RenderObjectManager.enabled = false;
+        AudioManager.enabled = false;
+        try
+        {
+            var town = Town(ObjectData("mansion", 1, new Vector2(25, 25), 1), ObjectData("connection", 2, new Vector2(28.5f, 25.5f), 1),
+                ObjectData("guardtower", 3, new Vector2(30.5f, 25.5f), 1));
+            town.battleMode = true; // a raid on it
+            var chopper = DEObjectFactory.Create<DEObject_Unit>("chopper");
+            chopper.level = 1;
+            chopper.SetPosition(new Vector2(33.5f, 25.5f));
+            town.AddObject(chopper);
+            chopper.SetHitpoints(chopper.CalcMaxHitPoints());
+            for (int i = 0; i < 180; i++)
+                town.Update();
+
+            Assert.True(chopper.hitPoints < chopper.CalcMaxHitPoints());
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            AudioManager.enabled = true;
+        }
+    }
+
     static DEObjectData UseItem(DEItem item)
     {
         var message = new DEObjectData();

@@ -112,6 +112,23 @@ public class RaidTests
     }
 
     [Fact]
+    public void A_hero_housed_in_the_attackers_mansion_is_among_its_units_for_a_raid()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => { });
+        int attackerId = NewPlayer(connection, town =>
+        {
+            DEObject_Unit biker = DEObjectFactory.Create<DEObject_Unit>("biker");
+            biker.level = 1;
+            town.RetrieveFirst<DEObject_Mansion>().HouseUnit(biker, true);
+        });
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+
+        List<HousedUnit> units = DEGameState.FromData(raid.GetData("attackerWorld")).ListAvailableUnits(false);
+        Assert.Contains(units, u => u.objectTypeId == "biker");
+    }
+
+    [Fact]
     public void The_defenders_battle_log_has_the_raid_and_its_replay_plays_to_the_same_result()
     {
         DEServerConnection connection = Connect();
