@@ -10,7 +10,8 @@ using Xunit;
 // Items against the server stand-in: a claimed key opens a safe (use_crew_cards) into an item kept in the town; the
 // special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
 // their reward when removed; items from the inventory are equipped into a structure's slots; a card of the scrolled
-// forge list opens its own recipe; a tap on an item of the "Use" popup reaches the item, not the info popup's slot beneath.
+// forge list opens its own recipe; a tap on an item of the "Use" popup reaches the item, not the info popup's slot beneath;
+// the rewards screen holds its safes again after a safe's prize.
 [Collection("GameServer")]
 public class ItemTests
 {
@@ -234,6 +235,38 @@ public class ItemTests
             GameBoot.SetSession(null, null);
             Game.SetLastKnownHomeTown(null);
         }
+    }
+
+    // The rewards screen as the home screen's rewards button opens it: the iron key's slot, then its popup's custom button,
+    // opens the iron safe (use_crew_cards); once the prize is shown, a tap on the screen goes on, and the screen holds
+    // its three safes again and a close button that closes it.
+    [Fact]
+    public void After_a_safes_prize_is_continued_the_rewards_screen_holds_its_safes_and_closes()
+    {
+        DEGameState town = Retrieve();
+        town.inventory.AddItem(DEItem.FromItemTypeId("key_iron"));
+        Store(town);
+        town = Retrieve();
+        OnHomeScreen(town, root =>
+        {
+            UIGroupState.rewardsScreen = true;
+            new UIGroup_RewardsScreen().Show();
+            ScrollPaneTests.Frames(root, 2);
+            ScrollPaneTests.Tap(root, Game.uiSafeArea.FindControl<UIControl_Container>("key_iron_slot", true).ComputeScreenRect().center);
+            ScrollPaneTests.Tap(root, Game.uiSafeArea.FindControl<UIControl_Container>("custom_button", true).ComputeScreenRect().center);
+            DateTime giveUp = DateTime.Now.AddSeconds(60);
+            while (Game.uiSafeArea.FindControl<UIControl_Button>("continue_button", true) == null && DateTime.Now < giveUp)
+            {
+                connection.Update();
+                ScrollPaneTests.Frames(root, 1);
+            }
+            ScrollPaneTests.Tap(root, new Vector2(100, 650));
+            ScrollPaneTests.Frames(root, 120);
+
+            Assert.Equal(3, Game.uiSafeArea.FindControls<UIControl_Container>().FindAll(c => c.GetFirstHandlerOfType<UIHandler_RewardSafe>() != null).Count);
+            ScrollPaneTests.Tap(root, Game.uiSafeArea.FindControl<UIControl_Container>("closeRewardsScreenButton", true).ComputeScreenRect().center);
+            Assert.False(UIGroupState.rewardsScreen);
+        });
     }
 
     // The mansion's info popup as its Options button opens it on the home screen: a tap on an empty slot opens the "Use"
