@@ -84,6 +84,9 @@ public partial class GameServer
         DEFrameworkBindings.Init();
         RenderObjectManager.enabled = false; // nothing is drawn or played here (removing a removable places an effect)
         AudioManager.enabled = false;
+        DEBootProcess.RegisterAtlases(); // the map the battle's objects draw on, as the boot, Game and Map set it up (a toucan marks its target there)
+        UISystem.RegisterConfig("UI/MapUI");
+        Map.mapRoot = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
         spreadsheetBundle = BuildSpreadsheetBundle();
 
         HttpListener listener = new HttpListener();

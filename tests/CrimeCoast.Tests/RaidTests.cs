@@ -129,6 +129,31 @@ public class RaidTests
     }
 
     [Fact]
+    public void A_raid_with_a_toucan_is_played_through_and_stored()
+    {
+        DEServerConnection connection = Connect();
+        int defenderId = NewPlayer(connection, town => { });
+        int attackerId = NewPlayer(connection, town =>
+        {
+            DEObject_Unit toucan = DEObjectFactory.Create<DEObject_Unit>("toucan");
+            toucan.level = 1;
+            town.RetrieveFirst<DEObject_House>().HouseUnit(toucan, true);
+        });
+        int defenderCash = Cash(server.StoredTown(defenderId));
+        DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
+
+        // The client's map, on which a toucan marks its target.
+        UISystem.RegisterConfig("UI/MapUI");
+        Map.mapRoot = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
+        DEBattleSummary played;
+        try { played = Raid(connection, raid, new Vector2(10.5f, 25.5f)); }
+        finally { Map.mapRoot = null; }
+
+        Assert.Equal(raid.GetInt("battleId"), DEBattleSummaryList.FromData(Send(connection, "battle_log")).GetAt(0).id);
+        Assert.Equal(defenderCash - played.currencyATaken, Cash(server.StoredTown(defenderId)));
+    }
+
+    [Fact]
     public void The_defenders_battle_log_has_the_raid_and_its_replay_plays_to_the_same_result()
     {
         DEServerConnection connection = Connect();
