@@ -128,7 +128,7 @@ public partial class GameServer
         foreach (GroupSummary mafia in RankedMafias().Take(leaderboardLength))
             list.Add(mafia);
 
-        ShowdownSeason season = ShowdownSeason.Load();
+        ShowdownSeason season = ShowdownSeason.Load(dataFolder);
         DEObjectData response = list.ToData();
         response.SetDate("bigHeistEndDate", season.Current().endDate);
         response.SetString("bigHeistPrizes", season.bigHeistPrizes);
@@ -171,7 +171,7 @@ public partial class GameServer
         if (townData == null)
             return null;
         DEGameState town = DEGameState.FromData(townData);
-        ShowdownSeason season = ShowdownSeason.Load();
+        ShowdownSeason season = ShowdownSeason.Load(dataFolder);
         DEShowdown tourney = season.Current();
         DEObjectData entries = ShowdownEntries(tourney);
         int power = town.CalcBestAttainedDefense();
@@ -203,7 +203,7 @@ public partial class GameServer
     {
         if (LoadTown(request) == null)
             return null;
-        ShowdownSeason season = ShowdownSeason.Load();
+        ShowdownSeason season = ShowdownSeason.Load(dataFolder);
         DEObjectData entries = ShowdownEntries(season.Current());
         DEObjectData entry = EntryOf(entries, request.GetInt("worldId"));
         int hoodId = request.GetInt("hoodId");
@@ -224,7 +224,7 @@ public partial class GameServer
 
     DEObjectData ShowdownAnswer(DEGameState town, int hoodId, int arenaId, bool justJoined)
     {
-        ShowdownSeason season = ShowdownSeason.Load();
+        ShowdownSeason season = ShowdownSeason.Load(dataFolder);
         DEShowdown tourney = season.Current();
         DEObjectData entries = ShowdownEntries(tourney);
         DEObjectData own = EntryOf(entries, town.worldId);

@@ -1,5 +1,6 @@
-// The showdown tournament the game server stand-in runs: the plain data of Showdown.txt (shipped beside it), one
-// season after another from the first start, in the game's DEShowdown, DEShowdownHood and DEShowdownArena.
+// The showdown tournament the game server stand-in runs: the plain data of ShowdownSeason.txt (the data folder's copy if
+// there is one, else the one shipped beside it), one season after another from the first start, in the game's
+// DEShowdown, DEShowdownHood and DEShowdownArena.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,10 +20,13 @@ public class ShowdownSeason
     public List<DEShowdownHood> hoods = new List<DEShowdownHood>();
     public List<DEShowdownArena> arenas = new List<DEShowdownArena>(); // by maxPower
 
-    public static ShowdownSeason Load()
+    public static ShowdownSeason Load(string dataFolder)
     {
         ShowdownSeason season = new ShowdownSeason();
-        foreach (string line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Showdown.txt")))
+        string path = Path.Combine(dataFolder, "ShowdownSeason.txt");
+        if (!File.Exists(path))
+            path = Path.Combine(AppContext.BaseDirectory, "ShowdownSeason.txt");
+        foreach (string line in File.ReadAllLines(path))
         {
             if (line.Length == 0 || line.StartsWith("#"))
                 continue;

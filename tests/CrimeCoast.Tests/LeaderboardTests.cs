@@ -189,6 +189,10 @@ public class LeaderboardTests
     [Fact]
     public void Joining_the_showdown_needs_the_power_pays_the_arena_once_and_a_hood_can_be_switched()
     {
+        // A season that began today, so that its time to join runs whatever the day.
+        File.WriteAllLines(Path.Combine(server.dataFolder, "ShowdownSeason.txt"),
+            File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "ShowdownSeason.txt")).Select(line => line.StartsWith("firstSeasonStart")
+                ? "firstSeasonStart\t" + DateTime.UtcNow.ToString("yyyy-MM-dd") + "T00:00:00Z" : line));
         NewPlayer(t => { }); // power below the showdown's minimum
         Assert.Equal(-1, Send("showdown_join").GetInt("playersArenaId"));
 
