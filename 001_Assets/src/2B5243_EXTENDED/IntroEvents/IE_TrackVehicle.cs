@@ -16,6 +16,7 @@ public class IE_TrackVehicle : IE_Camera
         if (vehicle == null) {
             vehicle = func();
         }
+        if (vehicle == null) return true;
         this.targetPos = vehicle.position2D;
         base.Update();
         
