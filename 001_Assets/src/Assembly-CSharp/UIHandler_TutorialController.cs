@@ -1054,7 +1054,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 				}
 				
 				DEObject_Cannon cannon = mansion.world.RetrieveFirst<DEObject_Cannon>();
-				if ( cannon != null ) 
+				if ( copCar != null && cannon != null ) 
 				{
 					(copCar.stateMachine.GetState( (int)UnitState.AIState.Van_LookForStructures ) as UnitState_Vehicle_PursuePosition).targetPosition = cannon.position2D + new Vector2( 0, -2.5f );
 					copCar.SetState( (int)UnitState.AIState.Van_LookForStructures );
@@ -1070,7 +1070,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 		{
 			DEObject_Vehicle_CopCar copCar = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Vehicle_CopCar>();
 			DEObject_Cannon cannon = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Cannon>();
-			if ( cannon != null )
+			if ( cannon != null && copCar != null )
 			{
 				// Did cop car enter danger zone of cannon?
 				float sqrDistToCannon = ( cannon.position2D - copCar.position2D ).sqrMagnitude;
@@ -1670,7 +1670,12 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 				request.SetString( "code", code );
 				request.SetResponseCallback( delegate( DEObjectData data )
 				{ 
-					if ( data.GetString( "error_message_text_id" ) != null ) 
+					if ( data == null ) 
+					{
+						// Try again.
+						DisplayEnterReferralCodeDialog();
+					}
+					else if ( data.GetString( "error_message_text_id" ) != null ) 
 					{
 						// Likely code is not real.
 						UserMessages.ReportId( data.GetString( "error_message_text_id" ) );
