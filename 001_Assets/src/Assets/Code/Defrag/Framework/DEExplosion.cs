@@ -92,7 +92,7 @@ public class DEExplosion
 
             if (decayWithDistance && sqrDistance > explosionRadius * explosionRadius * 0.25f)
             {
-                float setBackPercentage = DEMath.Clamp01(sqrDistance / (explosionRadius * explosionRadius));
+                float setBackPercentage = DEMath.Clamp01(explosionRadius * explosionRadius * 0.25f / sqrDistance);
                 o.TakeHit(damage * setBackPercentage * damageToApply, damage, new Vector2(redirect.x, redirect.y), attacker, false, true, false);
                 if (!allowTargetExplosionEffect)
                 {
