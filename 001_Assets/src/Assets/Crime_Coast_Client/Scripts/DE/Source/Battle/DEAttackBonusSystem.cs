@@ -27,7 +27,7 @@ public static class DEAttackBonusSystem
             attacker = attackingMissile.owner;
         }
 
-        int index = attacker.objectTypeId.GetHashCode() + attacker.level + target.objectTypeId.GetHashCode() + attacker.level;
+        int index = ((attacker.objectTypeId.GetHashCode() * 31 + attacker.level) * 31 + target.objectTypeId.GetHashCode()) * 31 + target.level;
 
         if(!cachedResults.ContainsKey(index))
         {
@@ -104,9 +104,10 @@ public static class DEAttackBonusSystem
 
         for(int i = 0; i < names.Length; i++)
         {
-            if (float.TryParse(names[i], out multiplier))
+            float parsed;
+            if (float.TryParse(names[i], out parsed))
             {
-                multiplier = 1f + multiplier * 0.01f;
+                multiplier = 1f + parsed * 0.01f;
                 var l = new List<string>(names);
                 l.RemoveAt(i);
                 names = l.ToArray();
