@@ -405,9 +405,9 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
 		}
 
 		Vector2 center = average * (1.0f / enemyCount);
-        if (average == Vector2.zero)
+        if (enemyCount == 0)
         {
-            average = Vector2.one;
+            center = Vector2.one;
         }
 
 		Vector2 edgePosition;
