@@ -115,6 +115,10 @@ public abstract class DEObject_UnitProducer : DEObject_PopulatableStructure {
 			var cost = DECurrencyAmount.Create(DECurrencyType.Cash, newUnit.spreadsheet.currencyACost, false);
 
 			if (!world.DeductCurrency(cost, "train_unit", "train_unit")) {
+				if (newUnit.spreadsheet.currencyBCost > 0) {
+					world.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.BadBlue, newUnit.spreadsheet.currencyBCost, false), "train_unit", "train_unit");
+				}
+
 				UserMessages.ReportId("not_enough_currency_a");
 				return false;
 			}
