@@ -124,6 +124,10 @@ public class UnitState_Retreat : UnitState
 			}
 			this.ResetLocateVehicleTimer();
 		}
+		if (this.wayPoints.Count == 0)
+		{
+			return;
+		}
 		float speed = this.owner.spreadsheet.movementPerCycle;
 		Vector2 move = this.wayPoints[0].GetPosition() - this.owner.position2D;
 		if (move.sqrMagnitude > speed * speed)
