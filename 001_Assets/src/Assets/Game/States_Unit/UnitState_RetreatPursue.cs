@@ -24,6 +24,7 @@ public class UnitState_RetreatPursue : UnitState
 		if (this.owner.hitPoints <= 0f)
 		{
 			this.SetState(10);
+			return;
 		}
 		if ((this.owner.targetObject.position2D - this.owner.position2D).sqrMagnitude > 25f || this.owner.targetObject.hitPoints <= 0f || this.wayPoints.Count == 0)
 		{
