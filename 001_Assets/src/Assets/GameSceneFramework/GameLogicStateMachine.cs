@@ -881,7 +881,7 @@ public class DEGameState
 		int savedCount = 0;
 		for (int count = objects.Count, i = 0; i < count; i++) {
 			DEObject obj = objects [i] as DEObject;
-			if (obj.isSavedWithGameState) {
+			if (obj != null && obj.isSavedWithGameState) {
 				data.SetData ("object" + savedCount, obj.Save ());
 				savedCount++;
 			}
