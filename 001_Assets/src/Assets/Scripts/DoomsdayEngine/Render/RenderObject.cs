@@ -343,6 +343,10 @@ public class RenderObject
 
 				}
 			}
+			else
+			{
+				return;
+			}
 		}
 
 		for ( RenderObject_SelectionArrows arrows = GetFirstChild< RenderObject_SelectionArrows >(); arrows != null;
