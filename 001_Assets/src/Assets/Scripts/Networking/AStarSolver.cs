@@ -261,7 +261,10 @@ public class AStarSolver
                     g_score[neighbor] = tentativeGScore;
                     f_score[neighbor] = g_score[neighbor] + Heuristic(neighbor, goal);
 
-                    if(!inOpenSetAlready)
+                    if(inOpenSetAlready)
+                    {
+                        sortedOpenSet.Remove(neighbor);
+                    }
                     {
                         {
                             int idx = 0;
