@@ -50,7 +50,7 @@ public class DEObjective {
       if (varName == "goldDug") {
         if (gs.gameStats.totalSpecialCurrencyCollectedFromMap >= numGoldMined) return true;
       } else if (varName == "spendA") {
-        if (gs.gameStats1.totalCurrencyASpend >= numGoldMined) return true;
+        if (gs.gameStats1 != null && gs.gameStats1.totalCurrencyASpend >= numGoldMined) return true;
       } else if (varName == "attacksWon") {
         if (gs.gameStats.attacksWon >= numGoldMined) return true;
       } else if (varName == "defensesWon") {
