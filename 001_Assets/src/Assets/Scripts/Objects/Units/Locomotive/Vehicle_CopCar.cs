@@ -35,7 +35,8 @@ public class DEObject_Vehicle_CopCar : DEObject_Vehicle {
 
     // target mansions after banks and warehouses
     if (target == null) {
-      target = world.RetrieveFirst<DEObject_Mansion>();
+      DEObject_Mansion mansion = world.RetrieveFirst<DEObject_Mansion>();
+      if (mansion != null && mansion.hitPoints > 0) target = mansion;
     }
 
     // target range defense structures after all other structures are destroyed
