@@ -89,6 +89,7 @@ public class DEObject_Vehicle_LowRider : DEObject_Vehicle {
     // target mansion after extractors
     if (target == null) {
       target = world.RetrieveFirst<DEObject_Mansion>();
+      if (target != null && target.hitPoints <= 0) target = null;
       if (HasAnotherLowRiderGotTarget(target)) target = null;
     }
 
