@@ -51,7 +51,8 @@ public class DEObject_Vehicle_Van : DEObject_Vehicle {
     });
 
     if (target == null) {
-      target = world.RetrieveFirst<DEObject_Mansion>();
+      var mansion = world.RetrieveFirst<DEObject_Mansion>();
+      if (mansion != null && mansion.hitPoints > 0) target = mansion;
     }
 
     if (target == null) {
