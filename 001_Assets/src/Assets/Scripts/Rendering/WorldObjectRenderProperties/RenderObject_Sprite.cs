@@ -106,6 +106,9 @@ public class RenderObject_Sprite : RenderObject_Renderable {
 	protected void CreateDrawCall() {
 		if ( parent != null && parent is RenderObject_Renderable && (parent as RenderObject_Renderable).GetDrawCall() != null ) {
 			drawCall = CreateDrawCallControl();
+			if ( drawCall == null ) {
+				return;
+			}
 			
 			// Position before adding, so it is created at the correct location before its culled in its initial update
 			UpdatePosition();
