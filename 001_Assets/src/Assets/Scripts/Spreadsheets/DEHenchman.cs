@@ -154,7 +154,7 @@ public class DEHenchman
 		}
 
 		if (unlockOnLevel >= 0 && gameState.gameStats != null && gameState.gameStats.singlePlayerLevelInfo != null && unlockOnLevel < gameState.gameStats.singlePlayerLevelInfo.Length && gameState.gameStats.singlePlayerLevelInfo[unlockOnLevel] != null && 
-			gameState.gameStats.singlePlayerLevelInfo[unlockOnLevel].bestDestruction > unlockOnLevelDestruction)
+			gameState.gameStats.singlePlayerLevelInfo[unlockOnLevel].bestDestruction >= unlockOnLevelDestruction)
 		{
 			return true;
 		}
