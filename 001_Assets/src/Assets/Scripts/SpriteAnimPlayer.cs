@@ -390,7 +390,7 @@ public partial class SpriteAnimPlayer {
   public bool Get3DPointFromCurrentFrame(string id, ref Vector3 outPoint) {
     UISprite currentFrame = GetCurrentFrame();
     if(currentFrame != null && currentFrame.geometryData != null && currentFrame.geometryData.pointCount > 0) {
-      UISprite3DPoint point = currentFrame.geometryData.GetPointById("out");
+      UISprite3DPoint point = currentFrame.geometryData.GetPointById(id);
       if(point != null) {
         outPoint = point.Get();
         if(flipHorizontally) {
