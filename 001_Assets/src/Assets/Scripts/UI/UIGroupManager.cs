@@ -31,7 +31,7 @@ public class UIGroupManager
 			group.Shutdown();
 			groups.Remove(group);
 		}
-		return null;
+		return group;
 	}
 
 	public void Add(UIGroup g)
