@@ -86,7 +86,8 @@ public class UIHandler_TrainingQueue : UIControlHandler
 					}
 					else
 					{
-						timeLeftLabel.RemoveFromTree();
+						timeLeftLabel.text = "";
+						timeLeftLabel.DrawCallChanged();
 					}
 				}
 				
