@@ -141,6 +141,11 @@ public abstract class DEObject_Unit : DEObject {
 
 		p.x	= DEMath.Round(p.x + 0.5f) - 0.5f;
 		p.y	= DEMath.Round(p.y + 0.5f) - 0.5f;
+
+		Vector3	p3 = position3D;
+		p3.x	= p.x;
+		p3.y	= p.y;
+		SetPosition(p3);
 	}
 
 	// ------------------------------------------------------------
