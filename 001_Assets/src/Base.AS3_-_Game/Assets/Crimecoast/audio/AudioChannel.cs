@@ -112,7 +112,7 @@ public class AudioChannel
 		if (fadeOutTime - fadeOutTimeElapsed > time) {
 			float percentage = FadeOutVolume ();
 			fadeOutTime = time;
-			fadeOutTimeElapsed = percentage * fadeOutTime;
+			fadeOutTimeElapsed = (1 - percentage) * fadeOutTime;
 		}
 	}
 
