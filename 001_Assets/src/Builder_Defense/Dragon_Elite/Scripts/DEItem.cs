@@ -751,7 +751,8 @@ public abstract class DEItem
 
 	public static DEItem CreateRandom()
 	{
-		return DEItem.CreateOneOfEachType()[DEMath.Abs(DE.random.Next()) % DEItem.factoryMethods.Count];
+		List<DEItem> list = DEItem.CreateOneOfEachType();
+		return list[DEMath.Abs(DE.random.Next()) % list.Count];
 	}
 
 	public static List<DEItem> CreateOneOfEachType()
