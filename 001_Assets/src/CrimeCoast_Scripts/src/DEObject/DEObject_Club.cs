@@ -138,7 +138,7 @@ public class DEObject_Club : DEObject_Bunker
     /****** Messaging *****************/
     public override bool ProcessMessage(DEObjectData message) {
         if (message.GetString("id") == "request_troops") {
-            if (world.groupId > 0 && world.SpendGold(totalCostToRequestNow, "requestTroops", "requestTroops") && upgrading == false)
+            if (world.groupId > 0 && upgrading == false && world.SpendGold(totalCostToRequestNow, "requestTroops", "requestTroops"))
                 return DoTroopRequest(message.GetString("requestText"));
             else
                 DEDebug.LogError("Unable to complete troop request!");
