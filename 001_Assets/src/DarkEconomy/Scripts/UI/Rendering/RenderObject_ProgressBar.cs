@@ -44,6 +44,7 @@ public class RenderObject_ProgressBar : RenderObject {
         // Adjust pos, reusing old data
         } else { 
             bar.GetGameObject().SetActive( true );
+            currentValue = -1f;
             //does this fix the floating bar problem?
             bar.GetGameObject().transform.parent = Map.mapRoot.GetGameObject().transform;
             UpdatePosition();
