@@ -12,7 +12,8 @@ public class HousedUnit : DEObjectDescriptor {
             objectTypeId = obj.objectTypeId,
             level = obj.level,
             houseId = (obj.houseId >= 0) ? obj.houseId : 
-                      ((obj.house != null) ? obj.house.id : -1)
+                      ((obj.house != null) ? obj.house.id : -1),
+            obj = obj
         };
     }
 }
