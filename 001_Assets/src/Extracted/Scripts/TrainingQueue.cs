@@ -19,7 +19,7 @@ internal class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem> {
         }
 
         var it = GetAt(0);
-        var then = it.dateTimeStarted;
+        var then = it != null ? it.dateTimeStarted : world.now;
         var timePassed = world.now.Subtract(then);
 
         barracksList = world.GetObjects<DEObject_House>(barracksList, (int)DEObject_BuildingType.Barracks);
