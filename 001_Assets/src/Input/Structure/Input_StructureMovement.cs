@@ -382,6 +382,7 @@ public static class Input_StructureMovement
         if (Game.currentScreenId == GameScreenId.Town_CityPlanner) {
           if (newStructure != null) {
             newStructure.Shutdown();
+            SelectStructure(null);
             newStructure = null;
           }  
           newStructure = BuildNextStructure_CityPlannerScreen(structure);
