@@ -114,6 +114,12 @@ public class DEObject_MissileSilo : DEObject_UnitStorage
 
 		cost = DECurrencyAmount.Create(cost.currencyType, cost.amount, false);
 
+		if (message.GetBool("forClusterBomb") && upgradableItems.GetCurrentLevel(ClusterBombItemIndex) <= 0)
+		{
+			DEDebug.LogError("Unable to rearm this with cluster bomb as silo doesn't container cluster bomb upgrade.");
+			return false;
+		}
+
 		if (!world.DeductCurrency(cost, "rearm_silo", "rearm_silo"))
 		{
 			DEDebug.LogError("Unable to deduct currency!");
@@ -270,15 +276,15 @@ public class DEObject_MissileSilo : DEObject_UnitStorage
 		if (forUpgrade && upgradeItemIndex < 0)
 		{
 			float origValue = missile.spreadsheet.damagePerAttack;
-			level = level + 1;
+			missile.level = missile.level + 1;
 			float upgradedValue = missile.spreadsheet.damagePerAttack;
-			level = level - 1;
+			missile.level = missile.level - 1;
 			addContentLine(Priralin.UIText.Get("damage_missile"), UpgradeDeltaDelegate(origValue, upgradedValue), false);
 
 			origValue = missile.GetAttackRange();
-			level = level + 1;
+			missile.level = missile.level + 1;
 			upgradedValue = missile.GetAttackRange();
-			level = level - 1;
+			missile.level = missile.level - 1;
 			addContentLine(Priralin.UIText.Get("damage_missile_radius"), UpgradeDeltaDelegate(origValue, upgradedValue), false);
 
 			addContentLine(null, null, true);
