@@ -31,6 +31,9 @@ public class UnitState_Attack_Melee : UnitState_Attack {
 					return;
 				}
 			}
+			if (owner.targetObject==null) {
+				return;
+			}
 		}
 		
 		float attackRange = owner.ComputeAttackRange()+0.1f; // 0.1f to compensate for the move climb. Without it, it's possible that the map changes the position, and the unit will be out of the attack range when the animation is finished
