@@ -12,6 +12,7 @@ public class UIHandler_RebuildOnDeviceOrientationChange : UIControlHandler
         }
         else if (currentOrientation != UIControlInfo.deviceOrientation)
         {
+            currentOrientation = UIControlInfo.deviceOrientation;
             UIControl_Container container = owner as UIControl_Container;
             if (container != null)
                 container.RemoveAll();
