@@ -90,7 +90,8 @@ public class UIHandler_SinglePlayerCity : UIControlHandler
         if (existingLevelInfo != null)
             existingLevelInfo.AddHandler(new UIHandler_FadeOutSubtreeAndDie());
 
-        if (levelIndex >= 0 && levelIndex < Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo.Length)
+        if (levelIndex >= 0 && Game.lastKnownHomeTown.gameStats != null && Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo != null
+            && levelIndex < Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo.Length)
         {
             UIHandler_SinglePlayerCity.lastSelectedLevelIndex = levelIndex;
 
