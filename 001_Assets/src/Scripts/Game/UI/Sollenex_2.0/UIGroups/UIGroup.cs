@@ -150,6 +150,12 @@ public abstract class UIGroup
         if (holder != null)
         {
             SetupTextCurrencyButton(holder, text, currencyAmount, tintColor);
+
+            // Add click handler
+            if (handlerToAdd != null)
+            {
+                holder.FindControl<UIControl_Button>().AddHandler(handlerToAdd);
+            }
         }
         return holder;
     }
