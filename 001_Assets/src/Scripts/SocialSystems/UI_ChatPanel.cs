@@ -920,11 +920,15 @@ public class UI_ChatPanel
 		}
 
 		var messageControl = CreateBaseMessageControl(message, "chat_message_replayshare", includeGroupName);
-		int battleId = DEBattleSummary.FromData(message.messageData).id;
+		DEBattleSummary summaryForButton = DEBattleSummary.FromData(message.messageData);
+		if(summaryForButton != null)
+		{
+			int battleId = summaryForButton.id;
 
-		messageControl.FindControl<UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(()=>{
-			GameScreen_Town_Battle_Replay.GoTo(battleId);
-		}));
+			messageControl.FindControl<UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(()=>{
+				GameScreen_Town_Battle_Replay.GoTo(battleId);
+			}));
+		}
 
 		DEBattleSummary battleSummary = DEBattleSummary.FromData(message.messageData);
 		if(battleSummary != null)
