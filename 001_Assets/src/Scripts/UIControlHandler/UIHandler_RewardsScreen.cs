@@ -63,7 +63,7 @@ public class UIHandler_RewardsScreen : UIControlHandler {
 
         UIControl_Container outerGoldContainer = Game.uiSafeArea.FindControl<UIControl_Container>("key_container_gold");
         if (outerGoldContainer != null) {
-            DEObject_Mansion mansion = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Mansion>();
+            DEObject_Mansion mansion = Game.lastKnownHomeTown != null ? Game.lastKnownHomeTown.RetrieveFirst<DEObject_Mansion>() : null;
             if (mansion != null && mansion.level >= DE.settings.minMansionLevelForGoldTimer) {
                 UIControl_Container goldTextButtonContainer = outerGoldContainer.FindControl<UIControl_Container>("textButton", true);
                 if (goldTextButtonContainer != null) {
