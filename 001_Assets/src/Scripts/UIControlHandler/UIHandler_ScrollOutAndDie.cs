@@ -23,7 +23,6 @@ public class UIHandler_ScrollOutAndDie : UIControlHandler {
             initialPosition = drawCall.position;
             drawCall.position = initialPosition;
         }
-        timer += Time.unscaledDeltaTime;
         
         if (drawCall != null) {
             timer += Time.unscaledDeltaTime;
