@@ -338,7 +338,7 @@ public abstract class DEObject_Structure : DEObject
     {
         get
         {
-            float pct = 1f - (float)(timeLeftToUpgrade.TotalSeconds / GetUpgradeTime(level + 1).TotalSeconds);
+            float pct = 1f - (float)(timeLeftToUpgrade.TotalSeconds / (upgradingItemIndex < 0 ? GetUpgradeTime(level + 1) : upgradableItems.GetNextUpgradeTime(upgradingItemIndex)).TotalSeconds);
             if (pct < 0)
             {
                 pct = 0;
@@ -789,14 +789,14 @@ public abstract class DEObject_Structure : DEObject
 
     public bool ProcessMessage_UseSpeedup(DEObjectData message)
     {
-        DEItem_Speedup speedupItem = UseSpeedupFromFromMessage(message);
-        if (speedupItem == null)
-        {
-            return false;
-        }
         if (upgrading == false)
         {
             DEDebug.LogError("Structure is not upgrading!");
+            return false;
+        }
+        DEItem_Speedup speedupItem = UseSpeedupFromFromMessage(message);
+        if (speedupItem == null)
+        {
             return false;
         }
 
