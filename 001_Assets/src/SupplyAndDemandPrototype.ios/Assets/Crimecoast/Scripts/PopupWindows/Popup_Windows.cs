@@ -54,8 +54,6 @@ public static class PopupWindows
 																	string innerId = null,
 	                                                                bool largeAndTopAligned = false)
 	{
-		widthPercentageSS = heightPercentageSS;
-
 		var popUp = UI.CreateControl<UIControl_Container>("popUpWindow");
         if (largeAndTopAligned)
         {
