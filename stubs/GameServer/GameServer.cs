@@ -305,13 +305,14 @@ public partial class GameServer
         return townData ?? new DEObjectData();
     }
 
-    // The visitor pays the building's party cost; the party starts in the visited town.
+    // The visitor pays half the building's party cost (as the visit screen's party button shows); the party starts in the visited town.
     DEObjectData ThrowRemoteParty(DEObjectData request)
     {
         return RemoteAction(request, target =>
         {
             DEObject_UnitStorage building = target.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
-            return building != null && !building.isThereAPartyGoingOn && !building.upgrading ? building.costToThrowParty : null;
+            return building != null && !building.isThereAPartyGoingOn && !building.upgrading
+                ? DECurrencyAmount.Create(building.costToThrowParty.currencyType, building.costToThrowParty.amount / 2) : null;
         }, stats => stats.partiesThrownForOthers++);
     }
 

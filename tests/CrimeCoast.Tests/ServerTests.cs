@@ -284,7 +284,7 @@ public class ServerTests
         Assert.Equal(3, visited.ObjectCount());
         Assert.Equal(-1, DEGameState.FromData(Send(connection, GameScreen_Town_Visit.CreateRetrieveRequest(ownerId + 100))).worldId);
 
-        // As the structure panel sends them: party in the house (50 gold), cloak mortar 2 (1), cloak all (mortar 3: 1).
+        // As the structure panel sends them: party in the house (25 gold: half its 50), cloak mortar 2 (1), cloak all (mortar 3: 1).
         Assert.Equal("OK", Send(connection, RemoteRequest("throw_remote_party", ownerId, 1)).GetString("status"));
         Assert.Equal("OK", Send(connection, RemoteRequest("cloak_remote_structure", ownerId, 2)).GetString("status"));
         Assert.Equal("failed", Send(connection, RemoteRequest("cloak_remote_structure", ownerId, 2)).GetString("status"));
@@ -296,7 +296,7 @@ public class ServerTests
         Assert.True((visited.RetrieveObject(2) as DEObject_Structure).isCloaked);
         Assert.True((visited.RetrieveObject(3) as DEObject_Structure).isCloaked);
         DEServerRequest retrieve = Request("retrieve_for_editing");
-        Assert.Equal(8, DEGameState.FromData(Send(connection, retrieve)).gold);
+        Assert.Equal(33, DEGameState.FromData(Send(connection, retrieve)).gold);
     }
 
     [Fact]

@@ -294,7 +294,8 @@ public class UIGroup_StructureOptionsPanel : UIGroup
         }
 		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building) =>
 		    {
-		        if (Game.lastKnownHomeTown.DeductCurrency(building.costToThrowParty, "throw_party", "another_city"))
+		        DECurrencyAmount partyCost = Game.currentScreen is GameScreen_Town_Visit ? DECurrencyAmount.Create(building.costToThrowParty.currencyType, building.costToThrowParty.amount / 2) : building.costToThrowParty;
+		        if (Game.lastKnownHomeTown.DeductCurrency(partyCost, "throw_party", "another_city"))
 		        {
 		            DEServerRequest request = new DEServerRequest();
 		            request.SetString("action", "throw_remote_party");
