@@ -21,7 +21,7 @@ public class DEDefensiveStructureTurretSprites
 		get { return defensiveStructure.spreadsheet.GetString("barrelSpritePrefix"); }
 	}
 
-	private static int[] _availableAngles = null;
+	private int[] _availableAngles = null;
 	public int[] availableAngles
 	{
 		get
