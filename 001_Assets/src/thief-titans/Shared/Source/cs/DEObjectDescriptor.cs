@@ -56,7 +56,7 @@ public class DEObjectDescriptor
         }
         else
         {
-            DEDebug.LogError("Failed restoring unit descriptor: " + data.ToString());
+            DEDebug.LogError("Failed restoring unit descriptor: " + data);
             return null;
         }
     }
@@ -141,6 +141,7 @@ public class DEObjectDescriptorList<T> where T : DEObjectDescriptor, new()
         {
             list.RemoveAt(list.Count - 1);
             removedUnitCount++;
+            housingSpaceChanged = true;
         }
         return removedUnitCount;
     }
