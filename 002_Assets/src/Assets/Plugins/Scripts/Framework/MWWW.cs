@@ -70,8 +70,8 @@ public class MWWW
         {
             using (Stream stream = webResponse.GetResponseStream())
             {
-                response = new byte[(int)webResponse.ContentLength];
-                for (int bytesRead = 0; bytesRead < response.Length;)
+                response = webResponse.ContentLength < 0 ? ReadToEnd(stream) : new byte[(int)webResponse.ContentLength];
+                for (int bytesRead = webResponse.ContentLength < 0 ? response.Length : 0; bytesRead < response.Length;)
 				{
 					int count = stream.Read(response, bytesRead, response.Length - bytesRead);
 					if (count == 0)
@@ -85,6 +85,18 @@ public class MWWW
             webResponse.Close();
         }
     }
+
+	private static byte[] ReadToEnd(Stream stream)
+	{
+		MemoryStream buffered = new MemoryStream();
+		byte[] buffer = new byte[4096];
+		int count;
+		while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+		{
+			buffered.Write(buffer, 0, count);
+		}
+		return buffered.ToArray();
+	}
 
 	private void CreateWebRequest(string url, byte[] requestData)
 	{
