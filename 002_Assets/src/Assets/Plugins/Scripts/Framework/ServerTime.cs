@@ -92,8 +92,10 @@ namespace Priralin
 		
 		public static bool SetTimeFromServerString(string text)
 		{
-			if (ParseDateTimeFromString(text, out startingServerTime))
+			DateTime parsed;
+			if (ParseDateTimeFromString(text, out parsed))
 			{
+				startingServerTime = parsed;
 				startingLocalTime = DateTime.Now;
 				_hasTime = true;
 				return true;
