@@ -54,7 +54,7 @@ public class UISpriteGeometryData
 	}
 
 	public UISprite3DPoint GetPointById(string id) {
-		for (int i = 0; i < points.Length;i++) {
+		for (int i = 0; points != null && i < points.Length;i++) {
 			if (points[i].id == id) return points[i];
 		}
 		return null;
