@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using System.Reflection;
 
 namespace Priralin {
@@ -30,7 +31,7 @@ namespace Priralin {
 				doc = new XmlDocument();
 				doc.XmlResolver = null;
 				doc.LoadXml(StripComments(xml));
-                XmlNode node = doc.FirstChild;
+                XmlNode node = doc.DocumentElement;
                 if (node.Name != "ui") {
                     Debug.LogError("Invalid XML: should start with <ui> tag.");
                     return null;
@@ -174,7 +175,7 @@ namespace Priralin {
             }
             if (propType == typeof(float)) {
                 float val = 0f;
-                if (float.TryParse(xmlAttribute.Value, out val)) {
+                if (float.TryParse(xmlAttribute.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
                     try { prop.SetValue(o, val, null); } catch (Exception e) {
                         Debug.LogError(e.ToString());
                         return false;
@@ -200,10 +201,10 @@ namespace Priralin {
                 string[] splitDims = xmlAttribute.Value.Split(',');
                 if (splitDims.Length == 4) {
                     float[] fVals = new float[4];
-                    if (float.TryParse(splitDims[0], out fVals[0]) &&
-                        float.TryParse(splitDims[1], out fVals[1]) &&
-                        float.TryParse(splitDims[2], out fVals[2]) &&
-                        float.TryParse(splitDims[3], out fVals[3])) {
+                    if (float.TryParse(splitDims[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVals[0]) &&
+                        float.TryParse(splitDims[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVals[1]) &&
+                        float.TryParse(splitDims[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVals[2]) &&
+                        float.TryParse(splitDims[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVals[3])) {
                         prop.SetValue(o, new Vector4(fVals[0], fVals[1], fVals[2], fVals[3]), null);
                         return true;
                     }
@@ -243,7 +244,7 @@ namespace Priralin {
 			}
 			if (fieldType == typeof(float)) {
 				float val = 0f;
-				if (float.TryParse(xmlAttribute.Value, out val)) {
+				if (float.TryParse(xmlAttribute.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
 					try { field.SetValue(o, val); } catch (Exception e) {
 						Debug.LogError(e.ToString());
 						return false;
