@@ -272,9 +272,10 @@ namespace Priralin
 						{
 							if ((DateTime.Now.Subtract(pressStarted)).TotalSeconds > 0.75f)
 							{
-								this.buttonHeldActionCalled = false;
+								this.buttonHeldActionCalled = true;
 								this.shouldCancelClick = true;
 								this.isPressed = false;
+								SetActiveControl(this.controlNormal);
 								this.buttonHeldAction();
 							}
 						}
