@@ -25,7 +25,7 @@ public static class DEPositiveIntegerStringList
 					list.Add(i.ToString());
 				}
 
-				return list[idx];
+				return ( idx < list.Count ) ? list[idx] : idx.ToString();
 			}
 		}
 	}
