@@ -410,7 +410,7 @@ internal struct DESerializableItem
 	/// <param name="obj">Objects to indrospect</param>
 	public static List<DESerializableItem> GetSerializableItems<T>(T obj)
 	{
-		string objTypeKey = typeof(T).AssemblyQualifiedName;;
+		string objTypeKey = (obj == null ? typeof(T) : obj.GetType()).AssemblyQualifiedName;
 		
 		// object of the same type have cached serializable items.
 		if (DESerializableItem.cachedSerializableItems.ContainsKey(objTypeKey))
