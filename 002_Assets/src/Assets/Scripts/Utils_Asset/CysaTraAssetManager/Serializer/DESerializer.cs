@@ -156,7 +156,10 @@ public static class DESerializer
 		for (int i = 0; i < count; ++i)
 		{
 			object obj = list[i];
-			serializeMethodSpecific.Invoke(null, new object[]{ obj, writer });
+			if (!(bool)serializeMethodSpecific.Invoke(null, new object[]{ obj, writer }))
+			{
+				return false;
+			}
 		}
 
 		return true;
