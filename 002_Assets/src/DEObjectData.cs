@@ -539,7 +539,7 @@ public class DEObjectData
 
     public void SetDateTimeOffset(string key, DateTimeOffset dto)
     {
-        SetDate(key, dto.Date);
+        SetDate(key, dto.DateTime);
         SetTimeSpan(key + "_offset", dto.Offset);
     }
 
@@ -1409,7 +1409,7 @@ public class DEObjectData
     {
         if (data == null) return default(T);
 
-        T obj = default(T) != null ? default(T) : new T();
+        object obj = default(T) != null ? default(T) : new T();
 
         // Iterate fields
         System.Reflection.FieldInfo[] fields = obj.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
@@ -1454,6 +1454,6 @@ public class DEObjectData
             else DEDebug.LogError("FromObjectData<T> - Unhandled property name=" + property.Name + " type=" + property.PropertyType.ToString());
         }
 
-        return obj;
+        return (T)obj;
     }
 }
