@@ -52,6 +52,7 @@ namespace Priralin
 			UnityEngine.Object.Destroy(rt);
 			
 			byte[] bytes = screenShot.EncodeToPNG();
+			UnityEngine.Object.Destroy(screenShot);
 			string filePath = Application.persistentDataPath + "/screen" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss") + ".png";
 			File.WriteAllBytes(filePath, bytes);
 			
