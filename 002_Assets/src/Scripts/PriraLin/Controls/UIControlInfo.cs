@@ -218,6 +218,7 @@ namespace Priralin
 			copy._type = _type;
 			copy.baseInfo = baseInfo;
 			copy.children = children;
+			copy.childrenToIgnore = childrenToIgnore != null ? new List<UIControlInfo>(childrenToIgnore) : null;
 			return copy;
 		}
 
