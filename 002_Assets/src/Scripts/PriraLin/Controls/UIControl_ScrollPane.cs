@@ -112,7 +112,7 @@ namespace Priralin {
       Accept (bounds);
 
       Rect childBounds = bounds.bounds;
-      return dimensions.Contains (new Vector2 (childBounds.width, childBounds.height));
+      return childBounds.width <= dimensions.width && childBounds.height <= dimensions.height;
     }
 
     public void CancelScrolling () {
