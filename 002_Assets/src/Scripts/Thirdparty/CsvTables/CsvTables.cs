@@ -86,7 +86,7 @@ namespace Priralin
 					Dictionary<int, string> colelms = new Dictionary<int, string> ();
 					data_.Add(rowTitle.GetHashCode(), colelms);
 
-					for (int j = 1; j < columns.Length; j++) {
+					for (int j = 1; j < columns.Length && j < columnTitles.Length; j++) {
 						string colTitle = columnTitles[j].Replace("\r", string.Empty);
 						string colData = columns[j].Replace("\r", string.Empty);
 						if (colTitle == null || colTitle.Length == 0) {
@@ -209,7 +209,7 @@ namespace Priralin
 			string strVal = GetString (row, col);
 			if (strVal != null) {
 				float retVal;
-				if (float.TryParse(strVal, out retVal))
+				if (float.TryParse(strVal, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out retVal))
 					return retVal;
 				else
 					reportError("Failed parsing floating point number from spreadsheet "+ strVal);
