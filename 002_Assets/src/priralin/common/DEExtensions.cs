@@ -49,6 +49,8 @@ public static class DEExtensions {
 
         // Log all properties
         foreach(var info in properties) {
+            if(info.GetIndexParameters().Length > 0)
+                continue;
             var val = info.GetValue(o, null);
             
             if(val != null) {
