@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Priralin
 {
@@ -61,7 +62,7 @@ namespace Priralin
 			float value = defaultValue;
 			if(ContainsKey(key))
 			{
-				float.TryParse(PreprocessEntry(key), out value);
+				float.TryParse(PreprocessEntry(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			}
 			return value;
 		}
@@ -77,11 +78,11 @@ namespace Priralin
 			string key2 = key + "_" + over;
 			if(ContainsKey(key2))
 			{
-				float.TryParse(dictionary[key2], out value);
+				float.TryParse(dictionary[key2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			}
 			else if(ContainsKey(key))
 			{
-				float.TryParse(dictionary[key], out value);
+				float.TryParse(dictionary[key], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			}
 			return value;
 		}
@@ -184,11 +185,11 @@ namespace Priralin
 				{
 					float r,g,b;
 					float a = 255;
-					if(float.TryParse(components[0], out r) &&
-						float.TryParse(components[1], out g) &&
-						float.TryParse(components[2], out b))
+					if(float.TryParse(components[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r) &&
+						float.TryParse(components[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out g) &&
+						float.TryParse(components[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out b))
 					{
-						if(components.Length == 3 || float.TryParse(components[3], out a))
+						if(components.Length == 3 || float.TryParse(components[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out a))
 						{
 							return new Color(r/255, g/255, b/255, a/255);
 						}
