@@ -151,4 +151,40 @@ public class CoreTypesTownTests
             AudioManager.enabled = true;
         }
     }
+
+    // A grenade's blast, its damage decaying with distance: past half its radius, a soldier near the edge loses fewer
+    // hit points than one nearer the blast.
+    [Fact]
+    public void ABlastThatDecaysHurtsAUnitNearItsEdgeLessThanOneNearerTheBlast()
+    {
+        RenderObjectManager.enabled = false;
+        AudioManager.enabled = false;
+        try
+        {
+            var town = Town();
+            town.battleMode = true;
+            var grenadier = DEObjectFactory.Create<DEObject_Unit>("grenadier");
+            var nearer = DEObjectFactory.Create<DEObject_Unit>("soldier");
+            var nearEdge = DEObjectFactory.Create<DEObject_Unit>("soldier");
+            float size = ((FShape_Circle)nearer.shape).radius;
+            nearer.friendly = nearEdge.friendly = false;
+            town.AddObject(nearer);
+            town.AddObject(nearEdge);
+            town.ProcessAddAndRemoveLists();
+            nearer.SetPosition(new Vector2(25f + 2.5f + size, 25f));
+            nearEdge.SetPosition(new Vector2(25f, 25f + 3.8f + size));
+            float full = nearer.hitPoints;
+
+            DEExplosion.Create(town, new Vector3(25f, 25f, 0f), 10f, 4f, null, null, true,
+                DEExplosion.FLAG_DAMAGE_ATTACKING_UNITS, grenadier, true, false);
+
+            Assert.True(nearer.hitPoints < full);
+            Assert.True(full - nearEdge.hitPoints < full - nearer.hitPoints);
+        }
+        finally
+        {
+            RenderObjectManager.enabled = true;
+            AudioManager.enabled = true;
+        }
+    }
 }
