@@ -11,7 +11,8 @@ using Xunit;
 // special offer a town is given is priced by the store and, bought unpaid, delivers nothing; a town's removables pay
 // their reward when removed; items from the inventory are equipped into a structure's slots; a card of the scrolled
 // forge list opens its own recipe; a tap on an item of the "Use" popup reaches the item, not the info popup's slot beneath;
-// the rewards screen holds its safes again after a safe's prize.
+// the rewards screen holds its safes again after a safe's prize; a speedup used on a structure no longer upgrading
+// stays in the inventory.
 [Collection("GameServer")]
 public class ItemTests
 {
@@ -320,5 +321,28 @@ public class ItemTests
 
         Assert.Equal(0, town.inventory.Count());
         Assert.Equal(2, ((DEObject_Structure)town.RetrieveObject(mansion.id)).CountEquippedItems());
+    }
+
+    [Fact]
+    public void A_speedup_used_after_the_upgrade_finished_stays_in_the_inventory()
+    {
+        DEGameState town = Retrieve();
+        town.inventory.AddItem(DEItem.FromItemTypeId("speedup_5m"));
+        Store(town);
+        town = Retrieve();
+        DEObject_Mansion mansion = town.GetObjects<DEObject_Mansion>()[0];
+        // As the speed-up button's item popup sends it (UIGroup_StructureOptionsPanel), on a mansion no longer upgrading.
+        town = Edit(town, () =>
+        {
+            DEObjectData use = new DEObjectData();
+            use.SetString("id", "use_speedup");
+            use.SetInt("objectId", mansion.id);
+            use.SetLong("inventoryId", town.inventory.GetByIndex(0).inventoryId);
+            use.SetString("itemTypeId", "speedup_5m");
+            Assert.False(GameScreen_Town_Home.sendMessageFunc(use, false));
+            Assert.Equal(1, town.inventory.Count());
+        });
+
+        Assert.Equal(1, town.inventory.Count());
     }
 }
