@@ -6,7 +6,8 @@ using Priralin;
 using UnityEngine;
 using Xunit;
 
-// Single-player levels and the intro battle through the client's connection and the server stand-in.
+// Single-player levels, the intro battle and the henchman a level unlocks through the client's connection and the
+// server stand-in.
 [Collection("GameServer")]
 public class SinglePlayerTests
 {
@@ -137,5 +138,31 @@ public class SinglePlayerTests
         Assert.NotNull(battle.gameState.RetrieveFirst<DEObject_ShootingDefensiveStructure>());
         Assert.Contains(battle.attackersAvailableUnits.Keys, key => key.Contains("sniper"));
         Assert.Contains(battle.attackersAvailableUnits.Keys, key => key.Contains("forcesdeployer"));
+    }
+
+    [Fact]
+    public void A_henchman_announced_for_a_level_raided_to_exactly_its_destruction_can_be_hired()
+    {
+        DEServerConnection connection = Connect();
+        int worldId = NewPlayerWithHammers(connection, 0);
+        DEGameState town = DEGameState.FromData(Send(connection, "retrieve_for_editing"));
+        DEHenchman henchman = DEHenchmen.Get(1);
+        // The raid's end (UIHandler_RaidEnded) announces the henchman whose level was raided to its destruction;
+        // the level keeps that destruction.
+        Assert.Same(henchman, DEHenchmen.GetUnlockedHenchman(town, henchman.unlockOnLevel, henchman.unlockOnLevelDestruction));
+        town.gameStats.singlePlayerLevelInfo[henchman.unlockOnLevel].bestDestruction = henchman.unlockOnLevelDestruction;
+        town.DepositCurrency(henchman.cost, "test", "test");
+        File.WriteAllLines(Path.Combine(server.dataFolder, "town_" + worldId + ".txt"), new[] { PlayerPrefs.GetString("playerKey"), town.ToData().ToString() });
+
+        // As the boss hire popup sends it (PopupWindow_BossSelect).
+        DEObjectData hire = new DEObjectData();
+        hire.SetString("id", "hire_henchman");
+        hire.SetInt("henchmanId", henchman.id);
+        Assert.True(town.ProcessMessage(hire));
+        DEObjectData batch = new DEObjectData();
+        batch.SetData("0", hire);
+        Send(connection, "edit_action", r => { r.SetString("worldId", worldId.ToString()); r.SetData("data", batch); });
+
+        Assert.Equal(henchman.id, DEGameState.FromData(Send(connection, "retrieve_for_editing")).henchmanId);
     }
 }
