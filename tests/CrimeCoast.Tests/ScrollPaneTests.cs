@@ -118,4 +118,33 @@ public class ScrollPaneTests
         Assert.True(r.xMax <= Screen.width && r.yMax <= Screen.height && r.x > Screen.width / 2f && r.y > Screen.height / 2f, r.ToString());
         root.Remove(menu);
     }
+
+    [Fact]
+    public void A_list_a_little_wider_than_its_pane_away_from_the_corner_scrolls_to_its_last_card()
+    {
+        // a 400 by 500 pane at 300,100; two cards (22%sl each) are wider than it but narrower than 300 + 400
+        var root = new UI();
+        var list = UISystem.CreateControl<UIControl_Container>("horizontal_scrolling_list");
+        list.MakeInfoUnique().size = "400,500";
+        list.info.align = "top left";
+        list.info.offset = "300,100";
+        root.Add(list);
+        var grid = list.FindControl<UIControl_Grid>(true);
+        var cards = new List<UIControl_Container>();
+        for (int i = 0; i < 2; i++)
+        {
+            cards.Add(grid.Add(PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateCardButton("card_buildings", "card " + i,
+                "", "", "", null, null, new UIButtonClickHandler_Delegate(() => { }))));
+        }
+        Frames(root, 2);
+        Rect pane = list.ComputeScreenRect();
+        Assert.True(cards[1].ComputeScreenRect().xMax > pane.xMax + 50, "last card at " + cards[1].ComputeScreenRect());
+
+        float y = cards[0].ComputeScreenRect().center.y;
+        Drag(root, new Vector2(pane.xMax - 20, y), new Vector2(pane.x + 20, y));
+        Frames(root, 300);
+        Rect last = cards[1].ComputeScreenRect();
+        Assert.True(Mathf.Abs(last.xMax - pane.xMax) < 2, "last card at " + last + ", pane " + pane);
+        root.Remove(list);
+    }
 }
