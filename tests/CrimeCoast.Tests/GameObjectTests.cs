@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -256,5 +257,28 @@ public class GameObjectTests
         Assert.Equal(1, inventory.Count());
         Assert.Same(forged, inventory.GetByIndex(0));
         Assert.Equal("key_gold", forged.itemTypeId);
+    }
+
+    // On a device whose locale writes decimals with a comma, units still read their sheets' dot decimals: a
+    // grenadier walks at 1.5 and a thief strikes from 0.8 away, not at 15 and from 8.
+    [Fact]
+    public void UnitsReadTheirSheetsDecimalsOnACommaDecimalDevice()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var grenadier = DEObjectFactory.Create<DEObject_Unit>("grenadier");
+            grenadier.level = 1;
+            var thief = DEObjectFactory.Create<DEObject_Unit>("thief");
+            thief.level = 1;
+
+            Assert.Equal(1.5f, grenadier.spreadsheet.speed);
+            Assert.Equal(0.8f, thief.GetAttackRange());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
