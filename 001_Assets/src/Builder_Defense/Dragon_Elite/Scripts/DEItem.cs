@@ -1040,7 +1040,7 @@ public abstract class DEItem
 				}
 				int seed = DEJenkinsHash.ComputeHash(this.itemTypeId);
 				DERandom random = new DERandom(seed);
-				List<DEItem> list2 = new List<DEItem>();
+				List<DEItem> prerequisiteItems = new List<DEItem>();
 				list.Sort(delegate(DEItem a, DEItem b)
 				{
 					int num = DEItem.RarityScore(a).CompareTo(DEItem.RarityScore(b));
@@ -1050,20 +1050,20 @@ public abstract class DEItem
 					}
 					return num;
 				});
-				List<DEItem> list3 = new List<DEItem>();
+				List<DEItem> topItems = new List<DEItem>();
 				for (int j = list.Count - 1; j >= 0; j--)
 				{
-					if (list3.Count >= 10)
+					if (topItems.Count >= 10)
 					{
 						break;
 					}
-					list3.Add(list[j]);
+					topItems.Add(list[j]);
 				}
 				for (int k = 0; k < this.numberOfCardsToForgeThis; k++)
 				{
-					DEItem.AddRandomItemFromList(random, list3, list2);
+					DEItem.AddRandomItemFromList(random, topItems, prerequisiteItems);
 				}
-				Priralin.ImmutableList<DEItem> immutableList = new Priralin.ImmutableList<DEItem>(list2);
+				Priralin.ImmutableList<DEItem> immutableList = new Priralin.ImmutableList<DEItem>(prerequisiteItems);
 				DEItem.prerequisites.Add(this.itemTypeId, immutableList);
 				result = immutableList;
 			}
