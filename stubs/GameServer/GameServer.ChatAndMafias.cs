@@ -125,12 +125,11 @@ public partial class GameServer
     // A message the server posts about a player (a troop or join request, a snitch, a system text).
     DEChatMessage ServerMessage(DEGameState about, DEChatMessage.ChatMessageType type, string text, DEObjectData messageData)
     {
-        DEChatMessage message = DEChatMessage.Create(about != null ? about.playerName : null, text, messageData,
+        return DEChatMessage.Create(about != null ? about.playerName : null, text, messageData,
             about != null ? about.worldId : -1, about != null ? about.groupId : -1, about != null ? about.groupName : null,
             ServerTime.now, type, about != null ? about.groupStatus : PlayerSummary.GroupStatus.Member,
             about != null ? about.shieldExpiresOn : DateTime.MinValue, about != null ? about.CalcPower() : 0,
             about != null && about.playerIcon != null ? about.playerIcon.ToData() : null);
-        return message;
     }
 
     static DEObjectData SystemText(DEChatMessage.SystemTextType type, DEGameState about)
