@@ -77,7 +77,7 @@ public class ScreenTests
         builder.AddButton("stats", c => chosen = "stats", 0, true);
         Assert.Equal(2, builder.optionCount);
 
-        var menu = root.Add(builder.Build(Vector2.zero, 20, -1059f));
+        var menu = root.Add(builder.Build(Vector2.zero, 20, RenderZOffsets.POP_UP_MENUS));
         Frame(root);
         var options = menu.FindControls<UIControl_Button>();
         Assert.Equal(2, options.Count);
@@ -89,7 +89,7 @@ public class ScreenTests
         Assert.Null(menu.parent);
 
         chosen = null;
-        menu = root.Add(builder.Build(Vector2.zero, 20, -1059f));
+        menu = root.Add(builder.Build(Vector2.zero, 20, RenderZOffsets.POP_UP_MENUS));
         Frame(root);
         Rect first = menu.FindControls<UIControl_Button>()[0].ComputeScreenRect();
         Click(root, new Vector2(first.xMax + 300, first.yMax + 300));

@@ -101,7 +101,7 @@ public class ScrollPaneTests
         var builder = new PopUpMenuBuilder();
         builder.AddButton("Visit", c => chosen.Add("Visit"));
         builder.AddButton("Stats", c => chosen.Add("Stats"));
-        var menu = root.Add(builder.Build(new Vector2(800, 300), 20, -1059f));
+        var menu = root.Add(builder.Build(new Vector2(800, 300), 20, RenderZOffsets.POP_UP_MENUS));
         Frames(root, 1);
         Assert.Equal(new Vector2(800, 300), menu.ComputeScreenRect().position);
         var options = menu.FindControls<UIControl_Button>();
@@ -112,7 +112,7 @@ public class ScrollPaneTests
         Assert.Null(menu.parent);
 
         // a tap near the corner: the menu is moved back onto the screen
-        menu = root.Add(builder.Build(new Vector2(Screen.width - 10, Screen.height - 10), 20, -1059f));
+        menu = root.Add(builder.Build(new Vector2(Screen.width - 10, Screen.height - 10), 20, RenderZOffsets.POP_UP_MENUS));
         Frames(root, 1);
         Rect r = menu.ComputeScreenRect();
         Assert.True(r.xMax <= Screen.width && r.yMax <= Screen.height && r.x > Screen.width / 2f && r.y > Screen.height / 2f, r.ToString());
