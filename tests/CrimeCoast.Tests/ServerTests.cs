@@ -295,8 +295,7 @@ public class ServerTests
         Assert.True((visited.RetrieveObject(1) as DEObject_UnitStorage).isThereAPartyGoingOn);
         Assert.True((visited.RetrieveObject(2) as DEObject_Structure).isCloaked);
         Assert.True((visited.RetrieveObject(3) as DEObject_Structure).isCloaked);
-        DEServerRequest retrieve = Request("retrieve_for_editing");
-        Assert.Equal(33, DEGameState.FromData(Send(connection, retrieve)).gold);
+        Assert.Equal(33, DEGameState.FromData(Send(connection, Request("retrieve_for_editing"))).gold);
     }
 
     [Fact]
