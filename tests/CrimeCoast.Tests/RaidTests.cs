@@ -157,9 +157,8 @@ public class RaidTests
     public void The_defenders_battle_log_has_the_raid_and_its_replay_plays_to_the_same_result()
     {
         DEServerConnection connection = Connect();
-        string defenderKey = null;
         int defenderId = NewPlayer(connection, town => town.playerName = "Defender");
-        defenderKey = PlayerPrefs.GetString("playerKey");
+        string defenderKey = PlayerPrefs.GetString("playerKey");
         int attackerId = NewPlayer(connection, town => HouseThieves(town, 5));
         DEObjectData raid = Send(connection, "new_bigheist_raid", r => { r.SetInt("attackerId", attackerId); r.SetInt("targetId", defenderId); r.SetInt("battleId", -1); });
         DEBattleSummary played = Raid(connection, raid, new Vector2(25.5f, 10.5f));
