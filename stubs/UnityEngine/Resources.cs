@@ -114,8 +114,7 @@ namespace UnityEngine
         {
             Object o = Load(path);
             if (o == null || systemTypeInstance.IsInstanceOfType(o)) return o;
-            o = LoadFile(FindFile(path), path, systemTypeInstance);
-            return o;
+            return LoadFile(FindFile(path), path, systemTypeInstance);
         }
 
         public static T[] LoadAll<T>(string path) where T : Object
