@@ -63,8 +63,6 @@ public class GameServerFixture : IDisposable
     }
 }
 
-// A request sent through the client's connection as the game sends it, the connection pumped until the server's
-// answer comes: no error reported on the way, and an answer given.
 // A structure added to a test's town at a level, as a player's build leaves it.
 static class TestTown
 {
@@ -80,6 +78,8 @@ static class TestTown
     }
 }
 
+// A request sent through the client's connection as the game sends it, the connection pumped until the server's
+// answer comes: no error reported on the way, and an answer given.
 static class ServerRequest
 {
     public static DEObjectData Send(DEServerConnection connection, List<string> errors, string action, Action<DEServerRequest> fill = null, int seconds = 120)
