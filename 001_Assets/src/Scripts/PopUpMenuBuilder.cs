@@ -108,7 +108,7 @@ public class PopUpMenuBuilder
 		return menu;
 	}
 
-	public UIControl_Container Display(int interactionPriority = 34, float zOffset = -1059f)
+	public UIControl_Container Display(int interactionPriority = 34, float zOffset = RenderZOffsets.POP_UP_MENUS)
 	{
 		Vector2 position = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) - Vector2.one * 25.0f;
 		return Game.uiSafeArea.Add(Build(position, interactionPriority, zOffset), true);
