@@ -43,7 +43,7 @@ public class RenderObject_BuildControls : RenderObject
 		base.Reposition();
 
 		Vector2 screenPos = Map.MapToScreen(deObject.position2D);
-		screenPos.y += (deObject.outerBounds.size.y * 90.0f / 2.0f) * Map.zoom + 50.0f;
+		screenPos.y += (deObject.outerBounds.size.y * Map.tileHeightPixels / 2.0f) * Map.zoom + 50.0f;
 		PlaceButton(buildButton, screenPos + new Vector2(-60.0f, 0.0f));
 		PlaceButton(cancelButton, screenPos + new Vector2(60.0f, 0.0f));
 	}
