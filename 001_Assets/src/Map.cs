@@ -168,7 +168,7 @@ public static class Map
 	public static Vector2 MapToUI3D_Legacy (Vector3 v)
 	{
 		Vector2 result = MapToUI (v);
-		result.y -= v.z * 90;
+		result.y -= v.z * tileHeightPixels;
 		return result;
 	}
 

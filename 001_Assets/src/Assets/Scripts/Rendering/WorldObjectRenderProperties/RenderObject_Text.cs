@@ -32,7 +32,7 @@ public class RenderObject_Text : RenderObject {
 			Vector2		uiPos		= Map.MapToUI( deObject.position2D );
 
 			// Offset based on object half height
-			uiPos.y	-= (deObject.outerBounds.size.y * 90.0f / 2.0f) + 50.0f;
+			uiPos.y	-= (deObject.outerBounds.size.y * Map.tileHeightPixels / 2.0f) + 50.0f;
 
 			drawCall.MakeInfoUnique();
 			drawCall.info.size		= "20%sl, 1.2%sl";	// Keep this equal to match RenderObject_Overhead_Label

@@ -154,9 +154,9 @@ public class RenderObject_ProgressBar : RenderObject {
 
             var pos = Map.MapToUI3D_Legacy( deObject.position3D );
             if ( deObject is DEObject_Unit )
-                pos.y -= deObject.outerBounds.size.y * 90f;
+                pos.y -= deObject.outerBounds.size.y * Map.tileHeightPixels;
             else
-                pos.y -= deObject.outerBounds.size.y * 90f / 2;
+                pos.y -= deObject.outerBounds.size.y * Map.tileHeightPixels / 2;
             pos.x -= Screen.height > Screen.width ? Screen.height * 0.06f / 2 : Screen.width * 0.06f / 2;
             
 
