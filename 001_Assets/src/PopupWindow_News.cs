@@ -155,7 +155,7 @@ public static class PopupWindow_News {
 						}),Color.blue);
 					}
 					Vector2 lastPopUpPosition = new Vector2(Input.mousePosition.x,Screen.height - Input.mousePosition.y) - Vector2.one * 25.0f;
-					Game.uiSafeArea.Add(pm.Build(lastPopUpPosition,20,-1059f), true);
+					Game.uiSafeArea.Add(pm.Build(lastPopUpPosition,20,RenderZOffsets.POP_UP_MENUS), true);
 				}));
 				aControl.FindControl<UIControl_Container>("sharereplay_button",true).
 					FindControl<UIControl_Sprite>("button_background",true).MakeInfoUnique().

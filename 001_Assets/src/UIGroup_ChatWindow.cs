@@ -195,7 +195,7 @@ public class UIGroup_ChatWindow : UIGroup
 								this.UpdateChatPanelsAndTabs();
 								this.HandleSelectClientTab(DEChatClientManager.FindPublicChatClient());
 							}, Color.yellow, -1, true);
-							popUpMenuBuilder.Display(20, -1059f);
+							popUpMenuBuilder.Display(20, RenderZOffsets.POP_UP_MENUS);
 						};
 						tabButton.FindControl<UIControl_NineSlice>("tab_enabled_sprite", true).MakeInfoUnique().SetColor(new Color(0.7335f, 0.684f, 0f, 1f));
 						tabButton.FindControl<UIControl_NineSlice>("tab_disabled_sprite", true).MakeInfoUnique().SetColor(new Color(0.2f, 0.2f, 0.2f, 1f));

@@ -62,7 +62,7 @@ public static class PopupWindow_Inventory {
 				if (buttonsBuilder.optionCount==1) //no buttons
 					PopupWindow_ItemInfo.Display(item, PopupWindow_ItemInfo.DisplayMode.InfoWithSellOption, null, null); //bypass popup menu 
 				else
-            	buttonsBuilder.Display(34, -1059);
+            	buttonsBuilder.Display(34, RenderZOffsets.POP_UP_MENUS);
         };
         var gridControl = contents.FindControl<UIControl_Grid>("items", true);
         var gridInventory = gameState.inventory.GetItemList();
@@ -118,7 +118,7 @@ public static class PopupWindow_Inventory {
                     });
                 }
             }
-            buttonsBuilder.Display(34, -1059); 
+            buttonsBuilder.Display(34, RenderZOffsets.POP_UP_MENUS); 
         }; 
         
         var gridControl = contents.FindControl<UIControl_Grid>("items", true); 

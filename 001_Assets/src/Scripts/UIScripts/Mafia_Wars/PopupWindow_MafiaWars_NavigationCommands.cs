@@ -152,7 +152,7 @@ public class MWNavigationCommand_ShowMafia : MWNavigationCommand
 			if (playerOptions != null)
 			{
 				// Display the menu just above the button.
-				playerOptions.Display(20, -1059);
+				playerOptions.Display(20, RenderZOffsets.POP_UP_MENUS);
 			}
 		});
 	}

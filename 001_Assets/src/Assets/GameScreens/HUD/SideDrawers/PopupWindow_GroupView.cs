@@ -421,7 +421,7 @@ public static class PopupWindow_GroupView
                         UI_ChatPanel.AddWatchOrStopWatchingPlayersBackButton(popUpMenuBuilder, player.playerName, player.id, new System.Action(PopupWindow_GroupView.RefreshPopUpContents));
                         UI_ChatPanel.AddChallengePlayerButton(popUpMenuBuilder, player.playerName, player.id);
                     }
-                    popUpMenuBuilder.Display(20, -1059f);
+                    popUpMenuBuilder.Display(20, RenderZOffsets.POP_UP_MENUS);
                 }
             }));
             panel.FindControl<Priralin.UIControl_Grid>(true).Add<Priralin.UIControl_Container>(memberRow, true, -1);
@@ -466,7 +466,7 @@ public static class PopupWindow_GroupView
                 Game.serverConnection.Enqueue(request);
             }, 65, 65, "okay", "cancel", null, true, true, null);
         }, UnityEngine.Color.red, -1, true);
-        popUpMenuBuilder.Display(20, -1059f);
+        popUpMenuBuilder.Display(20, RenderZOffsets.POP_UP_MENUS);
     }
     private static void TrySetControlSpriteIdAndColour(Priralin.UIControl_Container parent, string controlId, string spriteId, UnityEngine.Color c)
     {

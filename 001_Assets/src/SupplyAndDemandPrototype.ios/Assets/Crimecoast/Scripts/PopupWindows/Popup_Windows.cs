@@ -785,7 +785,7 @@ public static class PopupWindows
                                     popUp.Realign();
                                 });
                             }
-                            popupMenuBuilder.Display(36, -1059f);
+                            popupMenuBuilder.Display(36, RenderZOffsets.POP_UP_MENUS);
                         });
                     }
                     else
