@@ -51,6 +51,7 @@ public class DEObject_Vehicle_BBVan : DEObject_Vehicle
 		if (obj == null)
 		{
 			obj = world.RetrieveFirst<DEObject_Mansion>();
+			if (obj != null && obj.hitPoints <= 0) obj = null;
 		}
 
 		// 4. Search for a defensive structure
