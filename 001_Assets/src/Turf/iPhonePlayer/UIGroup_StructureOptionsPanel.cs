@@ -292,9 +292,8 @@ public class UIGroup_StructureOptionsPanel : UIGroup
         {
             return null;
         }
-		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building) =>
+		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building, DECurrencyAmount partyCost) =>
 		    {
-		        DECurrencyAmount partyCost = Game.currentScreen is GameScreen_Town_Visit ? DECurrencyAmount.Create(building.costToThrowParty.currencyType, building.costToThrowParty.amount / 2) : building.costToThrowParty;
 		        if (Game.lastKnownHomeTown.DeductCurrency(partyCost, "throw_party", "another_city"))
 		        {
 		            DEServerRequest request = new DEServerRequest();
@@ -534,7 +533,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 
 	public static UIControl_Container CreateThrowPartyButton(DEObject_Structure structure, UIGroup_StructureOptionsPanel panel)
 	{
-		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building) =>
+		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building, DECurrencyAmount partyCost) =>
                 PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, building.costToThrowParty, () =>
                     {
                         DEObjectData messageData = new DEObjectData();
@@ -623,7 +622,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
         return cloakWithItemButton;
     }
 
-	public static UIControl_Container _CreateThrowPartyButton(DEObject_Structure structure, UIGroup_StructureOptionsPanel panel, Action<DEObject_UnitStorage> throwPartyAction)
+	public static UIControl_Container _CreateThrowPartyButton(DEObject_Structure structure, UIGroup_StructureOptionsPanel panel, Action<DEObject_UnitStorage, DECurrencyAmount> throwPartyAction)
 	{
 		DEObject_UnitStorage building = structure as DEObject_UnitStorage;
         if (building == null || !building.canThrowParty || building.upgrading || !(DE.settings).enableParty || !building.IsConnectedToNetwork())
@@ -646,7 +645,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 		       }, c => 
                	   PopupWindows.DisplayDismissableTipPopUp("throw_party", UIText.Get("tip"), UIText.Get("party_tip"), () => PopupWindows.DisplayConfirmPopUpWithTwoOptions(UIText.Get("party"), UIText.Get("party_confirm", cost.ToUIString()), () =>
                 {
-                    throwPartyAction(building);
+                    throwPartyAction(building, cost);
                     panel.RepopulateMenu();                   
                 })
             , 80, 70, "okay_exclamation", null)), new UnityEngine.Color(0.0f, 0.0f, 0.5f), false, "unitConcepts1Atlas");
