@@ -89,12 +89,7 @@ public class MWWW
 	private static byte[] ReadToEnd(Stream stream)
 	{
 		MemoryStream buffered = new MemoryStream();
-		byte[] buffer = new byte[4096];
-		int count;
-		while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
-		{
-			buffered.Write(buffer, 0, count);
-		}
+		stream.CopyTo(buffered);
 		return buffered.ToArray();
 	}
 
