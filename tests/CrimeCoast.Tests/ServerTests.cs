@@ -232,6 +232,9 @@ public class ServerTests
         string checksum;
 
         Assert.Equal("timecheck", rc4.DecodeWithChecksum(encoded, out checksum, -1).GetString("action"));
+        // Each message has a keystream of its own, and the checksum is keyed with the session's secret.
+        Assert.NotEqual(encoded.GetBytes("D"), rc4.EncodeWithChecksum(data, -1, 6).GetBytes("D"));
+        Assert.NotEqual(encoded.GetString("C"), new RC4(RC4.CreateSecret(204)).EncodeWithChecksum(data, -1, 5).GetString("C"));
         Assert.Null(new RC4(RC4.CreateSecret(204)).DecodeWithChecksum(encoded, out checksum, -1));
 
         encoded.SetInt("I", 6);

@@ -32,9 +32,9 @@ public class GameScreen_Boot : GameScreen
 
             float screenW = Screen.width;
             float screenH = screenW * 0.5f;
-            splashScreen.FindControl<UIControl_Container>("splashDrawCall").MakeInfoUnique().size = ("" + screenW + "," + screenH);
             if (splashScreen != null)
             {
+                splashScreen.FindControl<UIControl_Container>("splashDrawCall").MakeInfoUnique().size = ("" + screenW + "," + screenH);
                 if (Game.isGooglePlayVersion)
                 {
                     splashScreen.FindControl<UIControl_Container>("splashDrawCall").MakeInfoUnique().customTexture = "Atlases/SplashScreen_HD";

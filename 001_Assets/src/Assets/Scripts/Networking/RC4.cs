@@ -2,9 +2,10 @@ using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// RC4 cipher for the request/response payloads of a ClientSession. Every message is ciphered with a fresh
-/// key schedule, so a re-sent request has the same bytes. An encoded message is {D: ciphered ToBytes(data),
-/// C: hex MD5 of (plain bytes + big-endian request index), I: request index}.
+/// RC4 cipher for the request/response payloads of a ClientSession. Every message is ciphered with a key of its
+/// own, the HMAC-SHA256 of its request index under the session key, so no two messages share a keystream and a
+/// re-sent request has the same bytes. An encoded message is {D: ciphered ToBytes(data),
+/// C: hex HMAC-MD5 under the session key of (plain bytes + big-endian request index), I: request index}.
 /// </summary>
 public class RC4
 {
@@ -33,8 +34,14 @@ public class RC4
         return secret.ToString();
     }
 
-    private byte[] Crypt(byte[] data)
+    private byte[] Crypt(byte[] data, int requestIndex)
     {
+        byte[] messageKey;
+        using (HMACSHA256 hmac = new HMACSHA256(key))
+        {
+            messageKey = hmac.ComputeHash(new byte[] { (byte)(requestIndex >> 24), (byte)(requestIndex >> 16), (byte)(requestIndex >> 8), (byte)requestIndex });
+        }
+
         byte[] s = new byte[256];
         for (int i = 0; i < 256; i++)
         {
@@ -43,7 +50,7 @@ public class RC4
 
         for (int i = 0, j = 0; i < 256; i++)
         {
-            j = (j + s[i] + key[i % key.Length]) & 255;
+            j = (j + s[i] + messageKey[i % messageKey.Length]) & 255;
             byte t = s[i]; s[i] = s[j]; s[j] = t;
         }
 
@@ -58,7 +65,7 @@ public class RC4
         return result;
     }
 
-    private static string ComputeChecksum(byte[] plain, int requestIndex)
+    private string ComputeChecksum(byte[] plain, int requestIndex)
     {
         byte[] message = new byte[plain.Length + 4];
         System.Buffer.BlockCopy(plain, 0, message, 0, plain.Length);
@@ -68,9 +75,9 @@ public class RC4
         message[plain.Length + 3] = (byte)requestIndex;
 
         byte[] hash;
-        using (MD5 md5 = MD5.Create())
+        using (HMACMD5 hmac = new HMACMD5(key))
         {
-            hash = md5.ComputeHash(message);
+            hash = hmac.ComputeHash(message);
         }
 
         StringBuilder hex = new StringBuilder(hash.Length * 2);
@@ -86,7 +93,7 @@ public class RC4
         byte[] plain = data.ToBytes(objectDataVersion);
 
         DEObjectData encoded = new DEObjectData();
-        encoded.SetBytes("D", Crypt(plain));
+        encoded.SetBytes("D", Crypt(plain, requestIndex));
         encoded.SetString("C", ComputeChecksum(plain, requestIndex));
         encoded.SetInt("I", requestIndex);
         return encoded;
@@ -105,7 +112,7 @@ public class RC4
             return null;
         }
 
-        byte[] plain = Crypt(ciphered);
+        byte[] plain = Crypt(ciphered, encoded.GetInt("I"));
         checksum = encoded.GetString("C");
         if (checksum != ComputeChecksum(plain, encoded.GetInt("I")))
         {
