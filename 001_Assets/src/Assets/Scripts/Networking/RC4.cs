@@ -39,7 +39,7 @@ public class RC4
         byte[] messageKey;
         using (HMACSHA256 hmac = new HMACSHA256(key))
         {
-            messageKey = hmac.ComputeHash(new byte[] { (byte)(requestIndex >> 24), (byte)(requestIndex >> 16), (byte)(requestIndex >> 8), (byte)requestIndex });
+            messageKey = hmac.ComputeHash(IndexBytes(requestIndex));
         }
 
         byte[] s = new byte[256];
@@ -65,14 +65,16 @@ public class RC4
         return result;
     }
 
+    private static byte[] IndexBytes(int requestIndex)
+    {
+        return new byte[] { (byte)(requestIndex >> 24), (byte)(requestIndex >> 16), (byte)(requestIndex >> 8), (byte)requestIndex };
+    }
+
     private string ComputeChecksum(byte[] plain, int requestIndex)
     {
         byte[] message = new byte[plain.Length + 4];
         System.Buffer.BlockCopy(plain, 0, message, 0, plain.Length);
-        message[plain.Length] = (byte)(requestIndex >> 24);
-        message[plain.Length + 1] = (byte)(requestIndex >> 16);
-        message[plain.Length + 2] = (byte)(requestIndex >> 8);
-        message[plain.Length + 3] = (byte)requestIndex;
+        System.Buffer.BlockCopy(IndexBytes(requestIndex), 0, message, plain.Length, 4);
 
         byte[] hash;
         using (HMACMD5 hmac = new HMACMD5(key))
@@ -112,9 +114,10 @@ public class RC4
             return null;
         }
 
-        byte[] plain = Crypt(ciphered, encoded.GetInt("I"));
+        int requestIndex = encoded.GetInt("I");
+        byte[] plain = Crypt(ciphered, requestIndex);
         checksum = encoded.GetString("C");
-        if (checksum != ComputeChecksum(plain, encoded.GetInt("I")))
+        if (checksum != ComputeChecksum(plain, requestIndex))
         {
             DEDebug.LogError("RC4.DecodeWithChecksum - checksum mismatch");
             return null;
